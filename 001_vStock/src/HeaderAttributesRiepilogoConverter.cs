@@ -1,0 +1,33 @@
+using System;
+using System.Globalization;
+using Xamarin.Forms;
+
+namespace vStock
+{
+    /// <summary>
+    /// Turns a bound bool into font attributes: true gives bold italic, false gives none.
+    /// </summary>
+    public class HeaderAttributesRiepilogoConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            FontAttributes visible;
+            // The bound value must be a bool; null makes the cast throw.
+            if ((bool)value == true)
+            {
+                visible = FontAttributes.Bold | FontAttributes.Italic;
+            }
+            else
+            {
+                visible = FontAttributes.None;
+            }
+
+            return visible;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return Enum.ToObject(targetType, value);
+        }
+    }
+}

@@ -1,0 +1,26 @@
+using Android.App;
+using Android.Util;
+using Firebase.Iid;
+
+/// <summary>
+/// Called by Firebase whenever the instance ID token is created or replaced.
+/// </summary>
+[Service]
+[IntentFilter(new[] { "com.google.firebase.INSTANCE_ID_EVENT" })]
+public class MyFirebaseInstanceIdService : FirebaseInstanceIdService
+{
+    const string TAG = "MyFirebaseIIDService";
+    public override void OnTokenRefresh()
+    {
+        try
+        {
+            // Token can be null while a new one is still being generated.
+            string refreshedToken = FirebaseInstanceId.Instance.Token;
+            Log.Debug(TAG, "Refreshed token: " + refreshedToken);
+        }
+        catch (System.Exception ex)
+        {
+
+        }
+    }
+}
