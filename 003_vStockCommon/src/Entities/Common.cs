@@ -113,6 +113,7 @@ namespace vStock.Common.Entities
         Oceania = 4,
         Africa = 5,
         Altri = 6,
+        Vuoto = 7,
     }
 
     /// <summary>
