@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using vStock.Common.Global;
+using vStock.Common;
 using vStock.Common.Services;
 
 namespace vStock.Droid.Services

@@ -7,7 +7,7 @@ using System.Runtime.Serialization;
 using System.Runtime.Serialization.Json;
 using System.Text;
 using System.Threading.Tasks;
-using vStock.Common.Global;
+using vStock.Common;
 using vStock.Common.Services;
 
 namespace vStock.Droid.Services

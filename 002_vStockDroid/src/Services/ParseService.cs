@@ -252,12 +252,12 @@ namespace vStock.Droid.Services
                 PostAbilitati = false,
                 UserForTesting = "<none>",
                 AppVersionList = CaricaDatiAppVersion(null),
-                YahooHtmlPriceData = yahooHtmlData.LoadYahooHtmlData(null, "price"),
-                YahooHtmlSummaryData = yahooHtmlData.LoadYahooHtmlData(null, "summary"),
-                YahooHtmlStatisticsData = yahooHtmlData.LoadYahooHtmlData(null, "statistics"),
-                YahooHtmlFinancialData = yahooHtmlData.LoadYahooHtmlData(null, "financial"),
-                YahooHtmlCalendarData = yahooHtmlData.LoadYahooHtmlData(null, "calendar"),
-                YahooHtmlHistoricalPriceData = yahooHtmlData.LoadYahooHtmlData(null, "historicalprice")
+                YahooHtmlPriceData = yahooHtmlData.LoadYahooHtmlData(null, "price", false),
+                YahooHtmlSummaryData = yahooHtmlData.LoadYahooHtmlData(null, "summary", false),
+                YahooHtmlStatisticsData = yahooHtmlData.LoadYahooHtmlData(null, "statistics", false),
+                YahooHtmlFinancialData = yahooHtmlData.LoadYahooHtmlData(null, "financial", false),
+                YahooHtmlCalendarData = yahooHtmlData.LoadYahooHtmlData(null, "calendar", false),
+                YahooHtmlHistoricalPriceData = yahooHtmlData.LoadYahooHtmlData(null, "historicalprice", false)
             };
             return Ret;
         }
@@ -497,7 +497,7 @@ namespace vStock.Droid.Services
 
             try
             {
-                query = ParseObject.GetQuery("UserLoggato")
+                query = ParseObject.GetQuery(CloudDb.FunzionalitaApp["InfoDevice"].NomeTabella)
                 .WhereEqualTo("username_lc", userName.ToLower())
                 .OrderByDescending("updatedAt")
                 .Take(10);
@@ -641,11 +641,10 @@ namespace vStock.Droid.Services
             CrossSettings.Current.AddOrUpdateValue("InstallationId", infoDevice.InstallationId);
             CrossSettings.Current.AddOrUpdateValue("DeviceId", infoDevice.DeviceId);
 
-            // jObjectDevice is only assigned here when it is null. The read below fills
-            // parseObject, not jObjectDevice, so when jObjectDevice starts out null the branch
-            // below always builds a new row.
-            if (jObjectDevice == null)
-                await LetturaInfoDeviceTask(infoDevice.DeviceId, funz);
+            // When no row is held yet, the device's newest row is read and held, so a save after
+            // a restart updates it instead of adding a second row.
+            if (jObjectDevice == null && await LetturaInfoDeviceTask(infoDevice.DeviceId, funz) != null)
+                jObjectDevice = parseObject;
 
             // A new row gets the full set of fields. An existing row only has the changeable
             // fields rewritten, so fields set at creation such as deviceid, installationid,
@@ -670,6 +669,7 @@ namespace vStock.Droid.Services
                 jObjectDevice.Add("numesecuzioni", infoDevice.NumEsecuzioni);
                 jObjectDevice.Add("totaleptf", (double)totalePtf);
                 jObjectDevice.Add("culture", System.Globalization.CultureInfo.CurrentCulture.TwoLetterISOLanguageName.ToLower());
+                jObjectDevice.Add("os", "droid");
 
                 jObjectDevice.Add("status", status);
                 jObjectDevice.Add("widget", totalWidget);
@@ -898,7 +898,7 @@ namespace vStock.Droid.Services
 
         public async Task<Dictionary<string, SpreadEnt>> LetturaSpreadBtpBund()
         {
-            vStock.Common.Services.FunzioneApp funz = ((Dictionary<string, vStock.Common.Services.FunzioneApp>)vStock.Common.Global.FunzionalitaApp)["Spread"];
+            vStock.Common.Services.FunzioneApp funz = ((Dictionary<string, vStock.Common.Services.FunzioneApp>)CloudDb.FunzionalitaApp)["Spread"];
             var result = new Dictionary<string, SpreadEnt>();
 
             if (!funz.IsAsync)

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
+using System.Runtime.Serialization;
 using vStock.Common.Entities;
 using vStock.Common.Services;
 
@@ -26,5 +28,31 @@ namespace vStock.Common
         public static ImpostazioniApp ImpostazioniApp { get; set; }
         public static Dictionary<string, FullVersionId> FullVersionIds { get; set; }
         public static IAndroidServices AndroidService { get; set; }
+
+        // The device record, the app's services and the DataContract XML the cloud and the local
+        // storage keep (the same format as 001 Storage).
+        public static InfoDevice InfoDevice { get; set; }
+        public static int AppVersion { get; set; }
+        public static ICloudService CloudService { get; set; }
+        public static ICreateService CreateService { get; set; }
+
+        public static string Serialize<T>(T obj)
+        {
+            using (var memoryStream = new MemoryStream())
+            using (var reader = new StreamReader(memoryStream))
+            {
+                new DataContractSerializer(obj.GetType()).WriteObject(memoryStream, obj);
+                memoryStream.Position = 0;
+                return reader.ReadToEnd();
+            }
+        }
+
+        public static T Deserialize<T>(string xml)
+        {
+            using (var stream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(xml)))
+                return (T)new DataContractSerializer(typeof(T)).ReadObject(stream);
+        }
+
+        public static T CopyObject<T>(T obj) => Deserialize<T>(Serialize(obj));
     }
 }

@@ -218,6 +218,7 @@ namespace vStock.Common.Entities
             this.ForzaFullVersion = false;
             this.NewInstallation = newInstallation;
         }
+        public InfoDevice() { }
         public bool NewInstallation { get; set; }
         public string DeviceId { get; set; }
         public string InstallationId { get; set; }
@@ -227,6 +228,16 @@ namespace vStock.Common.Entities
         public decimal TotalePtf { get; set; }
         public int NumEsecuzioni { get; set; }
         public bool ForzaFullVersion { get; set; }
+        public string UserName { get; set; }
+        public string AppVersion { get; set; }
+        public bool IsValid { get; set; }
+        public string Password { get; set; }
+        public bool IsAdmin { get; set; }
+        public string OSDevice { get; set; }
+        /// <summary>The status text saved with the device record ("online"...).</summary>
+        public string StatusPlaying { get; set; }
+        /// <summary>2 for the installation's admin user, 1 for the others.</summary>
+        public byte Status { get; set; }
     }
     public class Log
     {

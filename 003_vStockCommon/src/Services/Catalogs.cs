@@ -120,6 +120,7 @@ namespace vStock.Common.Services
             Add("InfoDevice", new FunzioneApp() { NomeFunzione = "InfoDevice", NomeFase = "InfoDevice", AppDb = "PersonalStock", NomeDb = "PersonalStock", NomeTabella = "PS_Users", IsAsync = false });
             Add("Log", new FunzioneApp() { NomeFunzione = "Log", NomeFase = "Log", AppDb = "PersonalStock", NomeDb = "PersonalStock", NomeTabella = "PS_Logs", IsAsync = true });
             Add("Advertising", new FunzioneApp() { NomeFunzione = "Advertising", NomeFase = "AD", AppDb = "PersonalStock", NomeDb = "PersonalStock", NomeTabella = "PS_Advertising", IsAsync = true });
+            Add("StoreLog", new FunzioneApp() { NomeFunzione = "StoreLog", NomeFase = "Log", AppDb = "PersonalStock", NomeDb = "PersonalStock", NomeTabella = "PS_StoreLog", IsAsync = true });
             Add("UpdateLog", new FunzioneApp() { NomeFunzione = "UpdateLog", NomeFase = "Log", AppDb = "PersonalStock", NomeDb = "PersonalStock", NomeTabella = "PS_UpdateLog", IsAsync = true });
             Add("Prezzi", new FunzioneApp() { NomeFunzione = "Prezzi", NomeFase = "Prezzi", AppDb = "PersonalStock", NomeDb = "PersonalStock", NomeTabella = "PS_Prezzi", IsAsync = true });
             Add("Spread", new FunzioneApp() { NomeFunzione = "Spread", NomeFase = "Spread", AppDb = "PersonalStock", NomeDb = "PersonalStock", NomeTabella = "PS_SpreadBtp", IsAsync = true });
