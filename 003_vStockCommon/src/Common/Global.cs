@@ -26,5 +26,19 @@ namespace vStock.Common
         public static ImpostazioniApp ImpostazioniApp { get; set; }
         public static Dictionary<string, FullVersionId> FullVersionIds { get; set; }
         public static IAndroidServices AndroidService { get; set; }
+
+        /// <summary>
+        /// With the environment variable VSTOCK_SERVER set (e.g. http://127.0.0.1:5117), an outside
+        /// URL https://HOST/PATH?Q (or http://) becomes VSTOCK_SERVER/HOST/PATH?Q, the stand-in
+        /// server; unset, the URL is returned unchanged.
+        /// </summary>
+        public static string MapUrl(string url)
+        {
+            var server = Environment.GetEnvironmentVariable("VSTOCK_SERVER");
+            int p = url == null ? -1 : url.IndexOf("://");
+            if (string.IsNullOrEmpty(server) || p < 0)
+                return url;
+            return server.TrimEnd('/') + "/" + url.Substring(p + 3);
+        }
     }
 }

@@ -131,7 +131,7 @@ namespace vStock.Common.Services
 
             String webResponseAllString = "";
             string stock_string = stock.Codice;
-            String webRequestString = "http://finance.yahoo.com/d/quotes.csv?s=" + stock_string + "&f=sp2l1ghpojkvad1w4rf6";
+            String webRequestString = Global.MapUrl("http://finance.yahoo.com/d/quotes.csv?s=" + stock_string + "&f=sp2l1ghpojkvad1w4rf6");
 
             HttpClient http = new HttpClient();
             http.Timeout = new TimeSpan(0, 0, 15);
@@ -308,7 +308,7 @@ namespace vStock.Common.Services
 
             DateTime startTime = DateTime.Now;
             StockValues stock = null;
-            string webRequestString = "https://it.finance.yahoo.com/quote/" + symbol;
+            string webRequestString = Global.MapUrl("https://it.finance.yahoo.com/quote/" + symbol);
             string webResponseString = "";
             string webResponseAllString = "";
 
@@ -500,7 +500,7 @@ namespace vStock.Common.Services
             {
                 symbolIndex++;
 
-                string webRequestString = "https://it.finance.yahoo.com/quote/" + symbol;
+                string webRequestString = Global.MapUrl("https://it.finance.yahoo.com/quote/" + symbol);
                 string webResponseString = "";
                 string webResponseAllString = "";
 
@@ -609,9 +609,6 @@ namespace vStock.Common.Services
             string readType = "content";
 
 
-            // These are declared outside the symbol loop and are never reset. After the first
-            // symbol the blocks already found are not searched again, and later symbols reuse the
-            // earlier symbol's data.
             JObject jPrice = null;
             JObject jStatistics = null;
             JObject jSummary = null;
@@ -623,12 +620,13 @@ namespace vStock.Common.Services
 
             foreach (string symbol in symbols)
             {
+                jPrice = jStatistics = jSummary = jFinancial = jCalendar = null;
                 http = new HttpClient();
                 http.Timeout = new TimeSpan(0, 0, 10);
 
                 #region new code
 
-                    string webRequestString = "https://it.finance.yahoo.com/quote/" + symbol;
+                    string webRequestString = Global.MapUrl("https://it.finance.yahoo.com/quote/" + symbol);
                 string webResponseString = "";
                 string webResponseAllString = "";
 
@@ -743,7 +741,7 @@ namespace vStock.Common.Services
             // period1 goes back numeroGiorni days from period2. For example, 30 days gives
             // dataFromInt = dtNowInt - 2592000.
             dataFromInt = dtNowInt - dataA.Subtract(dataFrom).Days * 86400;
-            string webRequestString = @"https://finance.yahoo.com/quote/" + symbol + "/history?period1=" + dataFromInt.ToString() + "&period2=" + dtNowInt.ToString() + "&interval=1d&filter=history&frequency=1d";
+            string webRequestString = Global.MapUrl(@"https://finance.yahoo.com/quote/" + symbol + "/history?period1=" + dataFromInt.ToString() + "&period2=" + dtNowInt.ToString() + "&interval=1d&filter=history&frequency=1d");
 
             IList<StockHistoricalValues> result = new List<StockHistoricalValues>();
 
@@ -987,7 +985,7 @@ namespace vStock.Common.Services
             dtNowInt = this.dtNowInt = datastorico.Subtract(dtStart).Days * 86400 + 1337637600;
 
             dataFromInt = dtNowInt - datastorico.Subtract(dataFrom).Days * 86400;
-            string webRequestString = ("https://finance.yahoo.com/quote/" + symbol.ToString() + "/history?period1=" + dataFromInt.ToString() + "&period2=" + dtNowInt.ToString() + "&interval=1d&filter=history&frequency=1d");
+            string webRequestString = Global.MapUrl("https://finance.yahoo.com/quote/" + symbol.ToString() + "/history?period1=" + dataFromInt.ToString() + "&period2=" + dtNowInt.ToString() + "&interval=1d&filter=history&frequency=1d");
 
             return webRequestString;
         }
@@ -1175,7 +1173,7 @@ namespace vStock.Common.Services
             string webResponseAllString = "";
             try
             {
-                webResponseAllString = await http.GetStringAsync(webRequestString);
+                webResponseAllString = await http.GetStringAsync(Global.MapUrl(webRequestString));
                 result = ElaboraRssMercato(webResponseAllString);
             }
             catch (Exception)
@@ -1320,12 +1318,10 @@ namespace vStock.Common.Services
                 stock.LastPrice = GetRawDataDecimal(jToken);
 
                 jPrice.TryGetValue(@"regularMarketOpen", out jToken);
-                // Open and previous close are stored crosswise: regularMarketOpen goes into
-                // Chiusura and regularMarketPreviousClose into Apertura.
-                stock.Chiusura = GetRawDataDecimal(jToken);
+                stock.Apertura = GetRawDataDecimal(jToken);
 
                 jPrice.TryGetValue(@"regularMarketPreviousClose", out jToken);
-                stock.Apertura = GetRawDataDecimal(jToken);
+                stock.Chiusura = GetRawDataDecimal(jToken);
 
                 jPrice.TryGetValue(@"regularMarketDayLow", out jToken);
                 stock.MinGiorno = GetRawDataDecimal(jToken);
@@ -1598,7 +1594,7 @@ namespace vStock.Common.Services
 
             credential = new NetworkCredential("", "");
 
-            string webRequestString = "https://api-fxpractice.oanda.com/v3/accounts/" + Global.GlobalSettings.OtherOptions.Oanda_UserId + "/instruments";
+            string webRequestString = Global.MapUrl("https://api-fxpractice.oanda.com/v3/accounts/" + Global.GlobalSettings.OtherOptions.Oanda_UserId + "/instruments");
 
             HttpClient http = new HttpClient();
             http.DefaultRequestHeaders.Add("Authorization", "Bearer" + " " + Global.GlobalSettings.OtherOptions.Oanda_AuthId );
@@ -1634,7 +1630,7 @@ namespace vStock.Common.Services
 
             credential = new NetworkCredential("", "");
 
-            string urlPricing = "https://api-fxpractice.oanda.com/v3/accounts/" + Global.GlobalSettings.OtherOptions.Oanda_UserId + "/pricing";
+            string urlPricing = Global.MapUrl("https://api-fxpractice.oanda.com/v3/accounts/" + Global.GlobalSettings.OtherOptions.Oanda_UserId + "/pricing");
 
             HttpClient http = new HttpClient();
             string webResponseString = "";
@@ -1737,7 +1733,7 @@ namespace vStock.Common.Services
 
 
 
-            string webRequestString = "https://api-fxpractice.oanda.com/v3/accounts/" + Global.GlobalSettings.OtherOptions.Oanda_UserId + "/pricing";
+            string webRequestString = Global.MapUrl("https://api-fxpractice.oanda.com/v3/accounts/" + Global.GlobalSettings.OtherOptions.Oanda_UserId + "/pricing");
             webRequestString = webRequestString + "?instruments=" + stringaSymbols;
        
 
@@ -1868,7 +1864,7 @@ namespace vStock.Common.Services
                 key = divisaTo + "_" + divisaRiferimento;
             }
 
-            string webRequestString = "https://api-fxpractice.oanda.com/v3/accounts/" + Global.GlobalSettings.OtherOptions.Oanda_UserId + "/instruments/<instrument>/candles";
+            string webRequestString = Global.MapUrl("https://api-fxpractice.oanda.com/v3/accounts/" + Global.GlobalSettings.OtherOptions.Oanda_UserId + "/instruments/<instrument>/candles");
             webRequestString = webRequestString.Replace("<instrument>", key);
             webRequestString = webRequestString + "?price=M";
             webRequestString = webRequestString + "&granularity=D";
@@ -1921,7 +1917,7 @@ namespace vStock.Common.Services
                         {
                             Codice = key,
                             Data = token.Value<DateTime>("time"),
-                            Valore = (divisaEnt.IsInverted == false ? token["mid"].Value<decimal>("c") : (1.0m / token["mid"].Value<decimal>("o")))
+                            Valore = (divisaEnt.IsInverted == false ? token["mid"].Value<decimal>("c") : (1.0m / token["mid"].Value<decimal>("c")))
                         };
 
                         prezziAttuali.Valore = Math.Round(prezziAttuali.Valore, numDecimaliCambio);
@@ -2004,7 +2000,7 @@ namespace vStock.Common.Services
             string webResponseAllString = "";
             try
             {
-                webResponseAllString = await http.GetStringAsync(webRequestString);
+                webResponseAllString = await http.GetStringAsync(Global.MapUrl(webRequestString));
             }
             catch (Exception)
             {
@@ -2069,7 +2065,7 @@ namespace vStock.Common.Services
             string webResponseAllString = "";
             try
             {
-                webResponseAllString = await http.GetStringAsync(webRequestString);
+                webResponseAllString = await http.GetStringAsync(Global.MapUrl(webRequestString));
             }
             catch (Exception)
             {
@@ -2171,7 +2167,7 @@ namespace vStock.Common.Services
 
             HttpClient client = new HttpClient();
 
-            HttpResponseMessage response = await client.GetAsync(new Uri(intraDayEnt.Link, UriKind.Absolute));
+            HttpResponseMessage response = await client.GetAsync(new Uri(Global.MapUrl(intraDayEnt.Link), UriKind.Absolute));
             string result = await response.Content.ReadAsStringAsync();
 
             int startPosition = -1;
@@ -2256,7 +2252,7 @@ namespace vStock.Common.Services
 
             try
             {
-                HttpResponseMessage response = await client.GetAsync(new Uri(linkUrl, UriKind.Absolute));
+                HttpResponseMessage response = await client.GetAsync(new Uri(Global.MapUrl(linkUrl), UriKind.Absolute));
                 htmlResult = await response.Content.ReadAsStringAsync();
             }
             catch
