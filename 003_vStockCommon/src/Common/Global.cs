@@ -54,5 +54,19 @@ namespace vStock.Common
         }
 
         public static T CopyObject<T>(T obj) => Deserialize<T>(Serialize(obj));
+
+        /// <summary>
+        /// With the environment variable VSTOCK_SERVER set (e.g. http://127.0.0.1:5117), an outside
+        /// URL https://HOST/PATH?Q (or http://) becomes VSTOCK_SERVER/HOST/PATH?Q, the stand-in
+        /// server; unset, the URL is returned unchanged.
+        /// </summary>
+        public static string MapUrl(string url)
+        {
+            var server = Environment.GetEnvironmentVariable("VSTOCK_SERVER");
+            int p = url == null ? -1 : url.IndexOf("://");
+            if (string.IsNullOrEmpty(server) || p < 0)
+                return url;
+            return server.TrimEnd('/') + "/" + url.Substring(p + 3);
+        }
     }
 }
