@@ -2,6 +2,8 @@ using System;
 using System.Globalization;
 using System.Threading;
 
+[assembly: Xamarin.Forms.Dependency(typeof(vStock.Droid.Locale_Android))]
+
 namespace vStock.Droid
 {
     public class Locale_Android : ILocale

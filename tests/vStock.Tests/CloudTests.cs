@@ -41,7 +41,7 @@ namespace vStock.Tests
             Assert.Contains("teleborsa2", CrossSettings.Current.GetValueOrDefault("fontinewslist", ""));
             var migliori = s.MiglioriPeggioriList.Single(m => m.Type == "migliori" && m.Culture == "it");
             Assert.Equal("https://finance.yahoo.com/gainers", migliori.Link);
-            Assert.Equal("\"ScreenerResultsStore\":", migliori.StartQuote_Tag);
+            Assert.Equal("\"rows\":", migliori.StartQuote_Tag);
             Assert.Equal(4, s.MiglioriPeggioriList.Count);
             Assert.Equal("101-004-0000000-001", s.OtherOptions.Oanda_UserId);
             Assert.Equal(2, s.AdvertisingList.Count);

@@ -18,7 +18,7 @@ namespace vStock.Tests
 
         public ServerFixture()
         {
-            Environment.SetEnvironmentVariable("VSTOCK_DATA", Directory.CreateTempSubdirectory("vstock").FullName);
+            TestData.Init();
             Environment.SetEnvironmentVariable("VSTOCK_SERVER", Server.Start());
             var html = new YahooHtmlData();
             Global.GlobalSettings = new Settings

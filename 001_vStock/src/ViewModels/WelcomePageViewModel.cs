@@ -411,7 +411,8 @@ namespace vStock.ViewModels
         private bool CanSaltaIntro() { return true; }
         private void SaltaIntro()
         {
-           
+            PaginaCorrente = numeroPagine;
+            CambiaPagina();
         }
 
 
@@ -419,7 +420,8 @@ namespace vStock.ViewModels
         private bool CanProssimaPagina() { return true; }
         private void ProssimaPagina()
         {
-            
+            PaginaCorrente = paginaCorrente + 1;
+            CambiaPagina();
         }
 
         #region Temi

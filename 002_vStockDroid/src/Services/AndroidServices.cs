@@ -1,5 +1,5 @@
 using System;
-using vStock.Common.Global;
+using vStock.Common;
 using vStock.Common.Services;
 using vStock.Droid.Services.Monetize;
 using Android.Support.V4.Content;

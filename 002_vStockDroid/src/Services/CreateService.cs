@@ -1,4 +1,4 @@
-using vStock.Common.Global;
+using vStock.Common;
 using vStock.Common.Services;
 using vStock.Common.Views;
 using vStock.Droid.Services.Monetize;

@@ -19,16 +19,16 @@ namespace vStock.Droid.Services
             // asset file, with ".json" added if it has no dot.
             switch (resourceName)
             {
-                case (vStock.Common.Global.Global.RESOURCE_LEAGUES_BACK4APP):
+                case (vStock.Common.Global.RESOURCE_LEAGUES_BACK4APP):
                     retVal = LoadFile("leaguesback4app.json");
                     break;
-                case (vStock.Common.Global.Global.RESOURCE_TEAMS_BACK4APP):
+                case (vStock.Common.Global.RESOURCE_TEAMS_BACK4APP):
                     retVal = LoadFile("teamsback4app.json");
                     break;
-                case (vStock.Common.Global.Global.RESOURCE_LEAGUES_SASHIDO):
+                case (vStock.Common.Global.RESOURCE_LEAGUES_SASHIDO):
                     retVal = LoadFile("leaguessashido.json");
                     break;
-                case (vStock.Common.Global.Global.RESOURCE_TEAMS_SASHIDO):
+                case (vStock.Common.Global.RESOURCE_TEAMS_SASHIDO):
                     retVal = LoadFile("teamssashido.json");
                     break;
                 default:

@@ -2,7 +2,7 @@ using Android.Media;
 using Android.OS;
 using System;
 using vStock.Common.Services;
-using vStock.Common.Global;
+using vStock.Common;
 using System.Timers;
 
 namespace vStock.Droid.Services

@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
 using System.Globalization;
 using System.IO;
 using System.Runtime.Serialization;
 using vStock.Common.Entities;
 using vStock.Common.Services;
+using Xamarin.Forms;
 
 namespace vStock.Common
 {
@@ -28,6 +31,70 @@ namespace vStock.Common
         public static ImpostazioniApp ImpostazioniApp { get; set; }
         public static Dictionary<string, FullVersionId> FullVersionIds { get; set; }
         public static IAndroidServices AndroidService { get; set; }
+
+        // The app's shell: its name, the page on screen, whether back navigates, and the wait for
+        // the lists and settings loaded at start.
+        public static string AppName = "vStock";
+        public static bool XamarinFormTest = false;
+        public static FunzioneAttualeEnum FunzioneAttuale { get; set; }
+        public static bool ConsentiNavigationBack { get; set; }
+        public static bool InfoInizialiCaricate { get; set; }
+
+        /// <summary>Back navigates only on a page that was pushed over another.</summary>
+        public static void ControllaNavigationBack(Page page)
+        {
+            ConsentiNavigationBack = page.Navigation.NavigationStack.Count > 1;
+        }
+
+        public static async Task AttendiInfoInizialiTitoli()
+        {
+            while (!InfoInizialiCaricate)
+                await Task.Delay(100);
+        }
+
+        // Ads: which network serves the banners and whether they show.
+        public enum TipoBannerEnum { GMS, HMS, Google = GMS, Huawei = HMS }
+        public static TipoBannerEnum TipoBanner { get; set; }
+        public static bool IsPlayServiceAvailable { get; set; }
+        public static bool ShowBanner { get; set; } = true;
+        public static double BannerSmallHeight = 50;
+        public static string AdMobSpace = "YOUR_ADMOB_BANNER_UNIT_ID";
+        public static string AdTestDevice = "YOUR_TEST_DEVICE_ID";
+        public static bool ResumeFromInterstitial { get; set; }
+
+        /// <summary>A click on an ad (kept as "dataultimoclick") hides the banners for the rest of the day.</summary>
+        public static bool HideBannerForToday =>
+            Plugin.Settings.CrossSettings.Current.GetValueOrDefault("dataultimoclick", DateTime.MinValue).Date == DateTime.Today;
+
+        /// <summary>Shows the page's banner area (relBanner) only while banners are on and not hidden for today.</summary>
+        public static void CheckForBanner(ContentPage page)
+        {
+            var banner = page.FindByName<View>("relBanner");
+            if (banner != null)
+                banner.IsVisible = ShowBanner && !HideBannerForToday;
+        }
+
+        /// <summary>The users the cloud settings name as testers get test ads.</summary>
+        public static bool IsTestUser()
+        {
+            return GlobalSettings?.SpecialUserList != null && ImpostazioniApp != null
+                && GlobalSettings.SpecialUserList.Any(u => u.Type == "test" && u.IsEnabled && u.Value == ImpostazioniApp.UserName);
+        }
+
+        // The asset files ResourceService names.
+        public const string RESOURCE_LEAGUES_BACK4APP = "leaguesback4app";
+        public const string RESOURCE_TEAMS_BACK4APP = "teamsback4app";
+        public const string RESOURCE_LEAGUES_SASHIDO = "leaguessashido";
+        public const string RESOURCE_TEAMS_SASHIDO = "teamssashido";
+
+        // Sign-in with the user's account (OAuth 2).
+        public static string AuthAppName = "vStock";
+        public static string AndroidClientId = "your-client-id.apps.googleusercontent.com";
+        public static string AndroidRedirectUrl = "com.googleusercontent.apps.your-client-id:/oauth2redirect";
+        public static string Scope = "https://www.googleapis.com/auth/userinfo.email";
+        public static string AuthorizeUrl = "https://accounts.google.com/o/oauth2/auth";
+        public static string AccessTokenUrl = "https://www.googleapis.com/oauth2/v4/token";
+        public static string UserInfoUrl = "https://www.googleapis.com/oauth2/v2/userinfo";
 
         // The device record, the app's services and the DataContract XML the cloud and the local
         // storage keep (the same format as 001 Storage).
@@ -54,6 +121,29 @@ namespace vStock.Common
         }
 
         public static T CopyObject<T>(T obj) => Deserialize<T>(Serialize(obj));
+
+        // A stock's and a portfolio's result. Both values are in the reference currency: the
+        // operations' amounts (ControvaloreStorico) and the stock's current value.
+        public static void CalcolPlusMinus(StockEnt titolo, ref decimal plusMinus, ref decimal plusMinusPerc)
+        {
+            plusMinus = Math.Round((titolo.ControvaloreAttuale ?? 0) - titolo.ControvaloreStorico, 2);
+            plusMinusPerc = titolo.ControvaloreStorico == 0 ? 0 : Math.Round(plusMinus / titolo.ControvaloreStorico * 100, 2);
+        }
+
+        /// <summary>
+        /// Totals of the stocks that have a current value: the amount paid, the current value (also
+        /// the total), and the result in amount and percent.
+        /// </summary>
+        public static void CalcolPlusMinusPF(IList<StockEnt> titoli, ref decimal plusMinus, ref decimal plusMinusPerc,
+            ref decimal controvaloreStorico, ref decimal controvaloreAttuale, ref decimal valoreTotale)
+        {
+            var valutati = titoli.Where(t => t.ControvaloreAttuale.HasValue).ToList();
+            controvaloreStorico = valutati.Sum(t => t.ControvaloreStorico);
+            controvaloreAttuale = valutati.Sum(t => t.ControvaloreAttuale.Value);
+            valoreTotale = controvaloreAttuale;
+            plusMinus = Math.Round(controvaloreAttuale - controvaloreStorico, 2);
+            plusMinusPerc = controvaloreStorico == 0 ? 0 : Math.Round(plusMinus / controvaloreStorico * 100, 2);
+        }
 
         /// <summary>
         /// With the environment variable VSTOCK_SERVER set (e.g. http://127.0.0.1:5117), an outside

@@ -13,6 +13,9 @@ namespace vStock.Common.Entities
         Nuovo,
         Modifica,
         Elimina,
+        nuovo = Nuovo,
+        modifica = Modifica,
+        elimina = Elimina,
     }
 
     /// <summary>
@@ -25,7 +28,9 @@ namespace vStock.Common.Entities
         /// </summary>
         All,
         Acquisto,
-        Vendita
+        Vendita,
+        Compra = Acquisto,
+        nuovo = Acquisto,
     }
 
     /// <summary>
@@ -38,7 +43,11 @@ namespace vStock.Common.Entities
         /// Ascending is 0 and is therefore the default value.
         /// </summary>
         Ascending,
-        Descending
+        Descending,
+        Codice = Ascending,
+        Nome = Descending,
+        asc = Ascending,
+        desc = Descending,
 
     }
 
@@ -55,7 +64,9 @@ namespace vStock.Common.Entities
         Codice,
         Descrizione,
         Controvalore,
-        PlusMinus
+        PlusMinus,
+        Ascendente = Codice,
+        codice = Codice,
     }
 
     /// <summary>
@@ -93,6 +104,17 @@ namespace vStock.Common.Entities
         /// above it still number from 0 in written order.
         /// </summary>
         None = 9999,
+        // Names the pages and notifications use for the members above.
+        WATCHLIST = TitoliWatch,
+        PORTAFOGLIO = Portafoglio,
+        ANAGRAFICATITOLO = DettaglioTitolo,
+        PortafoglioPage = Portafoglio,
+        Allegato = AggiungiAPortafoglio,
+        Chart = GraficoTitolo,
+        DettaglioCambio = DettaglioCambi,
+        GestioneVirtuale = GestionePortafoglioVirtuale,
+        IMPOSTAZIONEINDICI = ImpostazioniIndici,
+        RicercaTitoloPage = RicercaTitolo,
 
     }
 
