@@ -5,6 +5,7 @@ using Android.Gms.Ads;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using vStock.UserControls;
+using vStock.Droid;
 
 [assembly: ExportRenderer(typeof(CustomAdGMSView), typeof(CustomAdViewRenderer))]
 namespace vStock.Droid
