@@ -41,6 +41,9 @@ namespace vStock
         }
 
         public static ImpostazioniViewModel ImpostazioniViewModel => ViewModel<ImpostazioniViewModel>();
+        public static TitoliWatchViewModel TitoliWatchViewModel => ViewModel<TitoliWatchViewModel>();
+        public static RicercaTitoloViewModel RicercaTitoloViewModel => ViewModel<RicercaTitoloViewModel>();
+        public static RicercaTitoloPage RicercaTitoloPage => new RicercaTitoloPage();
 
         public void SetService(ICreateService createService)
         {

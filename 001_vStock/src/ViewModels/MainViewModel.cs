@@ -102,7 +102,7 @@ namespace vStock.ViewModels
         public AsyncCommand VisualizzaTitoliWatchCommand { get; private set; }
         private Task VisualizzaTitoliWatch()
         {
-            return Task.CompletedTask;
+            return MostraPagina(new TitoliWatchPage());
         }
 
         public AsyncCommand VisualizzaPortafoglioCommand { get; private set; }

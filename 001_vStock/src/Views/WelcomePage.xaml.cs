@@ -1,4 +1,5 @@
 using System;
+using vStock.Common;
 using vStock.ViewModels;
 using Xamarin.Forms;
 
@@ -15,6 +16,7 @@ namespace vStock.Views
             model = new WelcomePageViewModel();
             model.View = this;
             BindingContext = model;
+            Appearing += (sender, e) => Global.ControllaNavigationBack(this);
         }
 
         private void temaChiaro_Clicked(object sender, EventArgs e)

@@ -1,0 +1,51 @@
+using System.Linq;
+using vStock.Common.Entities;
+using Xunit;
+
+namespace vStock.Tests
+{
+    /// <summary>The watch list and the stock search, through the phone.</summary>
+    public class TitoliWatchTests
+    {
+        static PhoneDevice.Handset ApriWatchList()
+        {
+            var phone = TestData.Phone();
+            phone.Run("tap btnSalta");
+            phone.Run("menu");
+            phone.Run("tap Watch list");
+            return phone;
+        }
+
+        [Fact]
+        public void ASearchedStockIsAddedWithItsServerPriceKeptAndRemoved()
+        {
+            var phone = ApriWatchList();
+            phone.Run("tap Add");
+            var ricerca = phone.Run("type txtDescrizioneParziale eni");
+            Assert.Contains("row 1: ENI.MI | Eni S.p.A. | Milan | EUR", ricerca);
+            var eni = FinanceServer.FinanceData.Current.Find("ENI.MI");
+            Assert.Contains("row 1: ENI.MI | Eni S.p.A. | " + eni.Last.Close, phone.Run("tap row 1"));
+
+            phone = TestData.Phone(newUser: false);
+            phone.Run("menu");
+            Assert.Contains("row 1: ENI.MI", phone.Run("tap Watch list"));
+            Assert.Contains("No stock", phone.Run("tap Remove"));
+            Assert.Empty(App.MainModel.TitoliWatchList);
+            TestData.Phone(newUser: false);
+            Assert.Empty(App.MainModel.TitoliWatchList);
+        }
+
+        [Fact]
+        public void AnEmptySearchClearsTheRows()
+        {
+            ApriWatchList().Run("tap Add");
+            var ricerca = App.RicercaTitoloViewModel;
+            ricerca.DescrizioneParziale = "eni";
+            Android.MainThread.Invoke(() => ricerca.AggiornaRicerca()).Wait();
+            Assert.NotEmpty(ricerca.TitoliList);
+            ricerca.DescrizioneParziale = "  ";
+            Android.MainThread.Invoke(() => ricerca.AggiornaRicerca()).Wait();
+            Assert.Empty(ricerca.TitoliList);
+        }
+    }
+}
