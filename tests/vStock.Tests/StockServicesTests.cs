@@ -144,7 +144,7 @@ namespace vStock.Tests
         public async Task IntradaySpreadFromTheYields()
         {
             var last = data.Yields.OrderBy(y => y.Time).Last();
-            var spread = await svc.GetIntradaySpreadValue(new SpreadEnt { Link = "https://spread.example/btp-bund" });
+            var spread = await svc.GetIntradaySpreadValue(new SpreadEnt { Link = "https://www.teleborsa.it/Spread/Spread-Btp-Bund" });
             Assert.True(spread.ValoreIsEnabled && spread.OrarioIsEnabled);
             Assert.Equal((double)last.Spread, spread.Valore);
             Assert.Equal(last.Time.TimeOfDay, spread.Orario.TimeOfDay);

@@ -136,9 +136,10 @@ namespace vStock.ViewModels
         }
 
         public AsyncCommand VisualizzaSpreadCommand { get; private set; }
-        private Task VisualizzaSpread()
+        private async Task VisualizzaSpread()
         {
-            return Task.CompletedTask;
+            await MostraPagina(new BtpBundPage());
+            await App.BtpBundViewModel.Inizializza();
         }
 
         public AsyncCommand VisualizzaImpostazioniCommand { get; private set; }

@@ -2207,9 +2207,10 @@ namespace vStock.Common.Services
             codeForSearchLenght = codeForSearch.Length;
             codeForSearchLenght += 1;
 
-            // The time marker is searched from where the value search stopped. If that search
-            // failed, startPosition is -1 and IndexOf throws.
-            startPosition = result.IndexOf(codeForSearch, startPosition);
+            // The time marker is searched from where the value search stopped; if that search
+            // failed, the time is not read either.
+            if (startPosition > -1)
+                startPosition = result.IndexOf(codeForSearch, startPosition);
 
             if (startPosition > -1)
                 endPosition = result.IndexOf("</div>", startPosition);
