@@ -40,6 +40,7 @@ namespace vStock
             return (T)vm;
         }
 
+        public static AboutViewModel AboutViewModel => ViewModel<AboutViewModel>();
         public static BtpBundViewModel BtpBundViewModel => ViewModel<BtpBundViewModel>();
         public static ImpostazioniViewModel ImpostazioniViewModel => ViewModel<ImpostazioniViewModel>();
 

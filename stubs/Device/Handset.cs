@@ -36,6 +36,7 @@ namespace PhoneDevice
             if (!Phone.AppAssemblies.Contains(typeof(vStock.Droid.MainActivity).Assembly))
                 Phone.AppAssemblies.Add(typeof(vStock.Droid.MainActivity).Assembly);
             Phone.Output = text => { lock (output) output.AppendLine(text); };
+            Xamarin.Essentials.Email.Composer = m => Phone.Print("e-mail to " + string.Join(", ", m.To) + " - subject: " + m.Subject + " - body: " + m.Body);
             Launch();
         }
 

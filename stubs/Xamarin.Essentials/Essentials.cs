@@ -16,4 +16,27 @@ namespace Xamarin.Essentials
         /// <summary>The phone's network state; the device has internet unless a test says otherwise.</summary>
         public static NetworkAccess NetworkAccess { get; set; } = NetworkAccess.Internet;
     }
+
+    public class FeatureNotSupportedException : System.Exception { }
+
+    public class EmailMessage
+    {
+        public string Subject { get; set; }
+        public string Body { get; set; }
+        public System.Collections.Generic.List<string> To { get; set; }
+    }
+
+    public static class Email
+    {
+        /// <summary>The phone's mail app, set by the device; without it there is no mail support.</summary>
+        public static System.Action<EmailMessage> Composer { get; set; }
+
+        public static System.Threading.Tasks.Task ComposeAsync(EmailMessage message)
+        {
+            if (Composer == null)
+                throw new FeatureNotSupportedException();
+            Composer(message);
+            return System.Threading.Tasks.Task.CompletedTask;
+        }
+    }
 }

@@ -157,7 +157,7 @@ namespace vStock.ViewModels
         public AsyncCommand VisualizzaAboutCommand { get; private set; }
         private Task VisualizzaAbout()
         {
-            return Task.CompletedTask;
+            return MostraPagina(new AboutPage());
         }
 
         public AsyncCommand<string> VisualizzaNotizieCommand { get; private set; }
