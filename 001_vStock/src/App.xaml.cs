@@ -40,6 +40,8 @@ namespace vStock
             return (T)vm;
         }
 
+        public static AboutViewModel AboutViewModel => ViewModel<AboutViewModel>();
+        public static BtpBundViewModel BtpBundViewModel => ViewModel<BtpBundViewModel>();
         public static ImpostazioniViewModel ImpostazioniViewModel => ViewModel<ImpostazioniViewModel>();
         public static TitoliWatchViewModel TitoliWatchViewModel => ViewModel<TitoliWatchViewModel>();
         public static RicercaTitoloViewModel RicercaTitoloViewModel => ViewModel<RicercaTitoloViewModel>();

@@ -136,9 +136,10 @@ namespace vStock.ViewModels
         }
 
         public AsyncCommand VisualizzaSpreadCommand { get; private set; }
-        private Task VisualizzaSpread()
+        private async Task VisualizzaSpread()
         {
-            return Task.CompletedTask;
+            await MostraPagina(new BtpBundPage());
+            await App.BtpBundViewModel.Inizializza();
         }
 
         public AsyncCommand VisualizzaImpostazioniCommand { get; private set; }
@@ -156,7 +157,7 @@ namespace vStock.ViewModels
         public AsyncCommand VisualizzaAboutCommand { get; private set; }
         private Task VisualizzaAbout()
         {
-            return Task.CompletedTask;
+            return MostraPagina(new AboutPage());
         }
 
         public AsyncCommand<string> VisualizzaNotizieCommand { get; private set; }

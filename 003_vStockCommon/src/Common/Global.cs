@@ -40,10 +40,13 @@ namespace vStock.Common
         public static bool ConsentiNavigationBack { get; set; }
         public static bool InfoInizialiCaricate { get; set; }
 
-        /// <summary>Back navigates only on a page that was pushed over another.</summary>
+        /// <summary>
+        /// On the root page of its navigation the back key follows the app's exit rule; elsewhere
+        /// it goes to the page.
+        /// </summary>
         public static void ControllaNavigationBack(Page page)
         {
-            ConsentiNavigationBack = page.Navigation.NavigationStack.Count > 1;
+            ConsentiNavigationBack = page.Navigation.NavigationStack.Count != 1;
         }
 
         public static async Task AttendiInfoInizialiTitoli()
