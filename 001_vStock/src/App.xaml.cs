@@ -41,6 +41,9 @@ namespace vStock
         }
 
         public static ImpostazioniViewModel ImpostazioniViewModel => ViewModel<ImpostazioniViewModel>();
+        public static CambiWatchViewModel CambiWatchViewModel => ViewModel<CambiWatchViewModel>();
+        public static DettaglioCambiViewModel DettaglioCambiViewModel => ViewModel<DettaglioCambiViewModel>();
+        public static DettaglioCambiPage DettaglioCambiPage => new DettaglioCambiPage();
 
         public void SetService(ICreateService createService)
         {

@@ -7,5 +7,4 @@ namespace vStock.Common.Auth { }
 namespace vStock.Common.Services.NotificationManager { }
 namespace vStock.Model { }
 namespace vStock.Common.Entities.ThemeColors { }
-namespace vStock.ViewModels.Base { }
 namespace vStock.ViewsPopUp { }

@@ -26,7 +26,7 @@ namespace PhoneDevice
         public bool Quit { get; private set; }
 
         public static string Help =>
-            "commands: screen | tap X (name, text or 'row N') | type X TEXT | pick X N | menu | back | answer TEXT\n" +
+            "commands: screen | tap X (name, text, 'row N' or 'row N X') | type X TEXT | pick X N | menu | back | answer TEXT\n" +
             "          notifications | open-notification N | widgets | tap-widget NAME PART | alarm | boot | push JSON | quit";
 
         /// <summary>Starts the stand-in server, points the app at it, and launches the app.</summary>
@@ -162,7 +162,7 @@ namespace PhoneDevice
                 return "(no page)";
             HeadlessPlatform.CreateRenderers(page);
             var sb = new StringBuilder();
-            var toolbar = page.ToolbarItems.Where(t => t.IsEnabled).Select(t => "[" + t.Text + "]");
+            var toolbar = page.ToolbarItems.Where(t => t.IsEnabled).Select(t => "[" + ToolText(t) + "]");
             sb.AppendLine("== " + page.Title + " " + string.Join(" ", toolbar));
             if (Application.Current.MainPage is MasterDetailPage md && md.IsPresented)
                 Describe(md.Master, sb, "menu: ");
@@ -215,6 +215,8 @@ namespace PhoneDevice
                 case Picker p: return (p.Title != null ? p.Title + ": " : "") + (p.SelectedItem != null ? p.ItemDisplayBinding == null ? p.SelectedItem.ToString() : p.Items.ElementAtOrDefault(p.SelectedIndex) : "-") + " v";
                 case ActivityIndicator ai: return ai.IsRunning ? "(busy)" : null;
                 case WebView w: return "(web page " + (w.Source as UrlWebViewSource)?.Url + ")" + native;
+                case Syncfusion.SfChart.XForms.SfChart c:
+                    return string.Join("\n", c.Series.Select(s => "chart: " + s.Label + ": " + string.Join(", ", s.Points.Select(p => (p.Key is DateTime d ? d.ToShortDateString() : p.Key) + "=" + p.Value))));
                 default: return string.IsNullOrEmpty(native) ? null : native.Trim();
             }
         }
@@ -235,12 +237,24 @@ namespace PhoneDevice
             return parts.Count == 0 ? "" : " " + string.Join(" ", parts);
         }
 
+        /// <summary>A toolbar item's text, or the file of its icon when it has none.</summary>
+        static string ToolText(ToolbarItem t) => string.IsNullOrEmpty(t.Text) ? (t.IconImageSource as FileImageSource)?.File : t.Text;
+
         // ---- acts ----
 
         /// <summary>The element a command names: by x:Name, then by the text it shows.</summary>
         static Element Find(string what)
         {
             var shown = Shown().ToList();
+            // "row N X": X within row N of the first list shown.
+            var inRow = System.Text.RegularExpressions.Regex.Match(what, @"^row (\d+) (.+)$");
+            if (inRow.Success)
+            {
+                var rows = Rows(shown.OfType<ListView>().First());
+                int n = int.Parse(inRow.Groups[1].Value);
+                shown = n <= rows.Count ? Visible(rows[n - 1]).ToList() : new List<Element>();
+                what = inRow.Groups[2].Value;
+            }
             foreach (var e in shown)
             {
                 var scope = NameScope.GetNameScope(e);
@@ -253,9 +267,9 @@ namespace PhoneDevice
 
         string Tap(string what)
         {
-            if (what.StartsWith("row "))
-                return TapRow(int.Parse(what.Substring(4)));
-            var tool = Current?.ToolbarItems.FirstOrDefault(t => string.Equals(t.Text, what, StringComparison.OrdinalIgnoreCase));
+            if (what.StartsWith("row ") && int.TryParse(what.Substring(4), out int row))
+                return TapRow(row);
+            var tool = Current?.ToolbarItems.FirstOrDefault(t => string.Equals(ToolText(t), what, StringComparison.OrdinalIgnoreCase));
             if (tool != null)
             {
                 ((IMenuItemController)tool).Activate();
@@ -303,7 +317,6 @@ namespace PhoneDevice
             if (n < 1 || n > rows.Count)
                 return "no row " + n;
             var cell = rows[n - 1];
-            list.SelectedItem = cell.BindingContext;
             list.NotifyRowTapped(n - 1, cell);
             return null;
         }

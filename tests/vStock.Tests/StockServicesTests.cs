@@ -128,7 +128,7 @@ namespace vStock.Tests
             var cambi = await svc.GetCambiAttuali("USD", new List<string> { "EUR", "JPY", "USD" });
             Assert.Equal(new[] { "USD_EUR", "USD_JPY" }, cambi.Select(c => c.Codice).OrderBy(c => c));
             var eur = cambi.Single(c => c.Codice == "USD_EUR");
-            Assert.Equal((true, "EUR", "USD", 1 / Math.Round(eurUsd.Last.Close, 4)), (eur.IsInverted, eur.DivisaDa, eur.DivisaA, eur.Valore));
+            Assert.Equal((true, "USD", "EUR", 1 / Math.Round(eurUsd.Last.Close, 4)), (eur.IsInverted, eur.DivisaDa, eur.DivisaA, eur.Valore));
             Assert.Equal(Math.Round(data.Rate("USD_JPY").Last.Close, 4), cambi.Single(c => c.Codice == "USD_JPY").Valore);
 
             DateTime da = DateTime.Today.AddDays(-30), a = DateTime.Today;

@@ -60,7 +60,7 @@ namespace vStock.ViewModels
             get { return Global.ImpostazioniApp.TemaAttuale; }
         }
 
-        /// <summary>Loads the lists kept in Storage; a missing file keeps the list as it is.</summary>
+        /// <summary>Loads the lists kept in Storage (a missing file keeps the list as it is) and starts reading the current rates.</summary>
         public async Task CaricaDati()
         {
             MercatiAllList = await App.Storage.LoadIndexes(MercatiAllList);
@@ -69,6 +69,8 @@ namespace vStock.ViewModels
             TitoliPVList = await App.Storage.LoadTitoliPV(TitoliPVList);
             PortafogliVirtualiList = await App.Storage.LoadPortafogliVirtuali(PortafogliVirtualiList);
             TitoliPush = await App.Storage.LoadTitoliPush(TitoliPush);
+            CambiWatchList = await App.Storage.LeggiDatiDaLocale("CambiWatch", CambiWatchList) ?? CambiWatchList;
+            App.CambiWatchViewModel.AggiornaDatiCommand.TryExecute();
         }
 
         public void AggiornaTemaAttuale()
@@ -132,7 +134,7 @@ namespace vStock.ViewModels
         public AsyncCommand VisualizzaCambiCommand { get; private set; }
         private Task VisualizzaCambi()
         {
-            return Task.CompletedTask;
+            return MostraPagina(new CambiWatchPage());
         }
 
         public AsyncCommand VisualizzaSpreadCommand { get; private set; }

@@ -1802,8 +1802,8 @@ namespace vStock.Common.Services
                             if (divisaEnt != null)
                             {
                                 prezziAttuali.Codice = divisaEnt.Key;
-                                prezziAttuali.DivisaDa = divisaDa;
-                                prezziAttuali.DivisaA = divisaA;
+                                prezziAttuali.DivisaDa = divisaEnt.DivisaDa;
+                                prezziAttuali.DivisaA = divisaEnt.DivisaA;
                                 prezziAttuali.IsInverted = divisaEnt.IsInverted;
                                 if (divisaEnt.IsInverted == true)
                     {
