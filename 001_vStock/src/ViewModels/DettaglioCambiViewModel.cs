@@ -57,8 +57,6 @@ namespace vStock.ViewModels
             StoricoCambi = await service.GetStoricoCambio(DateTime.Today.AddMonths(-1), DateTime.Today, DivisaDa, DivisaA);
         }
 
-        #region Convertitore
-
         private decimal? valoreCambio;
         /// <summary>Units of DivisaA for one of DivisaDa.</summary>
         public decimal? ValoreCambio
@@ -93,7 +91,7 @@ namespace vStock.ViewModels
 
         string Converti(string da, string a, Func<decimal, decimal, decimal> calcolo)
         {
-            if (ValoreCambio == null || ValoreCambio == 0 || !decimal.TryParse(Importo, NumberStyles.Number, CultureInfo.CurrentCulture, out decimal valore))
+            if (ValoreCambio == null || !decimal.TryParse(Importo, NumberStyles.Number, CultureInfo.CurrentCulture, out decimal valore))
                 return "";
             return Importo + " " + da + " = " + calcolo(valore, ValoreCambio.Value).ToString("0.####") + " " + a;
         }
@@ -104,10 +102,6 @@ namespace vStock.ViewModels
             NotifyPropertyChanged("ConversioneDaA");
             NotifyPropertyChanged("ConversioneADa");
         }
-
-        #endregion
-
-        #region Storico
 
         private IList<CambioEnt> storicoCambi = new List<CambioEnt>();
         /// <summary>The daily rates of the last month, oldest first.</summary>
@@ -132,22 +126,17 @@ namespace vStock.ViewModels
             get { return !GraficoVisible; }
         }
 
-        #endregion
-
-        #region Tab
-
-        private bool tabConvertitoreVisible = true;
-        public bool TabConvertitoreVisible
-        {
-            get { return tabConvertitoreVisible; }
-            set { tabConvertitoreVisible = value; NotifyPropertyChanged("TabConvertitoreVisible"); }
-        }
-
         private bool tabStoricoVisible;
+        /// <summary>The history tab is shown, else the converter.</summary>
         public bool TabStoricoVisible
         {
             get { return tabStoricoVisible; }
-            set { tabStoricoVisible = value; NotifyPropertyChanged("TabStoricoVisible"); }
+            set { tabStoricoVisible = value; NotifyPropertyChanged("TabStoricoVisible"); NotifyPropertyChanged("TabConvertitoreVisible"); }
+        }
+
+        public bool TabConvertitoreVisible
+        {
+            get { return !TabStoricoVisible; }
         }
 
         public void AbilitaTabConvertitore()
@@ -163,11 +152,8 @@ namespace vStock.ViewModels
         /// <summary>Shows one tab, and the chart/list choice in the toolbar only on the history.</summary>
         void AbilitaTab(bool storico)
         {
-            TabConvertitoreVisible = !storico;
             TabStoricoVisible = storico;
             (View as DettaglioCambiPage)?.CreaOpzioniMenu();
         }
-
-        #endregion
     }
 }
