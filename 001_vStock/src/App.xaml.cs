@@ -46,6 +46,9 @@ namespace vStock
         public static TitoliWatchViewModel TitoliWatchViewModel => ViewModel<TitoliWatchViewModel>();
         public static RicercaTitoloViewModel RicercaTitoloViewModel => ViewModel<RicercaTitoloViewModel>();
         public static RicercaTitoloPage RicercaTitoloPage => new RicercaTitoloPage();
+        public static CambiWatchViewModel CambiWatchViewModel => ViewModel<CambiWatchViewModel>();
+        public static DettaglioCambiViewModel DettaglioCambiViewModel => ViewModel<DettaglioCambiViewModel>();
+        public static DettaglioCambiPage DettaglioCambiPage => new DettaglioCambiPage();
 
         public void SetService(ICreateService createService)
         {

@@ -81,7 +81,7 @@ namespace Android.Provider
             public const string AndroidId = "android_id";
             /// <summary>The phone's id: stable for this machine.</summary>
             public static string GetString(Android.Content.ContentResolver resolver, string name) =>
-                name == AndroidId ? ((uint)Environment.MachineName.GetHashCode() % 1000000000).ToString("x8") : null;
+                name == AndroidId ? BitConverter.ToString(System.Security.Cryptography.SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(Environment.MachineName)), 0, 4).Replace("-", "").ToLowerInvariant() : null;
         }
     }
 }

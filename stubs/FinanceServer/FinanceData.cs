@@ -91,8 +91,48 @@ namespace FinanceServer
         public Instrument Find(string symbol) =>
             Instruments.FirstOrDefault(i => string.Equals(i.Symbol, symbol, StringComparison.OrdinalIgnoreCase));
 
-        public Instrument Rate(string pair) =>
-            Rates.FirstOrDefault(i => string.Equals(i.Symbol, pair, StringComparison.OrdinalIgnoreCase));
+        /// <summary>OANDA's instruments: the pairs it quotes, in its orientation.</summary>
+        public List<string> Catalogue { get; } = new();
+
+        /// <summary>A pair of the data, or one of the catalogue computed across the two currencies' USD rates.</summary>
+        public Instrument Rate(string pair)
+        {
+            pair = pair.ToUpperInvariant();
+            lock (Rates)
+                return Rates.FirstOrDefault(i => i.Symbol == pair) ?? Cross(pair);
+        }
+
+        Instrument Cross(string pair)
+        {
+            Instrument rate = null;
+            if (rate != null || !Catalogue.Contains(pair))
+                return rate;
+            var a = InUsd(pair.Substring(0, 3));
+            var b = InUsd(pair.Substring(4, 3));
+            if (a == null || b == null)
+                return null;
+            rate = new Instrument { Symbol = pair, Name = pair, Type = "CURRENCY", Decimals = 5, Bars = a.Zip(b, (x, y) => new Bar
+            {
+                Date = x.Date, Open = Math.Round(x.Open / y.Open, 5), Close = Math.Round(x.Close / y.Close, 5),
+                High = Math.Round(x.High / y.Low, 5), Low = Math.Round(x.Low / y.High, 5),
+            }).ToList() };
+            Rates.Add(rate);
+            return rate;
+        }
+
+        /// <summary>The bars of one unit of the currency in USD.</summary>
+        List<Bar> InUsd(string currency)
+        {
+            if (currency == "USD")
+                return Rates[0].Bars.Select(x => new Bar { Date = x.Date, Open = 1, High = 1, Low = 1, Close = 1 }).ToList();
+            var direct = Rates.FirstOrDefault(i => i.Symbol == currency + "_USD");
+            if (direct != null)
+                return direct.Bars;
+            return Rates.FirstOrDefault(i => i.Symbol == "USD_" + currency)?.Bars.Select(x => new Bar
+            {
+                Date = x.Date, Open = 1 / x.Open, High = 1 / x.Low, Low = 1 / x.High, Close = 1 / x.Close,
+            }).ToList();
+        }
 
         public static FinanceData Load(string folder)
         {
@@ -103,6 +143,7 @@ namespace FinanceServer
                 data.Instruments.Add(Read(n, days));
             foreach (var n in root["rates"].AsArray())
                 data.Rates.Add(Read(n, days));
+            data.Catalogue.AddRange(root["catalogue"].AsArray().Select(c => (string)c));
             foreach (var n in JsonNode.Parse(File.ReadAllText(Path.Combine(folder, "news.json"))).AsArray())
                 data.News.Add(new NewsItem
                 {

@@ -128,7 +128,7 @@ namespace vStock.Tests
             var cambi = await svc.GetCambiAttuali("USD", new List<string> { "EUR", "JPY", "USD" });
             Assert.Equal(new[] { "USD_EUR", "USD_JPY" }, cambi.Select(c => c.Codice).OrderBy(c => c));
             var eur = cambi.Single(c => c.Codice == "USD_EUR");
-            Assert.Equal((true, "EUR", "USD", 1 / Math.Round(eurUsd.Last.Close, 4)), (eur.IsInverted, eur.DivisaDa, eur.DivisaA, eur.Valore));
+            Assert.Equal((true, "USD", "EUR", 1 / Math.Round(eurUsd.Last.Close, 4)), (eur.IsInverted, eur.DivisaDa, eur.DivisaA, eur.Valore));
             Assert.Equal(Math.Round(data.Rate("USD_JPY").Last.Close, 4), cambi.Single(c => c.Codice == "USD_JPY").Valore);
 
             DateTime da = DateTime.Today.AddDays(-30), a = DateTime.Today;
@@ -177,10 +177,16 @@ namespace vStock.Tests
             Assert.Empty(await svc.GetStorico("XXX.MI", DateTime.Today, 30));
             Assert.Empty(await svc.GetNotizieTitolo(new StockEnt { Codice = "XXX.MI" }, "2"));
             Assert.Empty(await svc.ListStockByDescr("zzzz"));
-            // HTTP errors: pairs the server does not quote in either direction.
-            Assert.Null(await svc.GetSingoloCambio("EUR", "ZAR"));
-            Assert.Null(await svc.GetCambiAttuali("EUR", new List<string> { "USD", "ZAR" }));
-            Assert.Empty(await svc.GetStoricoCambio(DateTime.Today.AddDays(-10), DateTime.Today, "EUR", "ZAR"));
+            // HTTP errors: a pair the server does not quote in either direction, and no server.
+            Assert.Null(await svc.GetSingoloCambio("EUR", "THB"));
+            var server = Environment.GetEnvironmentVariable("VSTOCK_SERVER");
+            Environment.SetEnvironmentVariable("VSTOCK_SERVER", "http://127.0.0.1:9");
+            try
+            {
+                Assert.Null(await svc.GetCambiAttuali("EUR", new List<string> { "USD", "ZAR" }));
+                Assert.Empty(await svc.GetStoricoCambio(DateTime.Today.AddDays(-10), DateTime.Today, "EUR", "ZAR"));
+            }
+            finally { Environment.SetEnvironmentVariable("VSTOCK_SERVER", server); }
         }
     }
 }
