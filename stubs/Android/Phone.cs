@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
 using System.Reflection;
 using Android.App;
 using Android.Content;
@@ -44,12 +45,33 @@ namespace Android
         internal static void StartActivity(Intent intent)
         {
             var previous = CurrentActivity;
-            var activity = (Activity)Activator.CreateInstance(intent.ComponentType);
+            var activity = (Activity)Activator.CreateInstance(intent.ComponentType ?? Resolve(intent));
             activity.Intent = intent;
             CurrentActivity = activity;
             activity.CallCreate();
             if (previous != null && previous.GetType().GetCustomAttribute<ActivityAttribute>()?.NoHistory == true && CurrentActivity != previous)
                 previous.Finish();
+            if (CurrentActivity == null)
+                CurrentActivity = previous;     // it finished at once: the one under it shows again
+        }
+
+        /// <summary>The activity whose filter takes an implicit intent: its action and its data's scheme and path.</summary>
+        static Type Resolve(Intent intent)
+        {
+            var data = new System.Uri(intent.Data.ToString());
+            return AppTypes.First(t => typeof(Activity).IsAssignableFrom(t) && t.GetCustomAttributes<IntentFilterAttribute>().Any(f =>
+                f.Actions.Contains(intent.Action) && (f.DataSchemes ?? new[] { f.DataScheme }).Contains(data.Scheme) && (f.DataPath == null || f.DataPath == data.AbsolutePath)));
+        }
+
+        static readonly HttpClient browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
+
+        /// <summary>The browser opens the page; a redirect to an app's scheme opens that app's activity with the URI.</summary>
+        public static async void OpenUrl(System.Uri url)
+        {
+            Print("(browser: " + url.GetLeftPart(UriPartial.Path) + ")");
+            var location = (await browser.GetAsync(url)).Headers.Location;
+            if (location != null && location.IsAbsoluteUri && location.Scheme != "http" && location.Scheme != "https")
+                StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse(location.OriginalString)));
         }
 
         internal static void StartService(Intent intent)

@@ -36,6 +36,7 @@ namespace PhoneDevice
             if (!Phone.AppAssemblies.Contains(typeof(vStock.Droid.MainActivity).Assembly))
                 Phone.AppAssemblies.Add(typeof(vStock.Droid.MainActivity).Assembly);
             Phone.Output = text => { lock (output) output.AppendLine(text); };
+            Xamarin.Auth.Presenters.OAuthLoginPresenter.Browser = Phone.OpenUrl;
             Launch();
         }
 

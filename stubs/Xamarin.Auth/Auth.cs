@@ -1,7 +1,13 @@
-// Stand-in for Xamarin.Auth: only the members the project calls.
+// Stand-in for Xamarin.Auth: only the members the project calls. Sign-in is OAuth 2 with a code:
+// the presenter opens the phone's browser at the authorize page, the phone hands the redirect to
+// the app's activity, which passes it to OnPageLoading; the code is exchanged for the token.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
 
 namespace Xamarin.Auth
 {
@@ -67,6 +73,39 @@ namespace Xamarin.Auth
         public Uri RedirectUrl { get; }
         public Uri AccessTokenUrl { get; }
         public bool IsUsingNativeUI { get; }
+
+        internal static readonly HttpClient Http = new HttpClient();
+
+        /// <summary>The authorize page the browser opens: the client, the redirect, the scope, and a code asked for.</summary>
+        public Uri GetInitialUrl() => new Uri(AuthorizeUrl + "?client_id=" + Uri.EscapeDataString(ClientId)
+            + "&redirect_uri=" + Uri.EscapeDataString(RedirectUrl.OriginalString) + "&scope=" + Uri.EscapeDataString(Scope) + "&response_type=code");
+
+        /// <summary>The redirect to the app brings the code, exchanged at AccessTokenUrl for the account's token.</summary>
+        public override async void OnPageLoading(Uri url)
+        {
+            if (url.Scheme != RedirectUrl.Scheme || url.AbsolutePath != RedirectUrl.AbsolutePath)
+                return;
+            var query = url.Query.TrimStart('?').Split('&').Select(p => p.Split('=')).ToDictionary(p => p[0], p => Uri.UnescapeDataString(p.Length > 1 ? p[1] : ""));
+            if (!query.TryGetValue("code", out var code))
+            {
+                OnError(query.TryGetValue("error", out var error) ? error : "no code");
+                return;
+            }
+            var response = await Http.PostAsync(AccessTokenUrl, new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                ["grant_type"] = "authorization_code", ["code"] = code, ["redirect_uri"] = RedirectUrl.OriginalString, ["client_id"] = ClientId,
+            }));
+            var text = await response.Content.ReadAsStringAsync();
+            if (!response.IsSuccessStatusCode)
+            {
+                OnError(text);
+                return;
+            }
+            var account = new Account();
+            foreach (var p in JObject.Parse(text).Properties())
+                account.Properties[p.Name] = (string)p.Value;
+            OnSucceeded(account);
+        }
     }
 
     /// <summary>The accounts the app saved, by service.</summary>
@@ -106,7 +145,16 @@ namespace Xamarin.Auth
         public string Method { get; }
         public Uri Url { get; }
         public Account Account { get; }
-        public virtual Task<Response> GetResponseAsync() => throw new NotSupportedException("sign-in comes with the settings");
+
+        /// <summary>Sends the request signed with the account's access token.</summary>
+        public virtual async Task<Response> GetResponseAsync()
+        {
+            var request = new HttpRequestMessage(new HttpMethod(Method), Url);
+            if (Account != null && Account.Properties.TryGetValue("access_token", out var token))
+                request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+            var response = await OAuth2Authenticator.Http.SendAsync(request);
+            return new Response(await response.Content.ReadAsStringAsync());
+        }
     }
 }
 
@@ -114,6 +162,9 @@ namespace Xamarin.Auth.Presenters
 {
     public class OAuthLoginPresenter
     {
-        public void Login(Authenticator authenticator) => throw new NotSupportedException("sign-in comes with the settings");
+        /// <summary>The phone's browser, which opens a page; the platform sets it (stubs/Device).</summary>
+        public static Action<Uri> Browser { get; set; }
+
+        public void Login(Authenticator authenticator) => Browser(((OAuth2Authenticator)authenticator).GetInitialUrl());
     }
 }

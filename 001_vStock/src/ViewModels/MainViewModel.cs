@@ -144,7 +144,7 @@ namespace vStock.ViewModels
         public AsyncCommand VisualizzaImpostazioniCommand { get; private set; }
         public Task VisualizzaImpostazioni()
         {
-            return Task.CompletedTask;
+            return MostraPagina(new ImpostazioniPage());
         }
 
         public AsyncCommand VisualizzaBackupCommand { get; private set; }
@@ -166,9 +166,10 @@ namespace vStock.ViewModels
         }
 
         public AsyncCommand UserSettingsCommand { get; private set; }
-        private Task UserSettings()
+        private async Task UserSettings()
         {
-            return Task.CompletedTask;
+            await VisualizzaImpostazioni();
+            App.ImpostazioniViewModel.ImpostazioniUtenteCommand.TryExecute();
         }
 
         public AsyncCommand VisualizzaWelcomePageCommand { get; private set; }

@@ -95,9 +95,12 @@ namespace vStock.Droid.Services
 
         public void Stop()
         {
-            // If Start never ran, the pending intent is null and nothing is cancelled.
-            if (pendingIntent != null)
-                alarmManager.Cancel(pendingIntent);
+            // Start's pending intent, made again, cancels the alarm another instance set.
+            if (pendingIntent == null)
+                pendingIntent = PendingIntent.GetBroadcast(Application.Context, 1253, new Intent(Application.Context, typeof(AlarmBroadcaster)), PendingIntentFlags.UpdateCurrent);
+            if (alarmManager == null)
+                alarmManager = (AlarmManager)Application.Context.ApplicationContext.GetSystemService(Context.AlarmService);
+            alarmManager.Cancel(pendingIntent);
 
             isActive = false;
         }

@@ -92,9 +92,9 @@ namespace vStock.Common
         public static string AndroidClientId = "your-client-id.apps.googleusercontent.com";
         public static string AndroidRedirectUrl = "com.googleusercontent.apps.your-client-id:/oauth2redirect";
         public static string Scope = "https://www.googleapis.com/auth/userinfo.email";
-        public static string AuthorizeUrl = "https://accounts.google.com/o/oauth2/auth";
-        public static string AccessTokenUrl = "https://www.googleapis.com/oauth2/v4/token";
-        public static string UserInfoUrl = "https://www.googleapis.com/oauth2/v2/userinfo";
+        public static string AuthorizeUrl => MapUrl("https://accounts.google.com/o/oauth2/auth");
+        public static string AccessTokenUrl => MapUrl("https://www.googleapis.com/oauth2/v4/token");
+        public static string UserInfoUrl => MapUrl("https://www.googleapis.com/oauth2/v2/userinfo");
 
         // The device record, the app's services and the DataContract XML the cloud and the local
         // storage keep (the same format as 001 Storage).
