@@ -37,6 +37,7 @@ namespace PhoneDevice
                 Phone.AppAssemblies.Add(typeof(vStock.Droid.MainActivity).Assembly);
             Phone.Output = text => { lock (output) output.AppendLine(text); };
             Xamarin.Essentials.Email.Composer = m => Phone.Print("e-mail to " + string.Join(", ", m.To) + " - subject: " + m.Subject + " - body: " + m.Body);
+            Xamarin.Auth.Presenters.OAuthLoginPresenter.Browser = Phone.OpenUrl;
             Launch();
         }
 

@@ -147,7 +147,7 @@ namespace vStock.ViewModels
         public AsyncCommand VisualizzaImpostazioniCommand { get; private set; }
         public Task VisualizzaImpostazioni()
         {
-            return Task.CompletedTask;
+            return MostraPagina(new ImpostazioniPage());
         }
 
         public AsyncCommand VisualizzaBackupCommand { get; private set; }
@@ -169,9 +169,10 @@ namespace vStock.ViewModels
         }
 
         public AsyncCommand UserSettingsCommand { get; private set; }
-        private Task UserSettings()
+        private async Task UserSettings()
         {
-            return Task.CompletedTask;
+            await VisualizzaImpostazioni();
+            App.ImpostazioniViewModel.ImpostazioniUtenteCommand.TryExecute();
         }
 
         public AsyncCommand VisualizzaWelcomePageCommand { get; private set; }
