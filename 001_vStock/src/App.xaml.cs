@@ -44,6 +44,9 @@ namespace vStock
         public static TitoliWatchViewModel TitoliWatchViewModel => ViewModel<TitoliWatchViewModel>();
         public static RicercaTitoloViewModel RicercaTitoloViewModel => ViewModel<RicercaTitoloViewModel>();
         public static RicercaTitoloPage RicercaTitoloPage => new RicercaTitoloPage();
+        public static PortafoglioViewModel PortafoglioViewModel => ViewModel<PortafoglioViewModel>();
+        public static AggiungiAlPortafoglioViewModel AggiungiAlPortafoglioViewModel => ViewModel<AggiungiAlPortafoglioViewModel>();
+        public static AggiungiPortafoglioPage AggiungiPortafoglioPage => new AggiungiPortafoglioPage();
 
         public void SetService(ICreateService createService)
         {

@@ -8,4 +8,4 @@ namespace vStock.Common.Services.NotificationManager { }
 namespace vStock.Model { }
 namespace vStock.Common.Entities.ThemeColors { }
 namespace vStock.ViewModels.Base { }
-namespace vStock.ViewsPopUp { }
+namespace FFImageLoading.Forms { }

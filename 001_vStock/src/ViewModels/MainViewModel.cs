@@ -106,9 +106,10 @@ namespace vStock.ViewModels
         }
 
         public AsyncCommand VisualizzaPortafoglioCommand { get; private set; }
-        private Task VisualizzaPortafoglio()
+        private async Task VisualizzaPortafoglio()
         {
-            return Task.CompletedTask;
+            await App.PortafoglioViewModel.Inizializza();
+            await MostraPagina(new PortafoglioPage());
         }
 
         public AsyncCommand VisualizzaPortafoglioVirtualeCommand { get; private set; }

@@ -260,9 +260,11 @@ namespace vStock.ViewModels
         {
             // The chart view model is prepared before the page is shown and filled only after
             // navigation.
+#if GRAFICI // the chart view model and page (GraficiPortafoglioViewModel.cs, GraficoPortafoglioPage) are not in the build yet
             await App.GraficiPortafoglioViewModel.Inizializza();
             await View.Navigation.PushAsync(App.GraficoPortafoglioPage);
             await App.GraficiPortafoglioViewModel.Show(true);
+#endif
         }
 
         public AsyncCommand InfoAggiuntiveCommand { get; set; }
@@ -285,7 +287,8 @@ namespace vStock.ViewModels
             ((PortafoglioPage)View).RimuoviPopUpMenu();
             bool answer = await View.DisplayAlert(AppResources.appname, AppResources.confermaeliminatitolo, AppResources.conferma, AppResources.annulla);
             if (answer == false) { return; }
-            EliminaSingoloTitolo_Run();
+            await EliminaSingoloTitolo_Run();
+            await AggiornaDati();
         }
         
         private async Task  EliminaSingoloTitolo_Run() 
@@ -398,9 +401,8 @@ namespace vStock.ViewModels
             foreach (StockEnt titolo in TitoliPortafoglioList.Where(t => t.IsEnabled == true))
             {
                 decimal valCam = 1;
-                // A stock without a price ends the whole pass, not just this stock, so later
-                // stocks and the portfolio totals below are not recomputed.
-                if (titolo.Valore == null) { return; }
+                // A stock without a price is skipped; the others and the totals are still computed.
+                if (titolo.Valore == null) { continue; }
                 decimal valTitolo = (decimal)titolo.Valore;
                 decimal valTotVecchio = titolo.ControvaloreAttuale is null ? 0 : (decimal)titolo.ControvaloreAttuale;
                 if (titolo.CodiceMkt.ToUpper() == ".L") //un po' particolare, denominazione somma e non differisce il codice
