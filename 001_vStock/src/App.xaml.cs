@@ -49,6 +49,9 @@ namespace vStock
         public static CambiWatchViewModel CambiWatchViewModel => ViewModel<CambiWatchViewModel>();
         public static DettaglioCambiViewModel DettaglioCambiViewModel => ViewModel<DettaglioCambiViewModel>();
         public static DettaglioCambiPage DettaglioCambiPage => new DettaglioCambiPage();
+        public static PortafoglioViewModel PortafoglioViewModel => ViewModel<PortafoglioViewModel>();
+        public static AggiungiAlPortafoglioViewModel AggiungiAlPortafoglioViewModel => ViewModel<AggiungiAlPortafoglioViewModel>();
+        public static AggiungiPortafoglioPage AggiungiPortafoglioPage => new AggiungiPortafoglioPage();
 
         public void SetService(ICreateService createService)
         {
