@@ -19,7 +19,7 @@ namespace Android
         {
             thread = new Thread(Loop) { IsBackground = true, Name = "main" };
             thread.Start();
-            DiagnosticListener.AllListeners.Subscribe(new HttpWatcher());
+            new HttpWatcher();
         }
 
         public static bool IsMainThread => Thread.CurrentThread == thread;
@@ -93,22 +93,23 @@ namespace Android
             public override SynchronizationContext CreateCopy() => this;
         }
 
-        /// <summary>Counts the HTTP requests in flight, from the runtime's own diagnostic events.</summary>
-        class HttpWatcher : IObserver<DiagnosticListener>, IObserver<System.Collections.Generic.KeyValuePair<string, object>>
+        /// <summary>
+        /// Counts the HTTP requests in flight, from the runtime's own telemetry: a request ends
+        /// once its answer is read (RequestStop), not when its headers are in.
+        /// </summary>
+        class HttpWatcher : System.Diagnostics.Tracing.EventListener
         {
-            public void OnNext(DiagnosticListener listener)
+            protected override void OnEventSourceCreated(System.Diagnostics.Tracing.EventSource source)
             {
-                if (listener.Name == "HttpHandlerDiagnosticListener")
-                    listener.Subscribe(this, name => name == "System.Net.Http.Request" || name == "System.Net.Http.Response");
+                if (source.Name == "System.Net.Http")
+                    EnableEvents(source, System.Diagnostics.Tracing.EventLevel.Informational);
             }
-            public void OnNext(System.Collections.Generic.KeyValuePair<string, object> e)
+            protected override void OnEventWritten(System.Diagnostics.Tracing.EventWrittenEventArgs e)
             {
                 Interlocked.Exchange(ref lastWork, Environment.TickCount64);
-                if (e.Key == "System.Net.Http.Request") Interlocked.Increment(ref httpInFlight);
-                else if (e.Key == "System.Net.Http.Response") Interlocked.Decrement(ref httpInFlight);
+                if (e.EventName == "RequestStart") Interlocked.Increment(ref httpInFlight);
+                else if (e.EventName == "RequestStop") Interlocked.Decrement(ref httpInFlight);
             }
-            public void OnCompleted() { }
-            public void OnError(Exception error) { }
         }
     }
 }

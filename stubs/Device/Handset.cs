@@ -162,7 +162,7 @@ namespace PhoneDevice
                 return "(no page)";
             HeadlessPlatform.CreateRenderers(page);
             var sb = new StringBuilder();
-            var toolbar = page.ToolbarItems.Where(t => t.IsEnabled).Select(t => "[" + t.Text + "]");
+            var toolbar = page.ToolbarItems.Where(t => t.IsEnabled).Select(t => "[" + ToolText(t) + "]");
             sb.AppendLine("== " + page.Title + " " + string.Join(" ", toolbar));
             if (Application.Current.MainPage is MasterDetailPage md && md.IsPresented)
                 Describe(md.Master, sb, "menu: ");
@@ -251,17 +251,33 @@ namespace PhoneDevice
                 ?? shown.FirstOrDefault(e => Text(e)?.IndexOf(what, StringComparison.OrdinalIgnoreCase) >= 0);
         }
 
+        /// <summary>A toolbar item shows its text, or its icon's file when it has none.</summary>
+        static string ToolText(ToolbarItem t) => string.IsNullOrEmpty(t.Text) ? (t.IconImageSource as FileImageSource)?.File : t.Text;
+
         string Tap(string what)
         {
+            Element element;
             if (what.StartsWith("row "))
-                return TapRow(int.Parse(what.Substring(4)));
-            var tool = Current?.ToolbarItems.FirstOrDefault(t => string.Equals(t.Text, what, StringComparison.OrdinalIgnoreCase));
-            if (tool != null)
             {
-                ((IMenuItemController)tool).Activate();
-                return null;
+                // "row N" taps the row; "row N X" taps X (a name or a text) inside row N.
+                var parts = what.Substring(4).Split(' ', 2);
+                if (parts.Length == 1)
+                    return TapRow(int.Parse(parts[0]));
+                var list = Shown().OfType<ListView>().FirstOrDefault();
+                var row = list == null ? null : Rows(list).ElementAtOrDefault(int.Parse(parts[0]) - 1) as ViewCell;
+                element = row == null ? null : Visible(row.View).FirstOrDefault(e => NameOf(e) == parts[1]
+                    || string.Equals(Text(e)?.Trim('[', ']', '<', '>'), parts[1], StringComparison.OrdinalIgnoreCase));
             }
-            var element = Find(what);
+            else
+            {
+                var tool = Current?.ToolbarItems.FirstOrDefault(t => string.Equals(ToolText(t), what, StringComparison.OrdinalIgnoreCase));
+                if (tool != null)
+                {
+                    ((IMenuItemController)tool).Activate();
+                    return null;
+                }
+                element = Find(what);
+            }
             if (element == null)
                 return "nothing to tap: " + what;
             var renderer = element is VisualElement ve ? HeadlessPlatform.GetRenderer(ve) : null;
@@ -303,7 +319,6 @@ namespace PhoneDevice
             if (n < 1 || n > rows.Count)
                 return "no row " + n;
             var cell = rows[n - 1];
-            list.SelectedItem = cell.BindingContext;
             list.NotifyRowTapped(n - 1, cell);
             return null;
         }
