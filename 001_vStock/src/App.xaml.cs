@@ -41,6 +41,9 @@ namespace vStock
         }
 
         public static ImpostazioniViewModel ImpostazioniViewModel => ViewModel<ImpostazioniViewModel>();
+        public static IndiciViewModel IndiciModel => ViewModel<IndiciViewModel>();
+        public static ImpostazioneIndiciViewModel ImpostazioneIndiciViewModel => ViewModel<ImpostazioneIndiciViewModel>();
+        public static DettaglioTitoloViewModel DettaglioTitoloViewModel => ViewModel<DettaglioTitoloViewModel>();
 
         public void SetService(ICreateService createService)
         {

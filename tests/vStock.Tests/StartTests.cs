@@ -32,11 +32,11 @@ namespace vStock.Tests
             var page3 = phone.Run("tap btnAvanti");
             Assert.Contains("Choose the notifications", page3);
             Assert.DoesNotContain("[Skip]", page3);
-            Assert.Contains("All set", phone.Run("tap btnAvanti"));
+            Assert.Contains("== Indices", phone.Run("tap btnAvanti"));
             Assert.Equal("temascuro", CrossSettings.Current.GetValueOrDefault("tema", ""));
 
             phone = TestData.Phone();
-            Assert.Contains("All set", phone.Run("tap btnSalta"));
+            Assert.Contains("== Indices", phone.Run("tap btnSalta"));
             Assert.Equal("temachiaro", CrossSettings.Current.GetValueOrDefault("tema", ""));
             TestData.Phone(newUser: false);
             Assert.IsType<Themes.LightTheme>(App.Instance.Resources.MergedDictionaries.Single());

@@ -91,9 +91,12 @@ namespace vStock.ViewModels
         }
 
         public AsyncCommand<StockEnt> DettaglioTitoloCommand { get; private set; }
+        /// <summary>Opens the stock's detail over the page shown.</summary>
         private Task DettaglioTitolo(StockEnt titolo)
         {
-            return Task.CompletedTask;
+            var page = new Views.DettaglioTitoloPage();
+            App.DettaglioTitoloViewModel.Inizializza(titolo);
+            return View.Navigation.PushAsync(page);
         }
     }
 }

@@ -21,15 +21,15 @@ namespace vStock.ViewModels
             ConfermaCommand = new AsyncCommand(Conferma, CanConfermaCommand);
             AnnullaCommand = new AsyncCommand(Annulla, CanAnnullaCommand);
             ResetCommand = new AsyncCommand(Reset, CanResetCommand);
-            // Snapshot is taken once, at construction, and later restored from; both Annulla and
-            // Reset assign a fresh copy, so the snapshot itself is never handed to the shared
-            // model.
+            // Snapshot is taken at construction and again by Inizializza when the page opens, and
+            // later restored from; both Annulla and Reset assign a fresh copy, so the snapshot
+            // itself is never handed to the shared model.
             mercatiAllList = (List<StockEnt>)Global.CopyObject<List<StockEnt>>(App.MainModel.MercatiAllList.ToList());
         }
 
         public override async Task Inizializza()
         {
-
+            mercatiAllList = Global.CopyObject(App.MainModel.MercatiAllList.ToList());
         }
 
         public override Xamarin.Forms.ContentPage View { get; set; }

@@ -96,7 +96,7 @@ namespace vStock.ViewModels
         public AsyncCommand VisualizzaIndiciCommand { get; private set; }
         private Task VisualizzaIndici()
         {
-            return Task.CompletedTask;
+            return MostraPagina(new IndiciPage());
         }
 
         public AsyncCommand VisualizzaTitoliWatchCommand { get; private set; }
