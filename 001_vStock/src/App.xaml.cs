@@ -52,6 +52,9 @@ namespace vStock
         public static PortafoglioViewModel PortafoglioViewModel => ViewModel<PortafoglioViewModel>();
         public static AggiungiAlPortafoglioViewModel AggiungiAlPortafoglioViewModel => ViewModel<AggiungiAlPortafoglioViewModel>();
         public static AggiungiPortafoglioPage AggiungiPortafoglioPage => new AggiungiPortafoglioPage();
+        public static IndiciViewModel IndiciModel => ViewModel<IndiciViewModel>();
+        public static ImpostazioneIndiciViewModel ImpostazioneIndiciViewModel => ViewModel<ImpostazioneIndiciViewModel>();
+        public static DettaglioTitoloViewModel DettaglioTitoloViewModel => ViewModel<DettaglioTitoloViewModel>();
 
         public void SetService(ICreateService createService)
         {
