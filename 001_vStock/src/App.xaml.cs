@@ -52,6 +52,7 @@ namespace vStock
         public static PortafoglioViewModel PortafoglioViewModel => ViewModel<PortafoglioViewModel>();
         public static AggiungiAlPortafoglioViewModel AggiungiAlPortafoglioViewModel => ViewModel<AggiungiAlPortafoglioViewModel>();
         public static AggiungiPortafoglioPage AggiungiPortafoglioPage => new AggiungiPortafoglioPage();
+        public static BackupRestoreViewModel BackupRestoreViewModel => ViewModel<BackupRestoreViewModel>();
 
         public void SetService(ICreateService createService)
         {

@@ -152,9 +152,10 @@ namespace vStock.ViewModels
         }
 
         public AsyncCommand VisualizzaBackupCommand { get; private set; }
-        private Task VisualizzaBackup()
+        private async Task VisualizzaBackup()
         {
-            return Task.CompletedTask;
+            await MostraPagina(new BackupRestorePage());
+            await App.BackupRestoreViewModel.Inizializza();
         }
 
         public AsyncCommand VisualizzaAboutCommand { get; private set; }
