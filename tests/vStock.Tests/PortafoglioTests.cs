@@ -13,7 +13,7 @@ namespace vStock.Tests
     {
         static decimal Close(string symbol) => FinanceData.Current.Find(symbol).Last.Close;
 
-        static PhoneDevice.Handset ApriPortafoglio(bool newUser = true)
+        internal static PhoneDevice.Handset ApriPortafoglio(bool newUser = true)
         {
             var phone = TestData.Phone(newUser);
             if (newUser)
@@ -24,7 +24,7 @@ namespace vStock.Tests
             return phone;
         }
 
-        static string Compra(PhoneDevice.Handset phone, string cerca, int quantita, int prezzo, int commissioni = 0)
+        internal static string Compra(PhoneDevice.Handset phone, string cerca, int quantita, int prezzo, int commissioni = 0)
         {
             phone.Run("tap Add");
             phone.Run("type txtDescrizioneParziale " + cerca);
