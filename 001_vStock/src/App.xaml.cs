@@ -52,6 +52,9 @@ namespace vStock
         public static PortafoglioViewModel PortafoglioViewModel => ViewModel<PortafoglioViewModel>();
         public static AggiungiAlPortafoglioViewModel AggiungiAlPortafoglioViewModel => ViewModel<AggiungiAlPortafoglioViewModel>();
         public static AggiungiPortafoglioPage AggiungiPortafoglioPage => new AggiungiPortafoglioPage();
+        public static PortafoglioVirtualeViewModel PortafoglioVirtualeViewModel => ViewModel<PortafoglioVirtualeViewModel>();
+        public static GestionePortafoglioVirtualeViewModel GestionePortafoglioVirtualeViewModel => ViewModel<GestionePortafoglioVirtualeViewModel>();
+        public static GestionePortafoglioVirtualePage GestionePortafoglioVirtualePage => new GestionePortafoglioVirtualePage();
 
         public void SetService(ICreateService createService)
         {

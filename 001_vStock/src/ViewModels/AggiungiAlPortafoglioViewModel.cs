@@ -198,6 +198,15 @@ namespace vStock.ViewModels
                 App.Storage.PersistTitoliPF(titoli);
                 App.PortafoglioViewModel.AggiornaDatiCommand.TryExecute();
             }
+            else
+            {
+                // A virtual portfolio pays the operation from its cash.
+                App.MainModel.TitoliPVList = titoli;
+                App.MainModel.PortafogliVirtualiList.First(p => p.Id == idPortafoglioVirtuale).Liquidita -= operazione.Controvalore;
+                await App.Storage.PersistTitoliPV(titoli);
+                await App.Storage.PersistPortafogliVirtuali(App.MainModel.PortafogliVirtualiList);
+                App.PortafoglioVirtualeViewModel.AggiornaDatiPV();
+            }
             await View.Navigation.PopAsync();
         }
 

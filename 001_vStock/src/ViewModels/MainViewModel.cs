@@ -115,9 +115,10 @@ namespace vStock.ViewModels
         }
 
         public AsyncCommand VisualizzaPortafoglioVirtualeCommand { get; private set; }
-        private Task VisualizzaPortafoglioVirtuale()
+        private async Task VisualizzaPortafoglioVirtuale()
         {
-            return Task.CompletedTask;
+            await App.PortafoglioVirtualeViewModel.Inizializza();
+            await MostraPagina(new PortafoglioVirtualePage());
         }
 
         public AsyncCommand VisualizzaPerformanceCommand { get; private set; }

@@ -36,9 +36,9 @@ namespace vStock.ViewModels
             EliminaSingoloTitoloCommand = new AsyncCommand(EliminaSingoloTitolo, CanEliminaSingoloTitoloCommand);
             InfoAggiuntiveCommand = new AsyncCommand(InfoAggiuntive, CanInfoAggiuntiveCommand);
 
-            NuovoPortafoglioVirtualeCommand = new AsyncCommand(NuovoPortafoglioVirtuale, CanNuovoPortafoglioVirtuale);
-            ModificaPortafoglioVirtualeCommand = new AsyncCommand(ModificaPortafoglioVirtuale, CanModificaPortafoglioVirtuale);
-            EliminaPortafoglioVirtualeCommand = new AsyncCommand(EliminaPortafoglioVirtuale, CanEliminaPortafoglioVirtuale);
+            NuovoPortafoglioVirtualeCommand = new AsyncCommand(NuovoPortafoglioVirtuale, () => CanNuovoPortafoglioVirtuale);
+            ModificaPortafoglioVirtualeCommand = new AsyncCommand(ModificaPortafoglioVirtuale, () => CanModificaPortafoglioVirtuale);
+            EliminaPortafoglioVirtualeCommand = new AsyncCommand(EliminaPortafoglioVirtuale, () => CanEliminaPortafoglioVirtuale);
 
         }
 
@@ -162,7 +162,7 @@ namespace vStock.ViewModels
                         _currentPortafoglioVirtuale = PortafogliVirtualiList[_portafogliVirtualiListIndex];
                         AggiornaDatiCommand.TryExecute();
                     }
-                    NotifyPropertyChanged(nameof(TitoliPVList));
+                    AggiornaCampiPagina();
                     NotifyPropertyChanged(nameof(CurrentPortafoglioVirtuale));
                     NotifyPropertyChanged(nameof(CanModificaPortafoglioVirtuale));
                     NotifyPropertyChanged(nameof(CanEliminaPortafoglioVirtuale));
@@ -461,7 +461,7 @@ namespace vStock.ViewModels
                     // returns to the portfolio's cash.
                     title.QuantitaTot -= operazioneEnt.Quantita;
                     title.ControvaloreStorico -= operazioneEnt.Controvalore;
-                    _currentPortafoglioVirtuale.ValoreLiquidita += operazioneEnt.Controvalore;
+                    _currentPortafoglioVirtuale.Liquidita += operazioneEnt.Controvalore;
 
                     int op = 0;
                     // Operazioni is copied to a list so it can be indexed. Removal builds a new
@@ -492,7 +492,9 @@ namespace vStock.ViewModels
 
                                 // This save is not awaited; the refresh that follows saves again.
                                 App.Storage.PersistTitoliPV(App.MainModel.TitoliPVList);
+                                await App.Storage.PersistPortafogliVirtuali(App.MainModel.PortafogliVirtualiList);
                                 await AggiornaDati();
+                                ShowDati();
                                 return;
 
                             }
@@ -723,10 +725,8 @@ namespace vStock.ViewModels
             _currentPortafoglioVirtuale.PerformanceConLiquiditaPerc =
                 (performatotpf / (controvaloreOrigintotptf + _currentPortafoglioVirtuale.Liquidita)) *
                 percentualeTot;
-            // Performance is assigned twice; the second assignment, the percentage, is the one
-            // that stays.
-            _currentPortafoglioVirtuale.Performance = performatotpfPerc;
             StatusBarVisible = false;
+            ShowDati();
         }
 
         public override void ShowDati()

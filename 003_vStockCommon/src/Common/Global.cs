@@ -30,6 +30,9 @@ namespace vStock.Common
         public static DiviseEnt DiviseListEnt { get; set; }
         public static ImpostazioniApp ImpostazioniApp { get; set; }
         public static Dictionary<string, FullVersionId> FullVersionIds { get; set; }
+        // The virtual portfolios a user may keep: with the full version, and without it.
+        public static int NumeroMaxPortVirtuali = 10;
+        public static int NumeroMaxPortVirtualiTrial = 2;
         public static IAndroidServices AndroidService { get; set; }
 
         // The app's shell: its name, the page on screen, whether back navigates, and the wait for

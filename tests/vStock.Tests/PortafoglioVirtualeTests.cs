@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using FinanceServer;
+using vStock.Common;
+using vStock.Common.Entities;
+using Xunit;
+
+namespace vStock.Tests
+{
+    /// <summary>The virtual portfolios through the phone: cash, performance, the trial limit, deleting, a restart.</summary>
+    public class PortafoglioVirtualeTests
+    {
+        static PhoneDevice.Handset ApriPortafogli(bool newUser = true)
+        {
+            var phone = TestData.Phone(newUser);
+            if (newUser)
+                phone.Run("tap btnSalta");
+            Global.ImpostazioniApp.DivisaDiRiferimento = "EUR";
+            phone.Run("menu");
+            phone.Run("tap Virtual portfolios");
+            return phone;
+        }
+
+        static string Crea(PhoneDevice.Handset phone, string nome, int liquidita)
+        {
+            phone.Run("tap btnNuovo");
+            phone.Run("type txtCodice " + nome);
+            phone.Run("type txtLiquidita " + liquidita);
+            return phone.Run("tap Confirm");
+        }
+
+        static string Compra(PhoneDevice.Handset phone, string cerca, int quantita, int prezzo)
+        {
+            phone.Run("tap Add");
+            phone.Run("type txtDescrizioneParziale " + cerca);
+            phone.Run("tap row 1");
+            phone.Run("type txtQuantita " + quantita);
+            phone.Run("type txtPrezzo " + prezzo);
+            return phone.Run("tap Confirm");
+        }
+
+        static PortafoglioVirtuale Portafoglio(string nome) => App.MainModel.PortafogliVirtualiList.Single(p => p.Codice == nome);
+
+        [Fact]
+        public void ABuyTakesItsAmountFromTheCashWithThePerformanceAndDeletingItGivesItBackAcrossRestarts()
+        {
+            var phone = ApriPortafogli();
+            Crea(phone, "Test", 10000);
+            var screen = Compra(phone, "eni", 100, 10);
+            var pv = Portafoglio("Test");
+            decimal valore = Math.Round(100 * FinanceData.Current.Find("ENI.MI").Last.Close, 2);
+            Assert.Equal(9000, pv.Liquidita);
+            Assert.Equal(valore, pv.Controvalore);
+            Assert.Equal(valore - 1000, pv.Performance);
+            Assert.Equal(Math.Round((valore - 1000) / 10, 2), pv.PerformancePerc);
+            Assert.Equal((valore - 1000) / (1000 + 9000) * 100, pv.PerformanceConLiquiditaPerc);
+            Assert.Contains((valore - 1000).ToString("N2"), screen);
+            Assert.Contains(9000m.ToString("N2"), screen);
+
+            phone = ApriPortafogli(newUser: false);
+            Assert.Equal(9000, Portafoglio("Test").Liquidita);
+            Assert.Equal(Portafoglio("Test").Id, App.MainModel.TitoliPVList.Single(t => t.Codice == "ENI.MI").PortafoglioVirtuale);
+            phone.Run("tap imgEliminaOperazione");
+            Assert.Contains(10000m.ToString("N2"), phone.Run("answer yes"));
+            Assert.Empty(App.MainModel.TitoliPVList);
+
+            ApriPortafogli(newUser: false);
+            Assert.Equal(10000, Portafoglio("Test").Liquidita);
+        }
+
+        [Fact]
+        public void PastTheTrialLimitOnlyTheFullVersionCreatesAndDeletingAPortfolioRemovesItsStocks()
+        {
+            var phone = ApriPortafogli();
+            Crea(phone, "A", 1000);
+            Compra(phone, "eni", 10, 10);
+            Crea(phone, "B", 1000);
+            Compra(phone, "enel", 10, 8);
+            Assert.Equal(Global.NumeroMaxPortVirtualiTrial, App.MainModel.PortafogliVirtualiList.Count);
+            Assert.Contains("dialog: vStock - This needs the full version of the app.", phone.Run("tap btnNuovo"));
+            phone.Run("answer Ok");
+            try
+            {
+                Global.FullVersionIds = new Dictionary<string, FullVersionId> { { Global.InfoDevice.DeviceId, new FullVersionId() } };
+                Assert.Contains("<Name>", phone.Run("tap btnNuovo"));
+            }
+            finally
+            {
+                Global.FullVersionIds = null;
+            }
+            phone.Run("back");
+
+            phone.Run("pick pickerPortafogli 0");
+            phone.Run("tap btnElimina");
+            Assert.Contains("B v", phone.Run("answer yes"));
+            ApriPortafogli(newUser: false);
+            Assert.Equal("B", App.MainModel.PortafogliVirtualiList.Single().Codice);
+            Assert.Equal("ENEL.MI", App.MainModel.TitoliPVList.Single().Codice);
+        }
+    }
+}
