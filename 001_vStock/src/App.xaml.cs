@@ -56,6 +56,9 @@ namespace vStock
         public static ImpostazioneIndiciViewModel ImpostazioneIndiciViewModel => ViewModel<ImpostazioneIndiciViewModel>();
         public static DettaglioTitoloViewModel DettaglioTitoloViewModel => ViewModel<DettaglioTitoloViewModel>();
         public static BackupRestoreViewModel BackupRestoreViewModel => ViewModel<BackupRestoreViewModel>();
+        public static PortafoglioVirtualeViewModel PortafoglioVirtualeViewModel => ViewModel<PortafoglioVirtualeViewModel>();
+        public static GestionePortafoglioVirtualeViewModel GestionePortafoglioVirtualeViewModel => ViewModel<GestionePortafoglioVirtualeViewModel>();
+        public static GestionePortafoglioVirtualePage GestionePortafoglioVirtualePage => new GestionePortafoglioVirtualePage();
 
         public void SetService(ICreateService createService)
         {
