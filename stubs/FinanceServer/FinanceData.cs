@@ -66,6 +66,10 @@ namespace FinanceServer
         public string Title { get; set; }
         public string Description { get; set; }
         public string Link { get; set; }
+        /// <summary>The Teleborsa feed section (e.g. banche) the item also shows in, or null.</summary>
+        public string Section { get; set; }
+        /// <summary>The item's picture, or null.</summary>
+        public string Image { get; set; }
     }
 
     public class YieldsRow
@@ -153,6 +157,8 @@ namespace FinanceServer
                     Title = (string)n["title"],
                     Description = (string)n["description"],
                     Link = (string)n["link"],
+                    Section = (string)n["section"],
+                    Image = (string)n["image"],
                 });
             foreach (var n in JsonNode.Parse(File.ReadAllText(Path.Combine(folder, "spread.json"))).AsArray())
                 data.Yields.Add(new YieldsRow

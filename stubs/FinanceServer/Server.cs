@@ -1,7 +1,7 @@
 // Stand-in for every outside HTTP service the app calls: one ASP.NET Core app on 127.0.0.1 that
 // serves https://HOST/PATH?Q at /HOST/PATH?Q (the app maps its URLs there when VSTOCK_SERVER is
 // set), computing each answer from data/ (FinanceData). Each host family maps its routes in its
-// own file: YahooPages, YahooApi, Oanda, SpreadPage, Auth; a new family adds a Map call in Build.
+// own file: YahooPages, YahooApi, Oanda, SpreadPage, Auth, NewsFeeds; a new family adds a Map call in Build.
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
 
@@ -44,6 +44,7 @@ namespace FinanceServer
             Oanda.Map(app);
             SpreadPage.Map(app);
             Auth.Map(app);
+            NewsFeeds.Map(app);
             return app;
         }
 
