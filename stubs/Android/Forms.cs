@@ -285,6 +285,20 @@ namespace Xamarin.Forms.Platform.Android
             protected override void DisableTimer() => timer?.Dispose();
         }
 
+        class FolderStore : IIsolatedStorageFile
+        {
+            readonly string root;
+            public FolderStore(string root) { this.root = root; Directory.CreateDirectory(root); }
+            string Full(string path) => Path.Combine(root, path);
+            public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Full(path)));
+            public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+            public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+            public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Full(path))));
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) =>
+                Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
+        }
+
         class PlatformServices : IPlatformServices
         {
             public bool IsInvokeRequired => !MainThread.IsMainThread;
@@ -316,7 +330,9 @@ namespace Xamarin.Forms.Platform.Android
                 using var client = new HttpClient();
                 return new MemoryStream(await client.GetByteArrayAsync(uri, cancellationToken));
             }
-            public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+            /// <summary>The app's own store (UriImageSource keeps its image cache there): VSTOCK_DATA/store.</summary>
+            public IIsolatedStorageFile GetUserStoreForApplication() => new FolderStore(Path.Combine(Environment.GetEnvironmentVariable("VSTOCK_DATA")
+                ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".vstock"), "store"));
             public void OpenUriAction(Uri uri) => Phone.Print("(opens " + uri + ")");
             public void QuitApplication() => global::Android.OS.Process.KillProcess(global::Android.OS.Process.MyPid());
             public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest(new Size(100, 40));

@@ -280,6 +280,11 @@ namespace PhoneDevice
             var element = Find(what);
             if (element == null)
                 return "nothing to tap: " + what;
+            return TapElement(element, what);
+        }
+
+        string TapElement(Element element, string what)
+        {
             var renderer = element is VisualElement ve ? HeadlessPlatform.GetRenderer(ve) : null;
             switch (renderer?.GetType().GetProperty("Control")?.GetValue(renderer))
             {
@@ -319,6 +324,13 @@ namespace PhoneDevice
             if (n < 1 || n > rows.Count)
                 return "no row " + n;
             var cell = rows[n - 1];
+            // A tappable view laid over a whole grid of the row (at its first row and column,
+            // spanning all of them) is what a finger on the row touches.
+            var over = Visible(cell).OfType<Grid>().SelectMany(g => g.Children.Where(c => c.IsVisible && Grid.GetRow(c) == 0 && Grid.GetColumn(c) == 0
+                && Grid.GetRowSpan(c) >= g.RowDefinitions.Count && Grid.GetColumnSpan(c) >= g.ColumnDefinitions.Count
+                && (c is Button || c.GestureRecognizers.OfType<TapGestureRecognizer>().Any()))).LastOrDefault();
+            if (over != null)
+                return TapElement(over, "row " + n);
             list.NotifyRowTapped(n - 1, cell);
             return null;
         }
