@@ -55,6 +55,7 @@ namespace vStock
         public static IndiciViewModel IndiciModel => ViewModel<IndiciViewModel>();
         public static ImpostazioneIndiciViewModel ImpostazioneIndiciViewModel => ViewModel<ImpostazioneIndiciViewModel>();
         public static DettaglioTitoloViewModel DettaglioTitoloViewModel => ViewModel<DettaglioTitoloViewModel>();
+        public static NotizieViewModel NotizieViewModel => ViewModel<NotizieViewModel>();
 
         public void SetService(ICreateService createService)
         {

@@ -164,9 +164,11 @@ namespace vStock.ViewModels
         }
 
         public AsyncCommand<string> VisualizzaNotizieCommand { get; private set; }
-        private Task VisualizzaNotizie(string filtro)
+        private async Task VisualizzaNotizie(string filtro)
         {
-            return Task.CompletedTask;
+            // The page reads the sources on appearing: they are set first.
+            await App.NotizieViewModel.Inizializza();
+            await MostraPagina(new NotiziePage());
         }
 
         public AsyncCommand UserSettingsCommand { get; private set; }

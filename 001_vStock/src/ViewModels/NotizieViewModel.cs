@@ -98,7 +98,7 @@ namespace vStock.ViewModels
                         // A null stream means the timeout won, and the source is skipped. Any
                         // exception also skips only this source, so one failing feed does not
                         // empty the list.
-                        sotto1 = await GetStringAsync(_url);
+                        sotto1 = await GetStringAsync(vStock.Common.Global.MapUrl(_url));
                         if (sotto1 != null)
                         {
                             _notizieList = _notizieList.Concat(GetBlogList(sotto1, null, cd).ToList()).ToList();
@@ -234,7 +234,7 @@ namespace vStock.ViewModels
             {
                 try
                 {
-                    res = XElement.Load(cd.Url).Descendants("item")
+                    res = XElement.Load(vStock.Common.Global.MapUrl(cd.Url)).Descendants("item")
                             .Select(blog =>
                             new RssItem
                             {

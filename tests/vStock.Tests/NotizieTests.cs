@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using FinanceServer;
+using vStock.Common.Entities;
+using vStock.ViewModels;
+using Xunit;
+
+namespace vStock.Tests
+{
+    /// <summary>The news page: the sources' feeds merged newest first, the items as shown, the article.</summary>
+    [Collection("server")]
+    public class NotizieTests
+    {
+        static readonly FonteNewsEnt Notizie = new FonteNewsEnt { Key = "teleborsa1", Descrizione = "TeleBorsa News", Url = "https://www.teleborsa.it/feed/rss" };
+        static readonly FonteNewsEnt Banche = new FonteNewsEnt { Key = "teleborsa2", Descrizione = "TeleBorsa Banche", Url = "https://www.teleborsa.it/feed/rss/banche" };
+        static readonly FonteNewsEnt Yahoo = new FonteNewsEnt { Key = "yahoo1", Descrizione = "Yahoo Finance News", Url = "https://finance.yahoo.com/news/rssindex" };
+
+        /// <summary>The data's items a source's feed serves: Yahoo's in English, Teleborsa's in Italian, of the section its URL names.</summary>
+        static IEnumerable<NewsItem> Feed(FonteNewsEnt f) => FinanceData.Current.News.Where(n => f.Url.EndsWith("rssindex") ? n.Lang == "en"
+            : n.Lang == "it" && (f.Url.EndsWith("/feed/rss") || f.Url.EndsWith("/" + n.Section))).OrderByDescending(n => n.Date);
+
+        /// <summary>Each source's items as "source: title", merged newest first.</summary>
+        static List<(string Title, NewsItem Item)> Expected(IEnumerable<FonteNewsEnt> fonti) =>
+            fonti.SelectMany(f => Feed(f).Select(n => (f.Descrizione + ": " + n.Title, n))).OrderByDescending(e => e.n.Date).ToList();
+
+        static async Task<IList<RssItem>> Leggi(params FonteNewsEnt[] fonti)
+        {
+            var vm = new NotizieViewModel { FontiList = new FontiNewsList() };
+            vm.FontiList.AddRange(fonti);
+            await vm.VisualizzaNotizie();
+            return vm.NotizieList;
+        }
+
+        [Fact]
+        public void TheNewsFromTheMenuOpenTheArticleAndRefreshReloads()
+        {
+            var phone = TestData.Phone();
+            phone.Run("tap btnSalta");
+            phone.Run("menu");
+            var screen = phone.Run("tap News");
+            var expected = Expected(App.NotizieViewModel.FontiList);
+            Assert.NotEmpty(expected);
+            Assert.Equal(expected.Select(e => e.Title), App.NotizieViewModel.NotizieList.Select(n => n.Title));
+            Assert.Contains("row 1: " + expected[0].Title + " | " + expected[0].Item.Description + " | " + expected[0].Item.Date.ToString("r"), screen);
+            Assert.Contains("(web page " + expected[0].Item.Link + ")", phone.Run("tap row 1"));
+            phone.Run("back");
+
+            var nuova = new NewsItem { Lang = expected[0].Item.Lang, Date = DateTime.UtcNow, Title = "Ultima ora", Description = "-", Link = "https://finance.yahoo.com/news/ultima", Symbols = new string[0] };
+            FinanceData.Current.News.Add(nuova);
+            try
+            {
+                Assert.Contains("row 1: " + App.NotizieViewModel.FontiList.First().Descrizione + ": Ultima ora", phone.Run("tap Refresh"));
+            }
+            finally { FinanceData.Current.News.Remove(nuova); }
+        }
+
+        [Fact]
+        public async Task TheSourcesAreMergedNewestFirstUpTo100()
+        {
+            var fonti = new[] { Notizie, Banche, Yahoo };
+            Assert.Equal(Expected(fonti).Select(e => e.Title), (await Leggi(fonti)).Select(n => n.Title));
+
+            var molte = Enumerable.Range(1, 120).Select(i => new NewsItem { Lang = "it", Date = new DateTime(2025, 1, 1).AddHours(i), Title = "Notizia " + i, Description = "-", Link = "https://www.teleborsa.it/n" + i, Symbols = new string[0] }).ToList();
+            FinanceData.Current.News.AddRange(molte);
+            try
+            {
+                var lette = await Leggi(fonti);
+                Assert.Equal(100, lette.Count);
+                Assert.Equal(Expected(fonti).Take(100).Select(e => e.Title), lette.Select(n => n.Title));
+            }
+            finally { FinanceData.Current.News.RemoveAll(molte.Contains); }
+        }
+
+        [Fact]
+        public async Task TitlesAndDescriptionsAreShownWithoutHtml()
+        {
+            // The feeds send HTML-encoded titles, and descriptions in paragraphs after the picture.
+            var lette = await Leggi(Notizie, Yahoo);
+            Assert.Equal(Expected(new[] { Notizie, Yahoo }).Select(e => (e.Title, e.Item.Description)), lette.Select(n => (n.Title, n.Description)));
+            Assert.Contains(lette, n => n.Title.EndsWith("sull'utile"));
+        }
+
+        [Fact]
+        public async Task AnItemsImageIsItsEnclosure()
+        {
+            var lette = await Leggi(Notizie, Yahoo);
+            var immagini = Expected(new[] { Notizie, Yahoo }).Select(e => e.Item.Image);
+            Assert.Contains(immagini, i => i == null);
+            Assert.Equal(immagini.Select(i => (i, i != null)), lette.Select(n => (n.ImageLink, n.ImageLinkVisible)));
+        }
+
+        [Fact]
+        public async Task AFeedThatFailsLeavesTheOthers()
+        {
+            var nessuna = new FonteNewsEnt { Key = "x", Descrizione = "Nessuna", Url = "https://www.teleborsa.it/feed/rss/nessuna" };
+            Assert.Equal(Expected(new[] { Yahoo }).Select(e => e.Title), (await Leggi(nessuna, Yahoo, nessuna)).Select(n => n.Title));
+        }
+    }
+}
