@@ -59,6 +59,7 @@ namespace vStock
         public static PortafoglioVirtualeViewModel PortafoglioVirtualeViewModel => ViewModel<PortafoglioVirtualeViewModel>();
         public static GestionePortafoglioVirtualeViewModel GestionePortafoglioVirtualeViewModel => ViewModel<GestionePortafoglioVirtualeViewModel>();
         public static GestionePortafoglioVirtualePage GestionePortafoglioVirtualePage => new GestionePortafoglioVirtualePage();
+        public static NotizieViewModel NotizieViewModel => ViewModel<NotizieViewModel>();
 
         public void SetService(ICreateService createService)
         {
