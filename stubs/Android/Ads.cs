@@ -58,6 +58,7 @@ namespace Android.Gms.Ads
         /// <summary>The user taps the banner.</summary>
         public void PerformClick()
         {
+            Android.Phone.Print("(ad clicked: the advertiser's page opens)");
             AdListener?.OnAdClicked();
             AdListener?.OnAdOpened();
             AdListener?.OnAdLeftApplication();
@@ -280,6 +281,7 @@ namespace Com.Huawei.Hms.Ads.Banner
         /// <summary>The user taps the banner.</summary>
         public void PerformClick()
         {
+            Android.Phone.Print("(ad clicked: the advertiser's page opens)");
             AdListener?.OnAdClicked();
             AdListener?.OnAdOpened();
             AdListener?.OnAdLeave();

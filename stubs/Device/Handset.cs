@@ -234,6 +234,8 @@ namespace PhoneDevice
                 parts.Add("(ad banner placeholder, " + control.GetType().Name + ")");
             if (control is Android.Widget.TextView tv && tv.Gravity != Android.Views.GravityFlags.NoGravity)
                 parts.Add("(gravity " + tv.Gravity + ")");
+            if (control is Android.Webkit.WebView web && web.Settings.SupportZoom)
+                parts.Add("(zoomable)");
             if (renderer is Android.Views.View view && view.Background != null)
                 parts.Add("(" + view.Background + ")");
             return parts.Count == 0 ? "" : " " + string.Join(" ", parts);

@@ -2,6 +2,7 @@ using Android.Webkit;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(Xamarin.Forms.WebView), typeof(vStock.Droid.Renderer.WebViewRender))]
 namespace vStock.Droid.Renderer
 {
     public class WebViewRender : WebViewRenderer

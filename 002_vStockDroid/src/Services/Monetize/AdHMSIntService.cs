@@ -82,6 +82,7 @@ namespace vStock.Droid.Services.Monetize
         public event EventHandler<EventArgs> AdVideoLoaded;
         private void AdMobListener_AdVideoLoaded(object sender, EventArgs e)
         {
+            videoIsLoaded = true;
             this.AdVideoLoaded?.Invoke(this, null);
         }
         public event EventHandler<EventArgs> AdVideoFailedReceived;
@@ -93,6 +94,7 @@ namespace vStock.Droid.Services.Monetize
         public event EventHandler<EventArgs> AdVideoCompleted;
         private void AdMobListener_AdVideoCompleted(object sender, EventArgs e)
         {
+            videoIsCompleted = true;
             this.AdVideoCompleted?.Invoke(this, null);
         }
 

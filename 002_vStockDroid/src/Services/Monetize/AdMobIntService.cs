@@ -93,6 +93,7 @@ namespace vStock.Droid.Services.Monetize
         private void AdMobListener_AdVideoLoaded(object sender, EventArgs e)
         {
             System.Console.WriteLine("Personalstock - admob AdMobListener_AdVideoLoaded");
+            videoIsLoaded = true;
             // Subscribers get null event args, never an EventArgs instance.
             this.AdVideoLoaded?.Invoke(this, null);
         }
@@ -107,6 +108,7 @@ namespace vStock.Droid.Services.Monetize
         public event EventHandler<EventArgs> AdVideoCompleted;
         private void AdMobListener_AdVideoCompleted(object sender, EventArgs e)
         {
+            videoIsCompleted = true;
             this.AdVideoCompleted?.Invoke(this, null);
         }
 
