@@ -60,6 +60,7 @@ namespace vStock
         public static GestionePortafoglioVirtualeViewModel GestionePortafoglioVirtualeViewModel => ViewModel<GestionePortafoglioVirtualeViewModel>();
         public static GestionePortafoglioVirtualePage GestionePortafoglioVirtualePage => new GestionePortafoglioVirtualePage();
         public static NotizieViewModel NotizieViewModel => ViewModel<NotizieViewModel>();
+        public static PerformanceViewModel PerformanceViewModel => ViewModel<PerformanceViewModel>();
 
         public void SetService(ICreateService createService)
         {

@@ -122,9 +122,10 @@ namespace vStock.ViewModels
         }
 
         public AsyncCommand VisualizzaPerformanceCommand { get; private set; }
-        private Task VisualizzaPerformance()
+        private async Task VisualizzaPerformance()
         {
-            return Task.CompletedTask;
+            await MostraPagina(new PerformancePage());
+            await App.PerformanceViewModel.Inizializza();
         }
 
         public AsyncCommand VisualizzaMiglioriPeggioriCommand { get; private set; }
