@@ -93,28 +93,65 @@ namespace Android.App
         public virtual void OnStart(Intent intent, int startId) { }
         public abstract IBinder OnBind(Intent intent);
         public virtual void OnDestroy() { }
-        public void StartForeground(int id, Notification notification) => NotificationManager.Instance.Notify(id, notification);
+        /// <summary>The services in the foreground and their notification: the phone is busy until they stop.</summary>
+        internal static System.Collections.Concurrent.ConcurrentDictionary<Service, int> Foreground { get; } = new System.Collections.Concurrent.ConcurrentDictionary<Service, int>();
+        public void StartForeground(int id, Notification notification)
+        {
+            NotificationManager.Instance.Notify(id, notification);
+            Foreground[this] = id;
+        }
         public void StopForeground(bool removeNotification)
         {
-            if (removeNotification)
-                NotificationManager.Instance.CancelOngoing();
+            if (Foreground.TryRemove(this, out int id) && removeNotification)
+                NotificationManager.Instance.Cancel(id);
         }
     }
 
     public enum AlarmType { Rtc = 1, RtcWakeup = 0, ElapsedRealtime = 3, ElapsedRealtimeWakeup = 2 }
 
-    /// <summary>Keeps the pending alarms; the device's "alarm" fires them.</summary>
+    /// <summary>
+    /// Keeps the pending alarms; the device's "alarm" fires them. As the system keeps them across
+    /// the app's restarts, they are kept in VSTOCK_DATA/alarms.txt too, read at the phone's start;
+    /// a reboot drops them.
+    /// </summary>
     public class AlarmManager
     {
         internal static AlarmManager Instance { get; } = new AlarmManager();
         public List<PendingIntent> Pending { get; } = new List<PendingIntent>();
 
+        static string File => System.IO.Path.Combine(Environment.GetEnvironmentVariable("VSTOCK_DATA")
+            ?? System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".vstock"), "alarms.txt");
+
+        AlarmManager()
+        {
+            if (System.IO.File.Exists(File))
+                Pending.AddRange(System.IO.File.ReadAllLines(File).Select(PendingIntent.Parse));
+        }
+
+        void Save()
+        {
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(File));
+            System.IO.File.WriteAllLines(File, Pending.Select(p => p.ToString()));
+        }
+
         public void SetInexactRepeating(AlarmType type, long triggerAtMillis, long intervalMillis, PendingIntent operation)
         {
-            Cancel(operation);
+            Pending.RemoveAll(p => p.Equals(operation));
             Pending.Add(operation);
+            Save();
         }
-        public void Cancel(PendingIntent operation) => Pending.RemoveAll(p => p.Equals(operation));
+        public void Cancel(PendingIntent operation)
+        {
+            Pending.RemoveAll(p => p.Equals(operation));
+            Save();
+        }
+
+        /// <summary>A reboot: the alarms are gone.</summary>
+        public static void Reboot()
+        {
+            Instance.Pending.Clear();
+            Instance.Save();
+        }
 
         /// <summary>Fires every pending alarm, as when their time comes.</summary>
         public static void FireAll()
@@ -149,6 +186,15 @@ namespace Android.App
         public override bool Equals(object obj) => obj is PendingIntent p && p.kind == kind && p.requestCode == requestCode
             && p.Intent.ComponentType == Intent.ComponentType && p.Intent.Action == Intent.Action;
         public override int GetHashCode() => requestCode;
+
+        /// <summary>What the system keeps of an alarm's intent: kind, request code, component and action.</summary>
+        public override string ToString() => kind + "|" + requestCode + "|" + Intent.ComponentType?.AssemblyQualifiedName + "|" + Intent.Action;
+        internal static PendingIntent Parse(string line)
+        {
+            var f = line.Split('|');
+            var intent = new Intent { ComponentType = f[2] == "" ? null : Type.GetType(f[2]), Action = f[3] == "" ? null : f[3] };
+            return new PendingIntent(Enum.Parse<Kind>(f[0]), int.Parse(f[1]), intent);
+        }
     }
 
     public enum NotificationImportance { Unspecified = -1000, None = 0, Min = 1, Low = 2, Default = 3, High = 4, Max = 5 }
@@ -181,7 +227,6 @@ namespace Android.App
             Posted.Add((id, notification));
         }
         public void Cancel(int id) => Posted.RemoveAll(p => p.Id == id);
-        internal void CancelOngoing() => Posted.RemoveAll(p => p.Notification.Ongoing);
     }
 
     public class Notification

@@ -55,15 +55,15 @@ namespace Android
         public static void Invoke(Action action) => Invoke(() => { action(); return 0; });
 
         /// <summary>
-        /// Waits until the main thread has nothing to do, no HTTP request is in flight and nothing
-        /// has run for a short quiet period; gives up after the timeout.
+        /// Waits until the main thread has nothing to do, no HTTP request is in flight, no service is
+        /// in the foreground and nothing has run for a short quiet period; gives up after the timeout.
         /// </summary>
         public static bool WaitIdle(int timeoutMs = 20000, int quietMs = 150)
         {
             var start = Environment.TickCount64;
             while (Environment.TickCount64 - start < timeoutMs)
             {
-                if (Volatile.Read(ref pending) == 0 && Volatile.Read(ref httpInFlight) == 0
+                if (Volatile.Read(ref pending) == 0 && Volatile.Read(ref httpInFlight) == 0 && Android.App.Service.Foreground.IsEmpty
                     && Environment.TickCount64 - Interlocked.Read(ref lastWork) > quietMs)
                     return true;
                 Thread.Sleep(10);

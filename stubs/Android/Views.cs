@@ -227,7 +227,8 @@ namespace Android.Appwidget
                 var manager = AppWidgetManager.GetInstance(context);
                 var ids = intent.Extras?.GetIntArray(AppWidgetManager.ExtraAppwidgetIds)
                     ?? manager.GetAppWidgetIds(new ComponentName(context, GetType().FullName));
-                OnUpdate(context, manager, ids);
+                if (ids.Length > 0)     // as Android's: no widget placed, nothing to update
+                    OnUpdate(context, manager, ids);
             }
         }
         public virtual void OnUpdate(Context context, AppWidgetManager appWidgetManager, int[] appWidgetIds) { }

@@ -107,6 +107,7 @@ namespace PhoneDevice
                     AlarmManager.FireAll();
                     return "(alarms fired: " + ((AlarmManager)Android.App.Application.Context.GetSystemService(Context.AlarmService)).Pending.Count + ")";
                 case "boot":
+                    AlarmManager.Reboot();
                     Phone.SendBroadcast(new Intent(Intent.ActionBootCompleted));
                     return "(boot completed)";
                 default: return "unknown command\n" + Help;
