@@ -93,7 +93,7 @@ namespace vStock.Droid
                         foreach (var item in feed.Descendants("item"))
                         {
                             if (DateTimeOffset.TryParse((string)item.Element("pubDate"), out var data) && data.LocalDateTime > ultimaNotifica)
-                                nuove.Add((data.LocalDateTime, (string)item.Element("title")));
+                                nuove.Add((data.LocalDateTime, System.Net.WebUtility.HtmlDecode((string)item.Element("title"))));
                         }
                     }
                 }
@@ -168,7 +168,8 @@ namespace vStock.Droid
                 PercPlusMinus = plusMinusPerc,
                 NumeroTitoli = titoli.Count
             };
-            bool salvato = await Global.CloudService.LeggiPatrimonio(patrimonio.UserId, DateTime.Today) != null
+            // LeggiPatrimonio gives an empty row (no user) when today has none yet.
+            bool salvato = (await Global.CloudService.LeggiPatrimonio(patrimonio.UserId, DateTime.Today))?.UserId != null
                 ? await Global.CloudService.AggiornaPatrimonio(patrimonio)
                 : await Global.CloudService.InserisciPatrimonio(patrimonio);
             CrossSettings.Current.AddOrUpdateValue("DataUltimoCalcoloPortafoglio", DateTime.Now, null);

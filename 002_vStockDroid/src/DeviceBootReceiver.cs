@@ -16,6 +16,9 @@ namespace vStock.Droid
 
         public override void OnReceive(Context context, Intent intent)
         {
+            // As AlarmServices.Start: no alarm while the background calculation is off.
+            if (!Plugin.Settings.CrossSettings.Current.GetValueOrDefault("CalcoloPtfBackground", true))
+                return;
             // Case-insensitive substring match covers both actions in the intent filter.
             if ((intent.Action.ToUpper().Contains("BOOT_COMPLETED")) || (intent.Action.ToUpper().Contains("PACKAGE_REPLACED")))
             {
@@ -24,8 +27,8 @@ namespace vStock.Droid
                     //Create the intent that will call our alarm broadcaster
                     Intent intentAlarm = new Intent(context, typeof(AlarmBroadcaster));
 
-                    //Create a PendingIntent that will fire the broadcast intent
-                    PendingIntent alarmIntent = PendingIntent.GetBroadcast(context, 0, intentAlarm, 0);
+                    //Create a PendingIntent that will fire the broadcast intent: AlarmServices' own (1253), so its Stop cancels it
+                    PendingIntent alarmIntent = PendingIntent.GetBroadcast(context, 1253, intentAlarm, 0);
 
                     //Get an instance of the Alarm Manager and set it up
                     AlarmManager alarmManager = (AlarmManager)context.GetSystemService(Context.AlarmService);
