@@ -43,6 +43,7 @@ namespace vStock
         public static AboutViewModel AboutViewModel => ViewModel<AboutViewModel>();
         public static BtpBundViewModel BtpBundViewModel => ViewModel<BtpBundViewModel>();
         public static ImpostazioniViewModel ImpostazioniViewModel => ViewModel<ImpostazioniViewModel>();
+        public static MiglioriPeggioriViewModel MiglioriPeggioriViewModel => ViewModel<MiglioriPeggioriViewModel>();
         public static TitoliWatchViewModel TitoliWatchViewModel => ViewModel<TitoliWatchViewModel>();
         public static RicercaTitoloViewModel RicercaTitoloViewModel => ViewModel<RicercaTitoloViewModel>();
         public static RicercaTitoloPage RicercaTitoloPage => new RicercaTitoloPage();

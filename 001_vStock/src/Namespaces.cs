@@ -8,4 +8,3 @@ namespace vStock.Common.Services.NotificationManager { }
 namespace vStock.Model { }
 namespace vStock.Common.Entities.ThemeColors { }
 namespace vStock.ViewModels.Base { }
-namespace vStock.ViewsPopUp { }

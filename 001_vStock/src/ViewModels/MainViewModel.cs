@@ -124,9 +124,10 @@ namespace vStock.ViewModels
         }
 
         public AsyncCommand VisualizzaMiglioriPeggioriCommand { get; private set; }
-        private Task VisualizzaMiglioriPeggiori()
+        private async Task VisualizzaMiglioriPeggiori()
         {
-            return Task.CompletedTask;
+            await App.MiglioriPeggioriViewModel.Inizializza();
+            await MostraPagina(new MiglioriPeggioriPage());
         }
 
         public AsyncCommand VisualizzaCambiCommand { get; private set; }

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using vStock.Common;
 using vStock.Common.Auth;
 using vStock.Common.Entities;
-using vStock.Common.Global;
+using static vStock.Common.Global;
 using vStock.Common.Services;
 using vStock.Common.Services.NotificationManager;
 using vStock.Resx;
@@ -19,7 +19,7 @@ namespace vStock.ViewModels
     /// cached after its first load, and MiglioriPeggioriList exposes whichever one swMigliori
     /// selects.
     /// </summary>
-    public class MiglioriPeggioriViewModel : BaseModel
+    public class MiglioriPeggioriViewModel : BaseViewModel
     {
         public override ContentPage View { get; set; }
 

@@ -2320,8 +2320,8 @@ namespace vStock.Common.Services
                     stockEnt.Codice = jquote["symbol"] != null ? jquote["symbol"].ToString() : "";
                     stockEnt.Divisa = jquote["currency"] != null ? jquote["currency"].ToString() : "";
                     stockEnt.Descrizione = jquote["shortName"] != null ? jquote["shortName"].ToString() : "";
-                    stockEnt.Valore = jquote["regularMarketPrice"] != null && jquote["regularMarketPrice"]["raw"] != null ? decimal.Parse(((JToken)jquote["regularMarketPrice"]["raw"]).ToString(), NumberStyles.Float, CultureInfo.InvariantCulture) : 0;
-                    stockEnt.Percentuale = jquote["regularMarketChangePercent"] != null && jquote["regularMarketChangePercent"]["raw"] != null ? decimal.Parse(((JToken)jquote["regularMarketChangePercent"]["raw"]).ToString(), NumberStyles.Float, CultureInfo.InvariantCulture) : 0;
+                    stockEnt.Valore = jquote["regularMarketPrice"] != null && jquote["regularMarketPrice"]["raw"] != null ? decimal.Parse(((JValue)jquote["regularMarketPrice"]["raw"]).ToString(CultureInfo.InvariantCulture), NumberStyles.Float, CultureInfo.InvariantCulture) : 0;
+                    stockEnt.Percentuale = jquote["regularMarketChangePercent"] != null && jquote["regularMarketChangePercent"]["raw"] != null ? decimal.Parse(((JValue)jquote["regularMarketChangePercent"]["raw"]).ToString(CultureInfo.InvariantCulture), NumberStyles.Float, CultureInfo.InvariantCulture) : 0;
                     // In Italian the list keeps only Milan listings, those ending in ".mi". In
                     // every language, names starting with "VON" or "BPA" and entries missing a
                     // symbol, name or currency are dropped.
