@@ -63,6 +63,9 @@ namespace Android
             var start = Environment.TickCount64;
             while (Environment.TickCount64 - start < timeoutMs)
             {
+                // Work queued on the thread pool (the app's Task.Run) restarts the quiet period.
+                if (ThreadPool.PendingWorkItemCount > 0)
+                    Interlocked.Exchange(ref lastWork, Environment.TickCount64);
                 if (Volatile.Read(ref pending) == 0 && Volatile.Read(ref httpInFlight) == 0 && Android.App.Service.Foreground.IsEmpty
                     && Environment.TickCount64 - Interlocked.Read(ref lastWork) > quietMs)
                     return true;

@@ -46,6 +46,9 @@ namespace PhoneDevice
         {
             Phone.Reset();
             MainThread.Invoke(Phone.Launch);
+            // The app loads its settings and lists in background at start.
+            while (!Phone.AppClosed && !vStock.Common.Global.InfoInizialiCaricate)
+                MainThread.WaitIdle();
             MainThread.WaitIdle();
             lastScreen = MainThread.Invoke(Screen);
         }
