@@ -60,6 +60,8 @@ namespace vStock
         public static GestionePortafoglioVirtualeViewModel GestionePortafoglioVirtualeViewModel => ViewModel<GestionePortafoglioVirtualeViewModel>();
         public static GestionePortafoglioVirtualePage GestionePortafoglioVirtualePage => new GestionePortafoglioVirtualePage();
         public static NotizieViewModel NotizieViewModel => ViewModel<NotizieViewModel>();
+        public static GraficiPortafoglioViewModel GraficiPortafoglioViewModel => ViewModel<GraficiPortafoglioViewModel>();
+        public static GraficoPortafoglioPage GraficoPortafoglioPage => new GraficoPortafoglioPage();
 
         public void SetService(ICreateService createService)
         {

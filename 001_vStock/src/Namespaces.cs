@@ -8,3 +8,4 @@ namespace vStock.Common.Services.NotificationManager { }
 namespace vStock.Model { }
 namespace vStock.Common.Entities.ThemeColors { }
 namespace FFImageLoading.Forms { }
+namespace vStockCommon { }

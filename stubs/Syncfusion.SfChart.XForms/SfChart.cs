@@ -52,16 +52,37 @@ namespace Syncfusion.SfChart.XForms
         public string Label { get; set; }
         public string XBindingPath { get; set; }
         public string YBindingPath { get; set; }
+        public ChartDataMarker DataMarker { get; set; }
 
-        /// <summary>The points drawn: each item's x and y values.</summary>
+        /// <summary>The points drawn: each item's x and y values, y as its data label shows it when the series gives a label format.</summary>
         public IEnumerable<KeyValuePair<object, object>> Points =>
-            (ItemsSource ?? new object[0]).Cast<object>().Select(i => new KeyValuePair<object, object>(Value(i, XBindingPath), Value(i, YBindingPath)));
+            (ItemsSource ?? new object[0]).Cast<object>().Select(i => new KeyValuePair<object, object>(Value(i, XBindingPath), Shown(Value(i, YBindingPath))));
+
+        object Shown(object y) => DataMarker?.LabelStyle?.LabelFormat is string format && y is System.IFormattable v ? v.ToString(format, null) : y;
 
         static object Value(object item, string path) => item.GetType().GetProperty(path)?.GetValue(item);
     }
 
     public class LineSeries : ChartSeries
     {
+    }
+
+    public class PieSeries : ChartSeries
+    {
+    }
+
+    public class ColumnSeries : ChartSeries
+    {
+    }
+
+    public class ChartDataMarker
+    {
+        public DataMarkerLabelStyle LabelStyle { get; set; }
+    }
+
+    public class DataMarkerLabelStyle
+    {
+        public string LabelFormat { get; set; }
     }
 
     public class ChartAxis : BindableObject
@@ -73,6 +94,10 @@ namespace Syncfusion.SfChart.XForms
     }
 
     public class NumericalAxis : ChartAxis
+    {
+    }
+
+    public class CategoryAxis : ChartAxis
     {
     }
 }

@@ -86,7 +86,33 @@ namespace vStock.ViewModels
             {
 
             }
+            if (_portafoglioReale)
+            {
+                await SalvaDayStock();
+            }
             BusyRunning = false;
+        }
+
+        /// <summary>
+        /// Keeps today's snapshot of the portfolio first and the latest earlier one after it, the
+        /// order VisualizzaDayStock reads them in.
+        /// </summary>
+        private async Task SalvaDayStock()
+        {
+            IList<DayStockEnt> oggi = App.MainModel.TitoliPortafoglioList.Where(t => t.ControvaloreAttuale.HasValue)
+                .Select(t => new DayStockEnt { Data = DateTime.Now.Date, Codice = t.Codice, Descrizione = t.Descrizione, Controvalore = t.ControvaloreAttuale.Value, Quantita = t.QuantitaTot ?? 0, Prezzo = (double)(t.Valore ?? 0), Cambio = (double)(t.ValoreCambio ?? 1) })
+                .ToList();
+            if (oggi.Count == 0)
+            {
+                return;
+            }
+            IList<IList<DayStockEnt>> elenco = new List<IList<DayStockEnt>>() { oggi };
+            IList<DayStockEnt> precedente = titoliDayStocks.FirstOrDefault(d => d.Count > 0 && d.ElementAt(0).Data.Date.CompareTo(DateTime.Now.Date) < 0);
+            if (precedente != null)
+            {
+                elenco.Add(precedente);
+            }
+            await App.Storage.PersistTitoliDayStockPF(elenco);
         }
 
         public GraficoPatrimonioPage GraficoPatrimonioPage { get; set; }
@@ -596,7 +622,9 @@ namespace vStock.ViewModels
             _confrontoList = new List<CodiceDescr>();
 
             CodiceDescr cod;
-            foreach (StockHistoricalValues quotazione in historicalPriceList)
+            // The history comes newest first: it is read in date order, so the base is the
+            // period's first close.
+            foreach (StockHistoricalValues quotazione in historicalPriceList.OrderBy(q => q.Data))
             {
                 cod = new CodiceDescr();
                 cod.Codice = _titoloConfronto.Codice;

@@ -260,11 +260,9 @@ namespace vStock.ViewModels
         {
             // The chart view model is prepared before the page is shown and filled only after
             // navigation.
-#if GRAFICI // the chart view model and page (GraficiPortafoglioViewModel.cs, GraficoPortafoglioPage) are not in the build yet
             await App.GraficiPortafoglioViewModel.Inizializza();
             await View.Navigation.PushAsync(App.GraficoPortafoglioPage);
             await App.GraficiPortafoglioViewModel.Show(true);
-#endif
         }
 
         public AsyncCommand InfoAggiuntiveCommand { get; set; }

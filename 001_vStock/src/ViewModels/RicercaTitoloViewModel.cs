@@ -75,6 +75,9 @@ namespace vStock.ViewModels
                 case TipoRicercaEnum.TitoliWatch:
                     App.TitoliWatchViewModel.TitoloScelto(TitoloScelto);
                     break;
+                case TipoRicercaEnum.GraficoPatrimonio:
+                    App.GraficiPortafoglioViewModel.TitoloScelto(TitoloScelto);
+                    break;
             }
             await View.Navigation.PopAsync();
         }
