@@ -62,6 +62,8 @@ namespace vStock
         public static GestionePortafoglioVirtualePage GestionePortafoglioVirtualePage => new GestionePortafoglioVirtualePage();
         public static NotizieViewModel NotizieViewModel => ViewModel<NotizieViewModel>();
         public static PerformanceViewModel PerformanceViewModel => ViewModel<PerformanceViewModel>();
+        public static GraficiPortafoglioViewModel GraficiPortafoglioViewModel => ViewModel<GraficiPortafoglioViewModel>();
+        public static GraficoPortafoglioPage GraficoPortafoglioPage => new GraficoPortafoglioPage();
 
         public void SetService(ICreateService createService)
         {
