@@ -165,7 +165,8 @@ namespace vStock.Droid
                 Data = DateTime.Now,
                 CtvTitoli = attuale,
                 PlusMinus = plusMinus,
-                PercPlusMinus = plusMinusPerc,
+                // The net-worth chart plots this against a base of 100.
+                PercPlusMinus = 100 + plusMinusPerc,
                 NumeroTitoli = titoli.Count
             };
             // LeggiPatrimonio gives an empty row (no user) when today has none yet.
