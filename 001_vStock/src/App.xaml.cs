@@ -143,6 +143,7 @@ namespace vStock
             await MainModel.CaricaDati();
             Global.InfoDevice.NumEsecuzioni++;
             await Global.CloudService.SalvaInfoDevice(Global.InfoDevice, "online");
+            Global.CloudService.InizializzaPush();
             Global.InfoInizialiCaricate = true;
         }
 

@@ -1,6 +1,7 @@
 // Stand-in for Google Play services (ads, availability, GCM), Huawei ads, Firebase and OneSignal.
 // Ads are not rebuilt: an ad view shows a blank placeholder; loading reports "loaded" to the
-// app's listener, and the device's tap on the placeholder reports a click the same way.
+// app's listener, and the device's tap on the placeholder reports a click the same way. Firebase
+// hands a message (the device's push) and the first start's token to the app's filtered services.
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -293,7 +294,13 @@ namespace Firebase
 {
     public class FirebaseApp
     {
-        public static FirebaseApp InitializeApp(Context context) => new FirebaseApp();
+        /// <summary>The first start makes the installation's token, which Firebase hands to the app's token service.</summary>
+        public static FirebaseApp InitializeApp(Context context)
+        {
+            if (Iid.FirebaseInstanceId.Instance.Token == null)
+                Iid.FirebaseInstanceId.Instance.RefreshToken();
+            return new FirebaseApp();
+        }
     }
 }
 
@@ -303,7 +310,14 @@ namespace Firebase.Iid
     {
         public static FirebaseInstanceId Instance { get; } = new FirebaseInstanceId();
         /// <summary>The token Firebase gives this installation.</summary>
-        public string Token { get; set; } = Guid.NewGuid().ToString("N");
+        public string Token { get; private set; }
+
+        /// <summary>A new token, told to the app's service whose filter names INSTANCE_ID_EVENT.</summary>
+        public void RefreshToken()
+        {
+            Token = Guid.NewGuid().ToString("N");
+            (Android.Phone.ServiceFor("com.google.firebase.INSTANCE_ID_EVENT") as FirebaseInstanceIdService)?.OnTokenRefresh();
+        }
     }
 
     public class FirebaseInstanceIdService : Android.App.Service
@@ -325,6 +339,10 @@ namespace Firebase.Messaging
     {
         public virtual void OnMessageReceived(RemoteMessage message) { }
         public override IBinder OnBind(Intent intent) => null;
+
+        /// <summary>Firebase delivering a message: its data go to the app's service whose filter names MESSAGING_EVENT.</summary>
+        public static void Deliver(IDictionary<string, string> data) =>
+            (Android.Phone.ServiceFor("com.google.firebase.MESSAGING_EVENT") as FirebaseMessagingService)?.OnMessageReceived(new RemoteMessage(data));
     }
 }
 

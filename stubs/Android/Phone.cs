@@ -82,6 +82,15 @@ namespace Android
         }
         static int serviceStarts;
 
+        /// <summary>The app's service whose filter names the action, created as the system does; null when there is none.</summary>
+        public static Service ServiceFor(string action)
+        {
+            var type = AppTypes.FirstOrDefault(t => typeof(Service).IsAssignableFrom(t) && t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(action)));
+            var service = type == null ? null : (Service)Activator.CreateInstance(type);
+            service?.OnCreate();
+            return service;
+        }
+
         /// <summary>Delivers a broadcast to its explicit receiver, or to every receiver whose filter names its action.</summary>
         public static void SendBroadcast(Intent intent)
         {

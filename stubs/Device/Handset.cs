@@ -113,6 +113,7 @@ namespace PhoneDevice
                     AlarmManager.Reboot();
                     Phone.SendBroadcast(new Intent(Intent.ActionBootCompleted));
                     return "(boot completed)";
+                case "push": return Push(rest);
                 default: return "unknown command\n" + Help;
             }
         }
@@ -451,6 +452,15 @@ namespace PhoneDevice
             if (posted.Count == 0)
                 return "(no notifications)";
             return string.Join("\n", posted.Select((p, i) => (i + 1) + ". " + p.Notification.ContentTitle + " - " + p.Notification.ContentText));
+        }
+
+        /// <summary>A Firebase message: the JSON's top-level keys are its data, each value a string as Firebase sends it.</summary>
+        static string Push(string json)
+        {
+            var data = System.Text.Json.JsonDocument.Parse(json).RootElement.EnumerateObject().ToDictionary(p => p.Name,
+                p => p.Value.ValueKind == System.Text.Json.JsonValueKind.String ? p.Value.GetString() : p.Value.GetRawText());
+            Firebase.Messaging.FirebaseMessagingService.Deliver(data);
+            return "(push delivered)";
         }
 
         string OpenNotification(int n)
