@@ -247,18 +247,21 @@ namespace Android.Appwidget
         static readonly AppWidgetManager instance = new AppWidgetManager();
         public static AppWidgetManager GetInstance(Context context) => instance;
 
-        /// <summary>Placed widgets: id, provider class name and the views last given.</summary>
-        public static List<(int Id, string Provider, RemoteViews Views)> Placed { get; } = new List<(int, string, RemoteViews)>();
+        public static List<PlacedWidget> Placed { get; } = new List<PlacedWidget>();
 
         public static void Place(string providerClassName)
         {
             if (!Placed.Any(p => p.Provider == providerClassName))
-                Placed.Add((Placed.Count + 1, providerClassName, null));
+                Placed.Add(new PlacedWidget(Placed.Count + 1, providerClassName));
         }
 
         public int[] GetAppWidgetIds(ComponentName provider) => Placed.Where(p => p.Provider == provider.ClassName).Select(p => p.Id).ToArray();
 
-        public void NotifyAppWidgetViewDataChanged(int[] appWidgetIds, int viewId) { }
+        public void NotifyAppWidgetViewDataChanged(int[] appWidgetIds, int viewId)
+        {
+            foreach (var widget in Placed.Where(p => appWidgetIds.Contains(p.Id)))
+                widget.DataChanged(viewId);
+        }
 
         public void UpdateAppWidget(ComponentName provider, RemoteViews views)
         {
@@ -266,11 +269,68 @@ namespace Android.Appwidget
                 UpdateAppWidget(id, views);
         }
 
-        public void UpdateAppWidget(int appWidgetId, RemoteViews views)
+        public void UpdateAppWidget(int appWidgetId, RemoteViews views) => Placed.Find(p => p.Id == appWidgetId)?.Apply(views);
+    }
+
+    /// <summary>
+    /// A widget as the launcher shows it. Views with the layout shown are applied over it, as
+    /// AppWidgetHostView reapplies them to its view; another layout replaces it. A list's adapter
+    /// intent binds its RemoteViewsService (again when the intent differs by action, data or
+    /// class), and the rows are read from the factory at each update, data change and print.
+    /// </summary>
+    public class PlacedWidget
+    {
+        readonly Dictionary<int, (Intent Intent, RemoteViewsService.IRemoteViewsFactory Factory)> lists = new Dictionary<int, (Intent, RemoteViewsService.IRemoteViewsFactory)>();
+
+        internal PlacedWidget(int id, string provider) { Id = id; Provider = provider; }
+        public int Id { get; }
+        public string Provider { get; }
+        public RemoteViews Views { get; private set; }
+        public DateTime? Updated { get; private set; }
+        /// <summary>The rows of each list, by the list's view id, as last read.</summary>
+        public Dictionary<int, List<RemoteViews>> Rows { get; } = new Dictionary<int, List<RemoteViews>>();
+
+        internal void Apply(RemoteViews views)
         {
-            var i = Placed.FindIndex(p => p.Id == appWidgetId);
-            if (i >= 0)
-                Placed[i] = (appWidgetId, Placed[i].Provider, views);
+            if (Views?.LayoutId != views.LayoutId)
+            {
+                Views = new RemoteViews(null, views.LayoutId);
+                lists.Clear();
+            }
+            foreach (var t in views.Texts) Views.Texts[t.Key] = t.Value;
+            foreach (var i in views.Images) Views.Images[i.Key] = i.Value;
+            foreach (var c in views.Clicks) Views.Clicks[c.Key] = c.Value;
+            foreach (var a in views.Adapters)
+            {
+                Views.Adapters[a.Key] = a.Value;
+                if (lists.TryGetValue(a.Key, out var bound) && bound.Intent.ComponentType == a.Value.ComponentType
+                    && bound.Intent.Action == a.Value.Action && bound.Intent.Data?.ToString() == a.Value.Data?.ToString())
+                    continue;
+                bound.Factory?.OnDestroy();
+                var service = (RemoteViewsService)Activator.CreateInstance(a.Value.ComponentType);
+                service.OnCreate();
+                var factory = service.OnGetViewFactory(a.Value);
+                factory.OnCreate();
+                lists[a.Key] = (a.Value, factory);
+            }
+            Updated = DateTime.Now;
+            ReadRows();
+        }
+
+        internal void DataChanged(int viewId)
+        {
+            if (lists.TryGetValue(viewId, out var bound))
+            {
+                bound.Factory.OnDataSetChanged();
+                ReadRows();
+            }
+        }
+
+        public void ReadRows()
+        {
+            Rows.Clear();
+            foreach (var list in lists)
+                Rows[list.Key] = Enumerable.Range(0, list.Value.Factory.Count).Select(list.Value.Factory.GetViewAt).ToList();
         }
     }
 }

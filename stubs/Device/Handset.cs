@@ -38,6 +38,7 @@ namespace PhoneDevice
             Phone.Output = text => { lock (output) output.AppendLine(text); };
             Xamarin.Essentials.Email.Composer = m => Phone.Print("e-mail to " + string.Join(", ", m.To) + " - subject: " + m.Subject + " - body: " + m.Body);
             Xamarin.Auth.Presenters.OAuthLoginPresenter.Browser = Phone.OpenUrl;
+            PlaceWidgets();
             Launch();
         }
 
@@ -106,6 +107,8 @@ namespace PhoneDevice
                 case "back": return Back();
                 case "notifications": return Notifications();
                 case "open-notification": return OpenNotification(int.Parse(rest));
+                case "widgets": return Widgets();
+                case "tap-widget": return TapWidget(rest);
                 case "alarm":
                     AlarmManager.FireAll();
                     return "(alarms fired: " + ((AlarmManager)Android.App.Application.Context.GetSystemService(Context.AlarmService)).Pending.Count + ")";
@@ -465,6 +468,75 @@ namespace PhoneDevice
                 return "(nothing opens)";
             Phone.Reset();
             notification.ContentIntent.Send();
+            return null;
+        }
+
+        // ---- the home screen's widgets ----
+
+        static readonly (string Name, Type Provider)[] WidgetProviders =
+        {
+            ("watchlist", typeof(vStock.Droid.Widget.WordWidgetWatchList)),
+            ("pf", typeof(vStock.Droid.Widget.WordWidgetPF)),
+            ("indexes", typeof(vStock.Droid.Widget.WordWidgetIndexes)),
+        };
+
+        /// <summary>The phone has the app's three widgets on its home screen: placed, each provider gets APPWIDGET_UPDATE with its id, as from the launcher when a widget is added.</summary>
+        static void PlaceWidgets()
+        {
+            foreach (var (_, provider) in WidgetProviders)
+            {
+                AppWidgetManager.Place(provider.FullName);
+                var ids = AppWidgetManager.GetInstance(null).GetAppWidgetIds(new ComponentName(null, provider.FullName));
+                MainThread.Invoke(() => Phone.SendBroadcast(new Intent(Android.App.Application.Context, provider)
+                    .SetAction(AppWidgetManager.ActionAppwidgetUpdate).PutExtra(AppWidgetManager.ExtraAppwidgetIds, ids)));
+            }
+            MainThread.WaitIdle();
+        }
+
+        /// <summary>The name of a Resource.Id or Resource.Drawable value.</summary>
+        static string ResourceName(Type kind, int value) =>
+            kind.GetFields().FirstOrDefault(f => f.IsLiteral && (int)f.GetRawConstantValue() == value)?.Name ?? value.ToString();
+
+        static string WidgetName(PlacedWidget w) => WidgetProviders.FirstOrDefault(p => p.Provider.FullName == w.Provider).Name ?? w.Provider;
+
+        /// <summary>Each placed widget: its images and texts, the time of its last update and its list rows.</summary>
+        static string Widgets()
+        {
+            var sb = new StringBuilder();
+            foreach (var w in AppWidgetManager.Placed)
+            {
+                sb.AppendLine("widget " + WidgetName(w) + " (" + w.Provider.Substring(w.Provider.LastIndexOf('.') + 1) + ")"
+                    + (w.Updated == null ? " never updated" : " updated " + w.Updated.Value.ToString("HH:mm:ss")));
+                if (w.Views == null)
+                    continue;
+                foreach (var image in w.Views.Images)
+                    sb.AppendLine("  " + ResourceName(typeof(vStock.Droid.Resource.Id), image.Key) + ": " + ResourceName(typeof(vStock.Droid.Resource.Drawable), image.Value));
+                foreach (var text in w.Views.Texts)
+                    sb.AppendLine("  " + ResourceName(typeof(vStock.Droid.Resource.Id), text.Key) + ": " + text.Value);
+                w.ReadRows();
+                foreach (var list in w.Rows)
+                    for (int i = 0; i < list.Value.Count; i++)
+                        sb.AppendLine("  row " + (i + 1) + ": " + string.Join(" | ", list.Value[i].Texts.Values));
+            }
+            return sb.Length == 0 ? "(no widgets)" : sb.ToString().TrimEnd();
+        }
+
+        /// <summary>A tap on a widget's view (refresh: img_aggiorna, open: btn_refresh, or an id's name) sends its pending intent.</summary>
+        string TapWidget(string rest)
+        {
+            var words = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length != 2)
+                return "tap-widget NAME refresh|open";
+            var widget = AppWidgetManager.Placed.FirstOrDefault(w => WidgetName(w) == words[0] || w.Provider == words[0] || w.Provider.EndsWith("." + words[0]));
+            if (widget == null)
+                return "no widget " + words[0];
+            string part = words[1] == "refresh" ? "img_aggiorna" : words[1] == "open" ? "btn_refresh" : words[1];
+            var id = typeof(vStock.Droid.Resource.Id).GetField(part);
+            if (id == null || widget.Views == null || !widget.Views.Clicks.TryGetValue((int)id.GetRawConstantValue(), out var pending))
+                return "nothing happens on " + words[1];
+            if (Phone.AppClosed && part == "btn_refresh")
+                Phone.Reset();      // the open tap brings the app's process up again
+            pending.Send();
             return null;
         }
     }
