@@ -194,7 +194,9 @@ namespace PhoneDevice
                 var rows = Rows(list);
                 for (int i = 0; i < rows.Count; i++)
                 {
-                    var texts = Visible(rows[i] is ViewCell vc ? vc.View : (Element)rows[i]).Select(Text).Where(t => !string.IsNullOrEmpty(t));
+                    var row = rows[i] is ViewCell vc ? vc.View : (Element)rows[i];
+                    HeadlessPlatform.CreateRenderers(row);
+                    var texts = Visible(row).Select(Text).Where(t => !string.IsNullOrEmpty(t));
                     sb.AppendLine(prefix + "row " + (i + 1) + ": " + string.Join(" | ", texts));
                 }
                 return;
@@ -240,7 +242,8 @@ namespace PhoneDevice
             var control = renderer.GetType().GetProperty("Control")?.GetValue(renderer);
             if (control is Android.Gms.Ads.AdView || control is Com.Huawei.Hms.Ads.Banner.BannerView)
                 parts.Add("(ad banner placeholder, " + control.GetType().Name + ")");
-            if (control is Android.Widget.TextView tv && tv.Gravity != Android.Views.GravityFlags.NoGravity)
+            // A button's start alignment (left) is its usual look: only another one shows.
+            if (control is Android.Widget.TextView tv && tv.Gravity != Android.Views.GravityFlags.NoGravity && tv.Gravity != Android.Views.GravityFlags.Left)
                 parts.Add("(gravity " + tv.Gravity + ")");
             if (control is Android.Webkit.WebView web && web.Settings.SupportZoom)
                 parts.Add("(zoomable)");
