@@ -419,7 +419,7 @@ namespace PhoneDevice
             return null;
         }
 
-        /// <summary>The back key, as Android delivers it: to a dialog, a menu, the modal page, then the app.</summary>
+        /// <summary>The back key, as Android delivers it: to a dialog, a slide menu, the modal page, then the app.</summary>
         string Back()
         {
             if (HeadlessPlatform.Dialog is OpenDialog dialog)
@@ -430,11 +430,6 @@ namespace PhoneDevice
             if (Current is SlideOverKit.MenuContainerPage mc && mc.SlideMenu != null && mc.SlideMenu.IsShown)
             {
                 mc.HideMenu();
-                return null;
-            }
-            if (Application.Current.MainPage is MasterDetailPage md && md.IsPresented)
-            {
-                md.IsPresented = false;
                 return null;
             }
             var modal = HeadlessPlatform.ModalStack.LastOrDefault();

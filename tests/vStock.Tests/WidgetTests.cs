@@ -38,6 +38,7 @@ namespace vStock.Tests
             var widgets = phone.Run("widgets");
             Assert.Contains("widget watchlist (WordWidgetWatchList)", widgets);
             Assert.Contains("row 1: " + Riga("ENI.MI", App.MainModel.TitoliWatchList[0].Descrizione), widgets);
+            Assert.Equal(App.MainModel.MercatiAllList.Count(m => m.IsEnabled), Widget("WordWidgetIndexes").Rows.Values.Single().Count);   // the indices followed
         }
 
         [Fact]

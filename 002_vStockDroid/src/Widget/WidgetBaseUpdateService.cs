@@ -138,7 +138,7 @@ namespace vStock.Droid.Widget
                     stockListView.SetImageViewResource(Resource.Id.image, Resource.Drawable.widgetheaderpf);
                     break;
                 case "indexes":
-                    titoliList = await storage.LoadIndexes<IList<StockEnt>>(titoliList);
+                    titoliList = (await storage.LoadIndexes<IList<StockEnt>>(titoliList)).Where(t => t.IsEnabled).ToList();
                     stockListView.SetImageViewResource(Resource.Id.image, Resource.Drawable.widgetheaderindexes);
                     me = new ComponentName(Application.Context, Class.FromType(typeof(WordWidgetIndexes)).Name);
                     break;
