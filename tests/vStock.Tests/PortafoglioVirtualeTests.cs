@@ -43,6 +43,17 @@ namespace vStock.Tests
         static PortafoglioVirtuale Portafoglio(string nome) => App.MainModel.PortafogliVirtualiList.Single(p => p.Codice == nome);
 
         [Fact]
+        public void TheChartsOfAVirtualPortfolioShowItsOwnStocks()
+        {
+            var phone = ApriPortafogli();
+            Crea(phone, "Test", 10000);
+            Compra(phone, "eni", 100, 10);
+            Assert.Contains("chart: ", phone.Run("tap Chart"));
+            var fetta = Assert.Single(App.GraficiPortafoglioViewModel.SezioniGraficoTitoli);
+            Assert.Equal(("ENI.MI", 100m), (fetta.Codice, fetta.Percentuale));
+        }
+
+        [Fact]
         public void ABuyTakesItsAmountFromTheCashWithThePerformanceAndDeletingItGivesItBackAcrossRestarts()
         {
             var phone = ApriPortafogli();

@@ -44,7 +44,7 @@ namespace vStock.ViewModels
                 // A virtual portfolio takes its value and header from the selected virtual
                 // portfolio. The change fields keep whatever values they had before.
                 PortafoglioVirtuale pf = App.PortafoglioVirtualeViewModel.PortafogliVirtualiList[App.PortafoglioVirtualeViewModel.PortafogliVirtualiListIndex];
-                _titoliList = App.MainModel.TitoliPVList;
+                _titoliList = App.PortafoglioVirtualeViewModel.TitoliPVList;
                 ValorePortafoglio = pf.Controvalore.Value;
                 Header = pf.Codice;
             }
@@ -174,7 +174,7 @@ namespace vStock.ViewModels
                     codice = new CodiceDescr() { Codice = titolo.Codice, Descrizione = titolo.Descrizione, Valore = titolo.ControvaloreAttuale };
                     // A slice's percentage is its value times 100 over the total portfolio value.
                     // For example, 250 out of 1000 gives 25.
-                    codice.Percentuale = (titolo.ControvaloreAttuale * visibilita) / App.PortafoglioViewModel.ValoreTotalePF;
+                    codice.Percentuale = (titolo.ControvaloreAttuale * visibilita) / ValorePortafoglio;
                     // The holdings are sorted by descending value, so the first ten become their
                     // own slices and every later holding is summed into the single "others" slice.
                     if (_sezioniGraficoTitoli.Count > 9)
@@ -194,7 +194,7 @@ namespace vStock.ViewModels
                     Codice = AppResources.altri,
                     Descrizione = AppResources.altri,
                     Valore = totaleAltri,
-                    Percentuale = (totaleAltri * 100) / App.PortafoglioViewModel.ValoreTotalePF
+                    Percentuale = (totaleAltri * 100) / ValorePortafoglio
                 };
                 _sezioniGraficoTitoli.Add(cod);
             }
@@ -238,7 +238,7 @@ namespace vStock.ViewModels
                                     Codice = titolo.Divisa,
                                     Descrizione = titolo.Divisa,
                                     Valore = titolo.ControvaloreAttuale,
-                                    Percentuale = (titolo.ControvaloreAttuale * visibilita) / App.PortafoglioViewModel.ValoreTotalePF,
+                                    Percentuale = (titolo.ControvaloreAttuale * visibilita) / ValorePortafoglio,
                                 };
                                 _sezioniGraficoPerDivisa.Add(c);
                         }
@@ -247,7 +247,7 @@ namespace vStock.ViewModels
                             // A currency already present accumulates value, and its percentage is
                             // recomputed from the new sum.
                             c.Valore += titolo.ControvaloreAttuale;
-                            c.Percentuale = (c.Valore * visibilita) / App.PortafoglioViewModel.ValoreTotalePF;
+                            c.Percentuale = (c.Valore * visibilita) / ValorePortafoglio;
                         }
                     }
                 }
@@ -259,7 +259,7 @@ namespace vStock.ViewModels
                     Codice = AppResources.altri,
                     Descrizione = AppResources.altri,
                     Valore = totaleAltri,
-                    Percentuale = (totaleAltri * 100) / App.PortafoglioViewModel.ValoreTotalePF
+                    Percentuale = (totaleAltri * 100) / ValorePortafoglio
                 };
                 _sezioniGraficoPerDivisa.Add(c);
             }

@@ -41,6 +41,14 @@ namespace vStock.Views
             }
         }
 
+        /// <summary>The charts of the chosen virtual portfolio, as the portfolio's Chart opens them.</summary>
+        private async void grafico_Clicked(object sender, EventArgs e)
+        {
+            await App.GraficiPortafoglioViewModel.Inizializza();
+            await Navigation.PushAsync(App.GraficoPortafoglioPage);
+            await App.GraficiPortafoglioViewModel.Show(false);
+        }
+
         public void ShowPopUpMenu()
         {
             ShowMenu();
