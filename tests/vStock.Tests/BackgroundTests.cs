@@ -16,7 +16,7 @@ namespace vStock.Tests
         static decimal Close(string symbol) => FinanceData.Current.Find(symbol).Last.Close;
 
         /// <summary>A new user past the tour, whose end sets the alarm; no other alarm or notification left.</summary>
-        static PhoneDevice.Handset Avvia()
+        internal static PhoneDevice.Handset Avvia()
         {
             AlarmManager.Reboot();
             var phone = TestData.Phone();
@@ -29,11 +29,7 @@ namespace vStock.Tests
         public void AnAlertMetIsNotifiedAndItsNotificationOpensTheAppOnItsPage()
         {
             var phone = Avvia();
-            phone.Run("menu");
-            phone.Run("tap Watch list");
-            phone.Run("tap Add");
-            phone.Run("type txtDescrizioneParziale eni");
-            phone.Run("tap row 1");
+            TitoliWatchTests.Aggiungi(phone, "eni");
             phone.Run("tap row 1");
             phone.Run("tap btnAlert");
             phone.Run("tap swAlert");

@@ -10,19 +10,10 @@ namespace vStock.Tests
     /// <summary>Firebase messages through the phone (a news push runs the news check, any other posts a notification) and OneSignal's set-up at start.</summary>
     public class PushTests
     {
-        static PhoneDevice.Handset Avvia()
-        {
-            AlarmManager.Reboot();
-            var phone = TestData.Phone();
-            phone.Run("tap btnSalta");
-            NotificationManager.Posted.Clear();
-            return phone;
-        }
-
         [Fact]
         public void ANewsPushRunsTheNewsCheckAtOnceAndItsNotificationOpensTheNewsPage()
         {
-            var phone = Avvia();
+            var phone = BackgroundTests.Avvia();
             Global.ImpostazioniApp.NotificaNuoveNotizie = true;
             phone.Run("push {\"alert\":\"News\",\"custom\":\"{\\\"a\\\":{\\\"news\\\":\\\"news:S\\\"}}\"}");
             Assert.Matches(@"^1\. \d+ news - ", phone.Run("notifications"));
@@ -32,7 +23,7 @@ namespace vStock.Tests
         [Fact]
         public void AnotherPushPostsANotificationWhoseIntentCarriesItsData()
         {
-            var phone = Avvia();
+            var phone = BackgroundTests.Avvia();
             // Without its custom data a message is ignored.
             phone.Run("push {\"alert\":\"Read this\"}");
             Assert.Empty(NotificationManager.Posted);

@@ -16,6 +16,16 @@ namespace vStock.Tests
             return phone;
         }
 
+        /// <summary>From the menu, adds to the watch list the first stock the search finds for the text.</summary>
+        internal static string Aggiungi(PhoneDevice.Handset phone, string testo)
+        {
+            phone.Run("menu");
+            phone.Run("tap Watch list");
+            phone.Run("tap Add");
+            phone.Run("type txtDescrizioneParziale " + testo);
+            return phone.Run("tap row 1");
+        }
+
         [Fact]
         public void ASearchedStockIsAddedWithItsServerPriceKeptAndRemoved()
         {

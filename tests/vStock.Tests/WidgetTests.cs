@@ -27,11 +27,7 @@ namespace vStock.Tests
             AlarmManager.Reboot();
             var phone = TestData.Phone();
             phone.Run("tap btnSalta");
-            phone.Run("menu");
-            phone.Run("tap Watch list");
-            phone.Run("tap Add");
-            phone.Run("type txtDescrizioneParziale eni");
-            phone.Run("tap row 1");
+            TitoliWatchTests.Aggiungi(phone, "eni");
             phone.Run("tap row 1");
 
             phone.Run("alarm");

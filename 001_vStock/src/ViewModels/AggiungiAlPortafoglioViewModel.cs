@@ -125,16 +125,10 @@ namespace vStock.ViewModels
             // The text changes before the binding brings it here.
             await Task.Yield();
             string testo = DescrizioneParziale?.Trim();
-            IList<StockEnt> trovati = new List<StockEnt>();
-            if (!string.IsNullOrEmpty(testo))
-            {
-                BusyRunning = true;
-                trovati = await new StockServices("elenco titoli").ListStockByDescr(testo);
-                BusyRunning = false;
-            }
+            var trovati = await RicercaTitoloViewModel.Cerca(this, testo);
             if (testo != DescrizioneParziale?.Trim())
                 return;
-            TitoliList = trovati.ToList();
+            TitoliList = trovati;
             ElencoTitoliIsVisible = TitoliList.Count > 0;
         }
 

@@ -55,16 +55,20 @@ namespace vStock.ViewModels
             // The text changes before the binding brings it here.
             await Task.Yield();
             string testo = DescrizioneParziale?.Trim();
-            if (string.IsNullOrEmpty(testo))
-            {
-                TitoliList = new List<StockEnt>();
-                return;
-            }
-            BusyRunning = true;
-            var trovati = await new StockServices("elenco titoli").ListStockByDescr(testo);
-            BusyRunning = false;
+            var trovati = await Cerca(this, testo);
             if (testo == DescrizioneParziale?.Trim())
-                TitoliList = trovati.ToList();
+                TitoliList = trovati;
+        }
+
+        /// <summary>The stocks whose name holds the text, busy while searched; no text, no search.</summary>
+        public static async Task<IList<StockEnt>> Cerca(BaseModel model, string testo)
+        {
+            if (string.IsNullOrEmpty(testo))
+                return new List<StockEnt>();
+            model.BusyRunning = true;
+            var trovati = await new StockServices("elenco titoli").ListStockByDescr(testo);
+            model.BusyRunning = false;
+            return trovati.ToList();
         }
 
         public AsyncCommand AggiungiTitoloCommand { get; private set; }
