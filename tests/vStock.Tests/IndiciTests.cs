@@ -78,6 +78,17 @@ namespace vStock.Tests
         }
 
         [Fact]
+        public void TheDailyTabsChartShowsThePeriodsClosesAndTheListBringsTheValuesBack()
+        {
+            var phone = Indici();
+            phone.Run("tap Nasdaq Composite");
+            var closes = FinanceData.Current.Find("^IXIC").Bars.Where(b => b.Date >= DateTime.Today.AddDays(-30) && b.Date < DateTime.Today).OrderBy(b => b.Date);
+            Assert.Contains("chart: History: " + string.Join(", ", closes.Select(b => b.Date.ToString("d", Global.CurrentCulture) + "=" + b.Close.ToString("0.####"))) + "\n",
+                phone.Run("tap ic_insert_chart_white_48dp.png") + "\n");
+            Assert.Contains("row 1: Last |", phone.Run("tap ic_view_list_white_48dp.png"));
+        }
+
+        [Fact]
         public void AnAlertSetOnTheAlertTabIsKeptAfterARestart()
         {
             var phone = Indici();

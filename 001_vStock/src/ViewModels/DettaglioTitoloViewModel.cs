@@ -22,6 +22,8 @@ namespace vStock.ViewModels
             AggiornaDatiCommand = new AsyncCommand(AggiornaDati);
             CambioFonteNotizieCommand = new AsyncCommand(CambioFonteNotizie);
             SalvaAlertCommand = new AsyncCommand(SalvaAlert);
+            VisualizzaGraficoCambiCommand = new AsyncCommand(VisualizzaGrafico);
+            VisualizzaListaCambiCommand = new RelayCommand(() => GraficoVisible = false);
         }
 
         private StockEnt titolo;
@@ -39,6 +41,7 @@ namespace vStock.ViewModels
             StoricoList = null;
             NotizieList = null;
             FonteNotizie = "1";
+            GraficoVisible = false;
             var push = App.MainModel.TitoliPush.FirstOrDefault(p => p.Codice == titolo.Codice);
             AlertAbilitato = push?.AlertAbilitato ?? false;
             AlertOperatoreIndex = push?.AlertOperatoreIndex ?? 0;
@@ -81,10 +84,7 @@ namespace vStock.ViewModels
             {
                 switch (RichiestaAttuale)
                 {
-                    case tipoRichiesta.Giornaliero:
-                    case tipoRichiesta.dettTitoli_Riepilogo:
-                        CaricaQuotazione((await stockService.GetStockQuoteComplete(Titolo.Codice, Titolo.Tipo == "I")).FirstOrDefault() ?? new StockValues());
-                        break;
+                    case tipoRichiesta.Giornaliero when GraficoVisible:
                     case tipoRichiesta.Storico:
                         StoricoList = (await stockService.GetStorico(Titolo.Codice, DateTime.Today, giorniPeriodo[PeriodoStoricoIndex]))
                             .Where(s => s.Type == StockHistoricalEnum.Prezzo).OrderByDescending(s => s.Data).Select(s => new StoricoItem
@@ -92,6 +92,10 @@ namespace vStock.ViewModels
                                 Data = DateTimeOffset.FromUnixTimeSeconds(s.Data).LocalDateTime.ToString("d", Global.CurrentCulture),
                                 Apertura = s.Open, Massimo = s.High, Minimo = s.Low, Chiusura = s.Close
                             }).ToList();
+                        break;
+                    case tipoRichiesta.Giornaliero:
+                    case tipoRichiesta.dettTitoli_Riepilogo:
+                        CaricaQuotazione((await stockService.GetStockQuoteComplete(Titolo.Codice, Titolo.Tipo == "I")).FirstOrDefault() ?? new StockValues());
                         break;
                     case tipoRichiesta.Notizie:
                         NotizieList = await stockService.GetNotizieTitolo(Titolo, FonteNotizie);
@@ -110,6 +114,29 @@ namespace vStock.ViewModels
         {
             get { return valoriGiornalieri; }
             set { valoriGiornalieri = value; NotifyPropertyChanged("ValoriGiornalieri"); }
+        }
+
+        public AsyncCommand VisualizzaGraficoCambiCommand { get; private set; }
+        public RelayCommand VisualizzaListaCambiCommand { get; private set; }
+
+        /// <summary>The chart of the history's closes in place of the day's values; the history is read when not read yet.</summary>
+        private async Task VisualizzaGrafico()
+        {
+            GraficoVisible = true;
+            if (StoricoList == null)
+                await AggiornaDati();
+        }
+
+        private bool graficoVisible;
+        public bool GraficoVisible
+        {
+            get { return graficoVisible; }
+            set { graficoVisible = value; NotifyPropertyChanged("GraficoVisible"); NotifyPropertyChanged("ListaVisible"); }
+        }
+
+        public bool ListaVisible
+        {
+            get { return !GraficoVisible; }
         }
 
         private IList<DettaglioStockEnt> riepilogo;
@@ -166,7 +193,13 @@ namespace vStock.ViewModels
         public IList<StoricoItem> StoricoList
         {
             get { return storicoList; }
-            set { storicoList = value; NotifyPropertyChanged("StoricoList"); }
+            set { storicoList = value; NotifyPropertyChanged("StoricoList"); NotifyPropertyChanged("GraficoStorico"); }
+        }
+
+        /// <summary>The history oldest first, as the chart draws it.</summary>
+        public IList<StoricoItem> GraficoStorico
+        {
+            get { return StoricoList?.Reverse().ToList(); }
         }
 
         readonly int[] giorniPeriodo = { 30, 91, 182, 365 };
