@@ -141,7 +141,7 @@ namespace vStock
                 // The defaults stay when the cloud settings cannot be read.
             }
             await MainModel.CaricaDati();
-            Global.InfoDevice.NumEsecuzioni++;
+            Global.InfoDevice.NumEsecuzioni = ((await Global.CloudService.LetturaInfoDevice(Global.InfoDevice.DeviceId))?.NumEsecuzioni ?? 0) + 1;
             await Global.CloudService.SalvaInfoDevice(Global.InfoDevice, "online");
             Global.CloudService.InizializzaPush();
             Global.InfoInizialiCaricate = true;

@@ -1,5 +1,7 @@
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
+using Parse;
 using Plugin.Settings;
 using vStock.Common;
 using Xunit;
@@ -32,14 +34,25 @@ namespace vStock.Tests
             var page3 = phone.Run("tap btnAvanti");
             Assert.Contains("Choose the notifications", page3);
             Assert.DoesNotContain("[Skip]", page3);
+            var notifiche = page3.Contains("Notify new news\n[on]");
             Assert.Contains("== Indices", phone.Run("tap btnAvanti"));
             Assert.Equal("temascuro", CrossSettings.Current.GetValueOrDefault("tema", ""));
+            Assert.Equal(notifiche, CrossSettings.Current.GetValueOrDefault("NotificaNuoveNotizie", !notifiche));   // saved as shown
 
             phone = TestData.Phone();
             Assert.Contains("== Indices", phone.Run("tap btnSalta"));
             Assert.Equal("temachiaro", CrossSettings.Current.GetValueOrDefault("tema", ""));
             TestData.Phone(newUser: false);
             Assert.IsType<Themes.LightTheme>(App.Instance.Resources.MergedDictionaries.Single());
+        }
+
+        [Fact]
+        public async Task EachStartCountsOnFromTheDevicesStoredRecord()
+        {
+            TestData.Phone();
+            TestData.Phone(newUser: false);
+            var device = await ParseObject.GetQuery("PS_Users").WhereEqualTo("deviceid", Global.InfoDevice.DeviceId).FindAsync();
+            Assert.Equal(2, device.Single().Get<int>("numesecuzioni"));
         }
 
         [Fact]

@@ -110,7 +110,7 @@ namespace vStock.Tests
         {
             var found = await svc.ListStockByDescr("en");
             var expected = data.Instruments.Where(i => (i.Symbol + " " + i.Name).Contains("en", StringComparison.OrdinalIgnoreCase)).Select(i => i.Symbol).ToList();
-            Assert.Equal(expected.Concat(expected), found.Select(s => s.Codice));   // both passes, duplicates kept
+            Assert.Equal(expected, found.Select(s => s.Codice));   // the second pass adds no code listed
             var mi = new StockExchangeList()[".MI"];
             var eni = found.First(s => s.Codice == "ENI.MI");
             Assert.Equal((mi.Divisa, mi.Codice, mi.Descrizione, data.Find("ENI.MI").Exchange, "S"), (eni.Divisa, eni.CodiceMkt, eni.DescrizioneMkt, eni.MercatoRiferimento, eni.Tipo));

@@ -33,6 +33,7 @@ namespace vStock.Tests
             phone.Run("tap Add");
             var ricerca = phone.Run("type txtDescrizioneParziale eni");
             Assert.Contains("row 1: ENI.MI | Eni S.p.A. | Milan | EUR", ricerca);
+            Assert.Single(App.RicercaTitoloViewModel.TitoliList, t => t.Codice == "ENI.MI");   // listed once, though searched twice
             var eni = FinanceServer.FinanceData.Current.Find("ENI.MI");
             Assert.Contains("row 1: ENI.MI | Eni S.p.A. | " + eni.Last.Close, phone.Run("tap row 1"));
 

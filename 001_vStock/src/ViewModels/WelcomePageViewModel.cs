@@ -286,7 +286,7 @@ namespace vStock.ViewModels
             }
         }
         
-        private bool notificaNuoveNotizie = true;
+        private bool notificaNuoveNotizie = Global.ImpostazioniApp.NotificaNuoveNotizie;
         public bool NotificaNuoveNotizie
         {
             get

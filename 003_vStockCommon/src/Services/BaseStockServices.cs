@@ -1941,8 +1941,7 @@ namespace vStock.Common.Services
         public async Task<IList<StockEnt>> ListStockByDescr(string partial)
         {
             // Results from both passes go into one shared field, so concurrent calls on one
-            // instance mix their results. Duplicates between the localized pass and the en-US pass
-            // are kept.
+            // instance mix their results.
             ricercaTitoliList = new List<StockEnt>();
             await ListStockByDescrTask(partial, true );
             await ListStockByDescrTask(partial, false);
@@ -2144,7 +2143,7 @@ namespace vStock.Common.Services
                     }
 
 
-                    if (stockEnt.Codice != "")
+                    if (stockEnt.Codice != "" && (primoGiro || !ricercaTitoliList.Any(t => t.Codice == stockEnt.Codice)))
                     {
                         ricercaTitoliList.Add(stockEnt);
                     }
