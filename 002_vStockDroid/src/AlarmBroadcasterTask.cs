@@ -62,6 +62,7 @@ namespace vStock.Droid
             if (Global.ImpostazioniApp != null)
                 return;
             App.ImpostaServizi(new CreateService());
+            new Locale_Android().SetLocale();
             App.CaricaImpostazioni();
             try
             {

@@ -29,8 +29,8 @@ namespace PhoneDevice
             "commands: screen | tap X (name, text, 'row N' or 'row N X') | type X TEXT | pick X N | menu | back | answer TEXT\n" +
             "          notifications | open-notification N | widgets | tap-widget NAME PART | alarm | boot | push JSON | quit";
 
-        /// <summary>Starts the stand-in server, points the app at it, and launches the app.</summary>
-        public void Start()
+        /// <summary>Starts the stand-in server, points the app at it, and launches the app, unless the phone is only switched on.</summary>
+        public void Start(bool launch = true)
         {
             Environment.SetEnvironmentVariable("VSTOCK_SERVER", FinanceServer.Server.Start());
             if (!Phone.AppAssemblies.Contains(typeof(vStock.Droid.MainActivity).Assembly))
@@ -39,7 +39,8 @@ namespace PhoneDevice
             Xamarin.Essentials.Email.Composer = m => Phone.Print("e-mail to " + string.Join(", ", m.To) + " - subject: " + m.Subject + " - body: " + m.Body);
             Xamarin.Auth.Presenters.OAuthLoginPresenter.Browser = Phone.OpenUrl;
             PlaceWidgets();
-            Launch();
+            if (launch)
+                Launch();
         }
 
         /// <summary>The launcher icon: a new start of the app's process.</summary>

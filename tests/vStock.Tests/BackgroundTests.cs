@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Threading.Tasks;
 using Android.App;
 using FinanceServer;
@@ -92,6 +93,24 @@ namespace vStock.Tests
             CrossSettings.Current.AddOrUpdateValue("DataUltimoCalcoloPortafoglio", DateTime.Now.AddMinutes(-61));
             phone.Run("alarm");
             Assert.Equal(Math.Round(2000 * sterlina, 2), (await Oggi()).CtvTitoli);
+        }
+
+        [Fact]
+        public void WithoutTheAppUnderAnotherLanguageTheAlarmSetsTheAppsLanguageFirst()
+        {
+            var phone = Avvia();
+            Global.ImpostazioniApp.NotificaNuoveNotizie = true;
+            Global.ImpostazioniApp.UserId = Guid.NewGuid().ToString("N");
+            App.ImpostazioniViewModel.SalvaImpostazioni(false);
+            Global.ImpostazioniApp = null;              // the app's process is gone
+            Android.MainThread.Invoke(() => CultureInfo.CurrentCulture = new CultureInfo("de-DE"));
+            try
+            {
+                phone.Run("alarm");
+                Assert.Contains("news", phone.Run("notifications"));
+                Assert.Equal(("en-US", "USD"), (Global.CurrentCulture.Name, Global.ImpostazioniApp.DivisaDiRiferimento));
+            }
+            finally { Android.MainThread.Invoke(() => CultureInfo.CurrentCulture = new CultureInfo("en-US")); }
         }
 
         [Fact]
