@@ -12,6 +12,7 @@ using vStock.Common;
 using vStock.Common.Entities;
 using vStock.Common.Services;
 using vStock.Droid.Services;
+using vStock.ViewModels;
 
 namespace vStock.Droid
 {
@@ -154,9 +155,8 @@ namespace vStock.Droid
                 var prezzo = quotazioni.FirstOrDefault(q => q.Symbol.ToLower() == titolo.Codice.ToLower())?.LastPrice;
                 if (prezzo == null)
                     continue;
-                decimal valore = titolo.CodiceMkt.ToUpper() == ".L" ? prezzo.Value / 100 : prezzo.Value;
                 decimal cambio = titolo.Divisa == riferimento ? 1 : cambi.FirstOrDefault(c => c.DivisaA == titolo.Divisa)?.Valore ?? 1;
-                titolo.ControvaloreAttuale = Math.Round((titolo.QuantitaTot ?? 0) * valore / cambio, 2);
+                titolo.ControvaloreAttuale = PortafoglioViewModel.Controvalore(titolo, titolo.QuantitaTot ?? 0, prezzo.Value, cambio);
             }
             decimal plusMinus = 0, plusMinusPerc = 0, storico = 0, attuale = 0, totale = 0;
             Global.CalcolPlusMinusPF(titoli, ref plusMinus, ref plusMinusPerc, ref storico, ref attuale, ref totale);

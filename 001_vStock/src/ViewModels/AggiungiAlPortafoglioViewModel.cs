@@ -169,9 +169,8 @@ namespace vStock.ViewModels
                 Quantita = quantita.Value,
                 Prezzo = prezzo.Value,
                 Commissioni = commissioni.Value,
-                // As the current value: quantity x price (in pence on ".L") / rate, plus the commissions.
-                Controvalore = Math.Round(quantita.Value * prezzo.Value / (titolo.CodiceMkt?.ToUpper() == ".L" ? 100 : 1)
-                    / await Cambio(titolo.Divisa) + commissioni.Value, 2),
+                // As the current value, plus the commissions.
+                Controvalore = Math.Round(PortafoglioViewModel.Controvalore(titolo, quantita.Value, prezzo.Value, await Cambio(titolo.Divisa)).Value + commissioni.Value, 2),
             };
 
             IList<StockEnt> titoli = richiesta == tipoRichiesta.Portafoglio ? App.MainModel.TitoliPortafoglioList : App.MainModel.TitoliPVList;

@@ -388,6 +388,25 @@ namespace vStock.ViewModels
             }
         }
 
+        /// <summary>
+        /// The value in the reference currency of a quantity of the stock at a price, by the rate
+        /// (units of the stock's currency for one of the reference currency).
+        /// </summary>
+        public static decimal? Controvalore(StockEnt titolo, decimal quantita, decimal prezzo, decimal cambio)
+        {
+            if (titolo.CodiceMkt.ToUpper() == ".L") //un po' particolare, denominazione somma e non differisce il codice
+            {
+                // Prices on the ".L" market are divided by 100 before use, e.g. a price of 250
+                // becomes 2.50.
+                prezzo = prezzo / 100;
+            }
+            // A zero rate leaves the value null, and the totals skip stocks without a value.
+            if (cambio == 0) { return null; }
+            // Value in the reference currency, rounded to 2 decimals: 10 shares at 2.50 with a
+            // rate of 1.25 give 10 * 2.50 / 1.25 = 20.00.
+            return Math.Round(quantita * prezzo / cambio, 2);
+        }
+
         private void CalcolaDatiTitoliPF()
         {
             //aggiorna prima i cambi siano aggiornati, a sufficienza se non si chiama l'aggiorna dati
@@ -403,15 +422,9 @@ namespace vStock.ViewModels
                 if (titolo.Valore == null) { continue; }
                 decimal valTitolo = (decimal)titolo.Valore;
                 decimal valTotVecchio = titolo.ControvaloreAttuale is null ? 0 : (decimal)titolo.ControvaloreAttuale;
-                if (titolo.CodiceMkt.ToUpper() == ".L") //un po' particolare, denominazione somma e non differisce il codice
-                {
-                    // Prices on the ".L" market are divided by 100 before use, e.g. a price of 250
-                    // becomes 2.50.
-                    valTitolo = valTitolo / 100;
-                }
                 if (titolo.Divisa.ToLower() == CambioRiferimento.ToLower())
                 {
-                    titolo.ControvaloreAttuale = Math.Round((decimal)titolo.QuantitaTot * valTitolo, 2);
+                    titolo.ControvaloreAttuale = Controvalore(titolo, (decimal)titolo.QuantitaTot, valTitolo, 1);
                     titolo.ValoreCambio = 1;
                 }
                 else
@@ -421,15 +434,7 @@ namespace vStock.ViewModels
                     // unconverted.
                     if (valoreCambio != null) { valCam = valoreCambio.Valore; } 
                     titolo.ValoreCambio = valCam;
-                    // A zero rate leaves the value null, and the totals skip stocks without a
-                    // value.
-                    if (valCam != 0)
-                    {
-                     // Value in the reference currency, rounded to 2 decimals: 10 shares at 2.50
-                     // with a rate of 1.25 give 10 * 2.50 / 1.25 = 20.00.
-                     titolo.ControvaloreAttuale = Math.Round((decimal)titolo.QuantitaTot * valTitolo / (decimal)valCam, 2);                    
-                    }
-                    else { titolo.ControvaloreAttuale = null; }
+                    titolo.ControvaloreAttuale = Controvalore(titolo, (decimal)titolo.QuantitaTot, valTitolo, valCam);
 
                     // Only stocks in a foreign currency get the changed flag; a missing previous
                     // value counts as 0 here.
