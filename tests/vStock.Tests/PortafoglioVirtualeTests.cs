@@ -54,6 +54,28 @@ namespace vStock.Tests
         }
 
         [Fact]
+        public void DeletingAStockLeavesTheTotalsOfTheRestAndDeletingAllHidesThem()
+        {
+            var phone = ApriPortafogli();
+            Crea(phone, "Test", 10000);
+            Compra(phone, "eni", 100, 10);
+            Compra(phone, "apple", 10, 180);
+            phone.Run("tap AAPL");
+            phone.Run("tap Delete stock");
+            var screen = phone.Run("answer yes");
+            var eni = App.MainModel.TitoliPVList.Single();
+            var pv = Portafoglio("Test");
+            Assert.Equal((eni.ControvaloreAttuale.Value, eni.Risultato), (pv.Controvalore.Value, pv.Performance.Value));
+            Assert.Contains(eni.Risultato.ToString("N2"), screen);
+
+            phone.Run("tap More");
+            phone.Run("tap Delete all");
+            screen = phone.Run("answer yes");
+            Assert.Contains("No stock", screen);
+            Assert.DoesNotContain(pv.Controvalore.Value.ToString("N2"), screen);
+        }
+
+        [Fact]
         public void ABuyTakesItsAmountFromTheCashWithThePerformanceAndDeletingItGivesItBackAcrossRestarts()
         {
             var phone = ApriPortafogli();

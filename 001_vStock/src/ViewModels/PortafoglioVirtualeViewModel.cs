@@ -539,6 +539,8 @@ namespace vStock.ViewModels
             // removed codes can be dropped.
             App.MainModel.RimuoviTitoliPushNonInEssere();
             AggiornaCampiPagina();
+            await AggiornaDati();
+            ShowDati();
 
         }
 
@@ -561,6 +563,8 @@ namespace vStock.ViewModels
             }
 
             await EliminaSingoloTitolo_run();
+            await AggiornaDati();
+            ShowDati();
 
         }
 
