@@ -48,9 +48,15 @@ namespace vStock.Tests
             var phone = ApriPortafogli();
             Crea(phone, "Test", 10000);
             Compra(phone, "eni", 100, 10);
-            Assert.Contains("chart: ", phone.Run("tap Chart"));
+            var screen = phone.Run("tap Chart");
+            Assert.Contains("chart: ", screen);
             var fetta = Assert.Single(App.GraficiPortafoglioViewModel.SezioniGraficoTitoli);
             Assert.Equal(("ENI.MI", 100m), (fetta.Codice, fetta.Percentuale));
+            var pv = Portafoglio("Test");
+            Assert.Equal((pv.Performance.Value, pv.PerformancePerc.Value), (App.GraficiPortafoglioViewModel.PlusMinusAssoluto, App.GraficiPortafoglioViewModel.PlusMinusPerc));
+            Assert.Contains(pv.Performance.Value.ToString("N2"), screen);
+            Assert.DoesNotContain("[Net worth]", screen);
+            Assert.DoesNotContain("[Day by day]", screen);
         }
 
         [Fact]

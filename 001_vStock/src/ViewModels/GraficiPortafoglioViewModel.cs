@@ -30,7 +30,7 @@ namespace vStock.ViewModels
             titoliDayStocks = new List<IList<DayStockEnt>>();
             titoliDayStocks = await App.Storage.LoadTitoliDayStockPF(titoliDayStocks);
 
-            _portafoglioReale = portafoglioReale;
+            PortafoglioReale = portafoglioReale;
             if (_portafoglioReale)
             {
                 _titoliList = App.MainModel.TitoliPortafoglioList; 
@@ -41,11 +41,13 @@ namespace vStock.ViewModels
             }
             else
             {
-                // A virtual portfolio takes its value and header from the selected virtual
-                // portfolio. The change fields keep whatever values they had before.
+                // A virtual portfolio takes its value, gain and header from the selected virtual
+                // portfolio.
                 PortafoglioVirtuale pf = App.PortafoglioVirtualeViewModel.PortafogliVirtualiList[App.PortafoglioVirtualeViewModel.PortafogliVirtualiListIndex];
                 _titoliList = App.PortafoglioVirtualeViewModel.TitoliPVList;
                 ValorePortafoglio = pf.Controvalore.Value;
+                PlusMinusPerc = pf.PerformancePerc.Value;
+                PlusMinusAssoluto = pf.Performance.Value;
                 Header = pf.Codice;
             }
             // Both charts rely on this descending order to keep the largest holdings as separate
