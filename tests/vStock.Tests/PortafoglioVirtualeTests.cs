@@ -48,9 +48,37 @@ namespace vStock.Tests
             var phone = ApriPortafogli();
             Crea(phone, "Test", 10000);
             Compra(phone, "eni", 100, 10);
-            Assert.Contains("chart: ", phone.Run("tap Chart"));
+            var screen = phone.Run("tap Chart");
+            Assert.Contains("chart: ", screen);
             var fetta = Assert.Single(App.GraficiPortafoglioViewModel.SezioniGraficoTitoli);
             Assert.Equal(("ENI.MI", 100m), (fetta.Codice, fetta.Percentuale));
+            var pv = Portafoglio("Test");
+            Assert.Equal((pv.Performance.Value, pv.PerformancePerc.Value), (App.GraficiPortafoglioViewModel.PlusMinusAssoluto, App.GraficiPortafoglioViewModel.PlusMinusPerc));
+            Assert.Contains(pv.Performance.Value.ToString("N2"), screen);
+            Assert.DoesNotContain("[Net worth]", screen);
+            Assert.DoesNotContain("[Day by day]", screen);
+        }
+
+        [Fact]
+        public void DeletingAStockLeavesTheTotalsOfTheRestAndDeletingAllHidesThem()
+        {
+            var phone = ApriPortafogli();
+            Crea(phone, "Test", 10000);
+            Compra(phone, "eni", 100, 10);
+            Compra(phone, "apple", 10, 180);
+            phone.Run("tap AAPL");
+            phone.Run("tap Delete stock");
+            var screen = phone.Run("answer yes");
+            var eni = App.MainModel.TitoliPVList.Single();
+            var pv = Portafoglio("Test");
+            Assert.Equal((eni.ControvaloreAttuale.Value, eni.Risultato), (pv.Controvalore.Value, pv.Performance.Value));
+            Assert.Contains(eni.Risultato.ToString("N2"), screen);
+
+            phone.Run("tap More");
+            phone.Run("tap Delete all");
+            screen = phone.Run("answer yes");
+            Assert.Contains("No stock", screen);
+            Assert.DoesNotContain(pv.Controvalore.Value.ToString("N2"), screen);
         }
 
         [Fact]
