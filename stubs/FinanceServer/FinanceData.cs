@@ -46,7 +46,7 @@ namespace FinanceServer
         public Bar Last => Bars[^1];
         public Bar Previous => Bars[^2];
         public decimal Change => Last.Close - Previous.Close;
-        public decimal ChangePercent => Math.Round(Change / Previous.Close * 100, 4);
+        public decimal ChangePercent => Change / Previous.Close * 100;
         public decimal Low52 => Bars.Min(b => b.Low);
         public decimal High52 => Bars.Max(b => b.High);
         public decimal Bid => Math.Round(Last.Close * 0.9995m, Decimals);
@@ -108,14 +108,13 @@ namespace FinanceServer
 
         Instrument Cross(string pair)
         {
-            Instrument rate = null;
-            if (rate != null || !Catalogue.Contains(pair))
-                return rate;
+            if (!Catalogue.Contains(pair))
+                return null;
             var a = InUsd(pair.Substring(0, 3));
             var b = InUsd(pair.Substring(4, 3));
             if (a == null || b == null)
                 return null;
-            rate = new Instrument { Symbol = pair, Name = pair, Type = "CURRENCY", Decimals = 5, Bars = a.Zip(b, (x, y) => new Bar
+            var rate = new Instrument { Symbol = pair, Name = pair, Type = "CURRENCY", Decimals = 5, Bars = a.Zip(b, (x, y) => new Bar
             {
                 Date = x.Date, Open = Math.Round(x.Open / y.Open, 5), Close = Math.Round(x.Close / y.Close, 5),
                 High = Math.Round(x.High / y.Low, 5), Low = Math.Round(x.Low / y.High, 5),

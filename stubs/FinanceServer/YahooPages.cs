@@ -60,7 +60,7 @@ namespace FinanceServer
                 R("regularMarketPrice", b.Close), R("regularMarketOpen", b.Open), R("regularMarketPreviousClose", i.Previous.Close),
                 R("regularMarketDayLow", b.Low), R("regularMarketDayHigh", b.High), R("regularMarketVolume", b.Volume), R("marketCap", i.MarketCap),
                 R("averageDailyVolume3Month", i.AverageVolume3Month), R("regularMarketChange", i.Change),
-                R("regularMarketChangePercent", Math.Round(i.Change / i.Previous.Close, 6)) }));
+                R("regularMarketChangePercent", i.Change / i.Previous.Close) }));
             return string.Join(",", blocks);
         }
 

@@ -160,8 +160,8 @@ namespace vStock.Tests
             ent.Link = "https://finance.yahoo.com/losers";
             var losers = await svc.LeggiMiglioriPeggiori(ent, "");
             var expected = equities.Where(i => i.Change < 0).Reverse().ToList();
-            Assert.Equal(expected.Select(i => (i.Symbol, i.ShortName, i.Currency, i.Last.Close, i.ChangePercent)),
-                losers.Select(s => (s.Codice, s.Descrizione, s.Divisa, s.Valore.Value, s.Percentuale.Value)));
+            Assert.Equal(expected.Select(i => (i.Symbol, i.ShortName, i.Currency, i.Last.Close, Math.Round(i.ChangePercent, 10))),
+                losers.Select(s => (s.Codice, s.Descrizione, s.Divisa, s.Valore.Value, Math.Round(s.Percentuale.Value, 10))));
         }
 
         [Fact]

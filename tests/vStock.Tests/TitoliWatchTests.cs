@@ -31,14 +31,14 @@ namespace vStock.Tests
         {
             var phone = ApriWatchList();
             phone.Run("tap Add");
-            var ricerca = phone.Run("type txtDescrizioneParziale eni");
-            Assert.Contains("row 1: ENI.MI | Eni S.p.A. | Milan | EUR", ricerca);
-            var eni = FinanceServer.FinanceData.Current.Find("ENI.MI");
-            Assert.Contains("row 1: ENI.MI | Eni S.p.A. | " + eni.Last.Close, phone.Run("tap row 1"));
+            var ricerca = phone.Run("type txtDescrizioneParziale apple");
+            Assert.Contains("row 1: AAPL | Apple Inc. | NasdaqGS | USD", ricerca);
+            // The server's change, -0.93495%, at the app's two places.
+            Assert.Contains("row 1: AAPL | Apple Inc. | 199.2 | -0.93%", phone.Run("tap row 1"));
 
             phone = TestData.Phone(newUser: false);
             phone.Run("menu");
-            Assert.Contains("row 1: ENI.MI", phone.Run("tap Watch list"));
+            Assert.Contains("row 1: AAPL", phone.Run("tap Watch list"));
             Assert.Contains("No stock", phone.Run("tap Remove"));
             Assert.Empty(App.MainModel.TitoliWatchList);
             TestData.Phone(newUser: false);
