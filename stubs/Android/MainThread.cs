@@ -14,6 +14,16 @@ namespace Android
         static int pending;
         static int httpInFlight;
         static long lastWork = Environment.TickCount64;
+        static int poolWork;
+        /// <summary>
+        /// True on the main thread: it flows with the work the main thread starts (the app's
+        /// Task.Run, its continuations, timers), so poolWork counts the other threads running it.
+        /// </summary>
+        static readonly AsyncLocal<bool> fromMain = new AsyncLocal<bool>(e =>
+        {
+            if (e.ThreadContextChanged && !IsMainThread)
+                Interlocked.Add(ref poolWork, e.CurrentValue ? 1 : -1);
+        });
 
         static MainThread()
         {
@@ -55,16 +65,17 @@ namespace Android
         public static void Invoke(Action action) => Invoke(() => { action(); return 0; });
 
         /// <summary>
-        /// Waits until the main thread has nothing to do, no HTTP request is in flight, no service is
-        /// in the foreground and nothing has run for a short quiet period; gives up after the timeout.
+        /// Waits until the main thread has nothing to do, no work it started runs or waits on the
+        /// thread pool, no HTTP request is in flight, no service is in the foreground and nothing has
+        /// run for a short quiet period; gives up after the timeout.
         /// </summary>
         public static bool WaitIdle(int timeoutMs = 20000, int quietMs = 150)
         {
             var start = Environment.TickCount64;
             while (Environment.TickCount64 - start < timeoutMs)
             {
-                // Work queued on the thread pool (the app's Task.Run) restarts the quiet period.
-                if (ThreadPool.PendingWorkItemCount > 0)
+                // Work on the thread pool (the app's Task.Run), queued or running, restarts the quiet period.
+                if (ThreadPool.PendingWorkItemCount > 0 || Volatile.Read(ref poolWork) > 0)
                     Interlocked.Exchange(ref lastWork, Environment.TickCount64);
                 if (Volatile.Read(ref pending) == 0 && Volatile.Read(ref httpInFlight) == 0 && Android.App.Service.Foreground.IsEmpty
                     && Environment.TickCount64 - Interlocked.Read(ref lastWork) > quietMs)
@@ -77,6 +88,7 @@ namespace Android
         static void Loop()
         {
             SynchronizationContext.SetSynchronizationContext(new MainContext());
+            fromMain.Value = true;
             foreach (var action in queue.GetConsumingEnumerable())
             {
                 try { action(); }
