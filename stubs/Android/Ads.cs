@@ -59,7 +59,7 @@ namespace Android.Gms.Ads
         /// <summary>The user taps the banner.</summary>
         public void PerformClick()
         {
-            Android.Phone.Print("(ad clicked: the advertiser's page opens)");
+            Android.Phone.Print("(ad clicked, told to " + AdListener?.GetType().Name + ": the advertiser's page opens)");
             AdListener?.OnAdClicked();
             AdListener?.OnAdOpened();
             AdListener?.OnAdLeftApplication();
@@ -195,11 +195,11 @@ namespace Android.Gms.Common
         public const int ServiceMissing = 1;
     }
 
-    /// <summary>Whether this phone has Google Play services: the device decides.</summary>
+    /// <summary>Whether this phone has Google Play services: yes, unless it starts with VSTOCK_NO_PLAY_SERVICES set.</summary>
     public class GoogleApiAvailability
     {
         public static GoogleApiAvailability Instance { get; } = new GoogleApiAvailability();
-        public static bool PlayServicesInstalled { get; set; } = true;
+        public static bool PlayServicesInstalled => string.IsNullOrEmpty(Environment.GetEnvironmentVariable("VSTOCK_NO_PLAY_SERVICES"));
         public int IsGooglePlayServicesAvailable(Context context) => PlayServicesInstalled ? ConnectionResult.Success : ConnectionResult.ServiceMissing;
     }
 }
@@ -282,7 +282,7 @@ namespace Com.Huawei.Hms.Ads.Banner
         /// <summary>The user taps the banner.</summary>
         public void PerformClick()
         {
-            Android.Phone.Print("(ad clicked: the advertiser's page opens)");
+            Android.Phone.Print("(ad clicked, told to " + AdListener?.GetType().Name + ": the advertiser's page opens)");
             AdListener?.OnAdClicked();
             AdListener?.OnAdOpened();
             AdListener?.OnAdLeave();

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using Android.Gms.Common;
 using Plugin.Settings;
 using vStock.Common;
 using vStock.Droid.Services.Monetize;
@@ -23,18 +22,20 @@ namespace vStock.Tests
         }
 
         [Theory]
-        [InlineData(true, "AdView")]
-        [InlineData(false, "BannerView")]
-        public void TheBannerIsGooglesWithPlayServicesAndHuaweisWithout(bool playServices, string adView)
+        [InlineData(null, "AdView", "CallbackAdListener")]
+        [InlineData("1", "BannerView", "CallbackAdHMSListener")]
+        public void TheBannerIsGooglesWithPlayServicesAndHuaweisWithout(string noPlayServices, string adView, string listener)
         {
-            GoogleApiAvailability.PlayServicesInstalled = playServices;
+            Environment.SetEnvironmentVariable("VSTOCK_NO_PLAY_SERVICES", noPlayServices);
             try
             {
-                Assert.Contains("(ad banner placeholder, " + adView + ")", ApriCambi(TestData.Phone()));
+                var phone = TestData.Phone();
+                Assert.Contains("(ad banner placeholder, " + adView + ")", ApriCambi(phone));
+                Assert.Contains("(ad clicked, told to " + listener + ":", phone.Run("tap ad banner"));
             }
             finally
             {
-                GoogleApiAvailability.PlayServicesInstalled = true;
+                Environment.SetEnvironmentVariable("VSTOCK_NO_PLAY_SERVICES", null);
             }
         }
 
@@ -68,11 +69,11 @@ namespace vStock.Tests
         }
 
         [Theory]
-        [InlineData(true, typeof(AdMobIntService))]
-        [InlineData(false, typeof(AdHMSIntService))]
-        public void TheInterstitialShowsOnceLoadedAndReportsClosed(bool playServices, Type service)
+        [InlineData(null, typeof(AdMobIntService))]
+        [InlineData("1", typeof(AdHMSIntService))]
+        public void TheInterstitialShowsOnceLoadedAndReportsClosed(string noPlayServices, Type service)
         {
-            GoogleApiAvailability.PlayServicesInstalled = playServices;
+            Environment.SetEnvironmentVariable("VSTOCK_NO_PLAY_SERVICES", noPlayServices);
             try
             {
                 var phone = TestData.Phone();
@@ -92,7 +93,7 @@ namespace vStock.Tests
             }
             finally
             {
-                GoogleApiAvailability.PlayServicesInstalled = true;
+                Environment.SetEnvironmentVariable("VSTOCK_NO_PLAY_SERVICES", null);
             }
         }
 
