@@ -1,4 +1,4 @@
-// Stand-in for Google Play services (ads, availability, GCM), Huawei ads, Firebase and OneSignal.
+// Stand-in for Google Play services (ads, availability, GCM), Huawei ads and Firebase.
 // Ads are not rebuilt: an ad view shows a blank placeholder; loading reports "loaded" to the
 // app's listener, and the device's tap on the placeholder reports a click the same way. Firebase
 // hands a message (the device's push) and the first start's token to the app's filtered services.
@@ -145,7 +145,7 @@ namespace Android.Gms.Ads.Reward
         void SetAdMetadataListener(AdMetadataListener listener);
     }
 
-    /// <summary>A rewarded video: loads at once; showing it plays and rewards it.</summary>
+    /// <summary>A rewarded video: loads at once; showing it opens, plays and closes it, with no reward.</summary>
     class RewardedVideoAd : IRewardedVideoAd
     {
         public IRewardedVideoAdListener RewardedVideoAdListener { get; set; }

@@ -17,7 +17,7 @@ namespace Android.Content
         public const string NotificationService = "notification";
 
         public virtual Context ApplicationContext => Application.Context;
-        public virtual string PackageName => "com.dradaria.personalstock";
+        public virtual string PackageName => (string)PackageManager.Manifest.Attribute("package");
         public PackageManager PackageManager => PackageManager.Instance;
         public ContentResolver ContentResolver { get; } = new ContentResolver();
         public AssetManager Assets { get; } = new AssetManager();
@@ -138,10 +138,11 @@ namespace Android.Content.PM
     public class PackageManager
     {
         internal static PackageManager Instance { get; } = new PackageManager();
+        internal static XElement Manifest => XDocument.Load(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml")).Root;
 
         public PackageInfo GetPackageInfo(string packageName, int flags)
         {
-            var manifest = XDocument.Load(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml")).Root;
+            var manifest = Manifest;
             XNamespace android = "http://schemas.android.com/apk/res/android";
             return new PackageInfo
             {

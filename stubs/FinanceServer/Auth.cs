@@ -15,7 +15,6 @@ namespace FinanceServer
         {
             public string Id { get; set; }
             public string Email { get; set; }
-            public string Name { get; set; }
         }
 
         static readonly ConcurrentDictionary<string, User> codes = new(), tokens = new();
@@ -43,7 +42,7 @@ namespace FinanceServer
             });
             app.MapGet("/{host}/oauth2/v2/userinfo", (HttpRequest req) =>
                 tokens.TryGetValue(req.Headers.Authorization.ToString().Replace("Bearer ", ""), out var user)
-                    ? Json(new JsonObject { ["id"] = user.Id, ["email"] = user.Email, ["verified_email"] = true, ["name"] = user.Name }, 200)
+                    ? Json(new JsonObject { ["id"] = user.Id, ["email"] = user.Email }, 200)
                     : Json(new JsonObject { ["error"] = "invalid_token" }, 401));
         }
 

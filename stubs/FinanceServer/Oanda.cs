@@ -1,8 +1,8 @@
-// Stand-in for the OANDA v20 REST API (api-fxpractice.oanda.com): /v3/accounts/ID/instruments,
-// /v3/accounts/ID/pricing?instruments=A_B,C_D and /v3/accounts/ID/instruments/A_B/candles
-// (price=M, granularity=D, from/to or end/count). Rates come from the data's "rates", or across
-// the two currencies' USD rates for the other pairs of its "catalogue"; a pair OANDA does not
-// quote (e.g. the inverted USD_EUR) is an HTTP 400, as on OANDA; no bearer token is 401.
+// Stand-in for the OANDA v20 REST API (api-fxpractice.oanda.com): /v3/accounts/ID/pricing?instruments=A_B,C_D
+// and /v3/accounts/ID/instruments/A_B/candles (price=M, granularity=D, from/to or end/count). Rates
+// come from the data's "rates", or across the two currencies' USD rates for the other pairs of its
+// "catalogue"; a pair OANDA does not quote (e.g. the inverted USD_EUR) is an HTTP 400, as on OANDA;
+// no bearer token is 401.
 using System.Globalization;
 using System.Text.Json.Nodes;
 using static FinanceServer.Server;
@@ -13,11 +13,6 @@ namespace FinanceServer
     {
         public static void Map(WebApplication app)
         {
-            app.MapGet("/{host}/v3/accounts/{account}/instruments", (HttpRequest req) => Authorized(req, () =>
-                new JsonObject { ["instruments"] = new JsonArray(FinanceData.Current.Catalogue.Select(FinanceData.Current.Rate).Where(r => r != null).Select(r => (JsonNode)new JsonObject
-                {
-                    ["name"] = r.Symbol, ["type"] = "CURRENCY", ["displayName"] = r.Symbol.Replace('_', '/'), ["displayPrecision"] = r.Decimals,
-                }).ToArray()) }));
             app.MapGet("/{host}/v3/accounts/{account}/pricing", (HttpRequest req, string instruments) => Authorized(req, () =>
             {
                 var rates = instruments.Split(',').Select(FinanceData.Current.Rate).ToList();

@@ -47,30 +47,22 @@ namespace FinanceServer
             });
         }
 
-        /// <summary>One result of the quote API; ChangePercent values are percentages.</summary>
+        /// <summary>One result of the quote API, with the fields the app reads; ChangePercent values are percentages.</summary>
         static JsonObject Quote(Instrument i)
         {
             var b = i.Last;
             var q = new JsonObject
             {
-                ["symbol"] = i.Symbol, ["shortName"] = i.ShortName, ["longName"] = i.Name, ["quoteType"] = i.Type,
-                ["currency"] = i.Currency, ["exchange"] = i.Exchange, ["fullExchangeName"] = i.Exchange,
-                ["regularMarketPrice"] = b.Close, ["regularMarketChange"] = i.Change, ["regularMarketChangePercent"] = i.ChangePercent,
+                ["symbol"] = i.Symbol, ["regularMarketPrice"] = b.Close, ["regularMarketChange"] = i.Change, ["regularMarketChangePercent"] = i.ChangePercent,
                 ["regularMarketPreviousClose"] = i.Previous.Close, ["regularMarketOpen"] = b.Open, ["regularMarketDayLow"] = b.Low,
-                ["regularMarketDayHigh"] = b.High, ["regularMarketVolume"] = b.Volume, ["regularMarketTime"] = b.Time,
-                ["averageDailyVolume3Month"] = i.AverageVolume3Month, ["fiftyTwoWeekLow"] = i.Low52, ["fiftyTwoWeekHigh"] = i.High52,
-                ["fiftyTwoWeekHighChange"] = b.Close - i.High52, ["fiftyTwoWeekHighChangePercent"] = Math.Round((b.Close - i.High52) / i.High52 * 100, 4),
+                ["regularMarketDayHigh"] = b.High, ["regularMarketVolume"] = b.Volume,
+                ["fiftyTwoWeekHighChangePercent"] = Math.Round((b.Close - i.High52) / i.High52 * 100, 4),
             };
             if (i.Type == "EQUITY")
             {
-                q["bid"] = i.Bid;
-                q["ask"] = i.Ask;
                 q["marketCap"] = (long?)i.MarketCap;
                 q["sharesOutstanding"] = (long?)i.Stat("sharesOutstanding");
                 q["trailingPE"] = i.TrailingPE;
-                q["epsTrailingTwelveMonths"] = i.Stat("trailingEps");
-                q["forwardPE"] = i.ForwardPE;
-                q["epsForward"] = i.Stat("forwardEps");
             }
             return q;
         }

@@ -63,16 +63,14 @@ namespace Xamarin.Auth
         public OAuth2Authenticator(string clientId, string clientSecret, string scope, Uri authorizeUrl, Uri redirectUrl,
             Uri accessTokenUrl, Func<IDictionary<string, string>, Task<string>> getUsernameAsync = null, bool isUsingNativeUI = false)
         {
-            ClientId = clientId; ClientSecret = clientSecret; Scope = scope; AuthorizeUrl = authorizeUrl;
-            RedirectUrl = redirectUrl; AccessTokenUrl = accessTokenUrl; IsUsingNativeUI = isUsingNativeUI;
+            ClientId = clientId; Scope = scope; AuthorizeUrl = authorizeUrl;
+            RedirectUrl = redirectUrl; AccessTokenUrl = accessTokenUrl;
         }
         public string ClientId { get; }
-        public string ClientSecret { get; }
         public string Scope { get; }
         public Uri AuthorizeUrl { get; }
         public Uri RedirectUrl { get; }
         public Uri AccessTokenUrl { get; }
-        public bool IsUsingNativeUI { get; }
 
         internal static readonly HttpClient Http = new HttpClient();
 
