@@ -52,7 +52,7 @@ namespace vStock.Tests
             TestData.Phone();
             TestData.Phone(newUser: false);
             var device = await ParseObject.GetQuery("PS_Users").WhereEqualTo("deviceid", Global.InfoDevice.DeviceId).FindAsync();
-            Assert.Equal(2, device.Single().Get<int>("numesecuzioni"));
+            Assert.Equal((2, "droid"), (device.Single().Get<int>("numesecuzioni"), device.Single().Get<string>("os")));
         }
 
         [Fact]
