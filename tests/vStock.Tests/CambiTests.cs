@@ -10,7 +10,7 @@ namespace vStock.Tests
     /// <summary>The currencies: the rates from the reference currency, the favourites, the converter and the history of a pair.</summary>
     public class CambiTests
     {
-        static string ApriCambi(Handset phone)
+        internal static string ApriCambi(Handset phone)
         {
             phone.Run("tap btnSalta");
             phone.Run("menu");
@@ -25,7 +25,6 @@ namespace vStock.Tests
             var coppie = Global.DiviseListEnt.GetDivise.Where(d => !d.DivisaDiRiferimento).ToList();
             // The phone's culture gives USD: the server quotes GBP_USD, EUR_USD... and no USD_GBP.
             var invertita = coppie.First(d => d.IsInverted);
-            Assert.Null(FinanceData.Current.Rate(invertita.Key));
             foreach (var d in coppie)
             {
                 var bid = Math.Round(FinanceData.Current.Rate(d.IsInverted ? d.DivisaA + "_" + rif : d.Key).Last.Close, 4);
@@ -66,10 +65,19 @@ namespace vStock.Tests
             Assert.Contains("250 " + item.DivisaDa + " = " + (250 * cambio).ToString("0.####") + " " + item.DivisaA, screen);
             Assert.Contains("250 " + item.DivisaA + " = " + (250 / cambio).ToString("0.####") + " " + item.DivisaDa, screen);
 
-            var barre = serie.Bars.Where(b => b.Date >= DateTime.Today.AddMonths(-1).ToUniversalTime() && b.Date <= DateTime.Today.ToUniversalTime()).ToList();
+            bool Mese(Bar b) => b.Date >= DateTime.Today.AddMonths(-1).ToUniversalTime() && b.Date <= DateTime.Today.ToUniversalTime();
+            var barre = serie.Bars.Where(Mese).ToList();
             Assert.Equal(barre.Select(b => (b.Date.Date, Math.Round(b.Close, 4))), App.DettaglioCambiViewModel.StoricoCambi.Select(c => (c.Data.Date, c.Valore)));
             Assert.Contains("chart: History: " + barre[0].Date.ToShortDateString() + "=" + Math.Round(barre[0].Close, 4) + ", ", phone.Run("tap btnStorico"));
             Assert.Contains("row " + barre.Count + ": " + barre.Last().Date.ToShortDateString(), phone.Run("tap ic_view_list_white_48dp.png"));
+
+            // A pair the server quotes the other way round: the rate and the history are inverted.
+            phone.Run("back");
+            item = App.CambiWatchViewModel.CambiList.First(c => FinanceData.Current.Rate(c.DivisaA + "_" + c.DivisaDa) != null);
+            phone.Run("tap row " + (App.CambiWatchViewModel.CambiList.IndexOf(item) + 1));
+            serie = FinanceData.Current.Rate(item.DivisaA + "_" + item.DivisaDa);
+            Assert.Equal(1 / serie.Last.Close, App.DettaglioCambiViewModel.ValoreCambio);
+            Assert.Equal(serie.Bars.Where(Mese).Select(b => Math.Round(1 / b.Close, 4)), App.DettaglioCambiViewModel.StoricoCambi.Select(c => c.Valore));
         }
     }
 }

@@ -3,11 +3,12 @@ using System.Globalization;
 using System.Linq;
 using FinanceServer;
 using vStock.Common;
+using vStock.Common.Entities;
 using Xunit;
 
 namespace vStock.Tests
 {
-    /// <summary>The indices, choosing them, and the stock detail with its tabs, through the phone.</summary>
+    /// <summary>The indices (their defaults by language), choosing them, and the stock detail with its tabs, through the phone.</summary>
     public class IndiciTests
     {
         static PhoneDevice.Handset Indici()
@@ -29,6 +30,25 @@ namespace vStock.Tests
                 Assert.Equal((i.Last.Close, Math.Round(i.ChangePercent, 2)), (indice.Valore, indice.Percentuale));
                 Assert.Contains("[" + indice.Descrizione + "] | " + indice.Codice + " | " + i.Last.Close.ToString("N2"), screen);
             }
+        }
+
+        [Fact]
+        public void DefaultIndicesFollowTheLanguage()
+        {
+            var saved = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("it-IT");
+                var it = new Mercati().MercatiAzionari();
+                Assert.Equal("ftsemib.mi", it[0].Codice);
+                Assert.Equal("FTSE MIB", it[0].Descrizione);
+                CultureInfo.CurrentCulture = new CultureInfo("en-US");
+                var en = new Mercati().MercatiAzionari();
+                Assert.Equal("^DJI", en[0].Codice);
+                Assert.Equal(it.Count, en.Count);
+                Assert.Contains(en, m => m.IsEnabled && m.Codice == "^HSI");
+            }
+            finally { CultureInfo.CurrentCulture = saved; }
         }
 
         [Fact]
@@ -60,19 +80,25 @@ namespace vStock.Tests
 
             phone.Run("tap btnStorico");
             var expected = dji.Bars.Where(b => b.Date >= DateTime.Today.AddDays(-30) && b.Date < DateTime.Today).OrderByDescending(b => b.Date);
-            Assert.Equal(expected.Select(b => b.Close), App.DettaglioTitoloViewModel.StoricoList.Select(r => r.Chiusura));
+            Assert.Equal(expected.Select(b => (b.Open, b.High, b.Low, b.Close)), App.DettaglioTitoloViewModel.StoricoList.Select(r => (r.Apertura, r.Massimo, r.Minimo, r.Chiusura)));
             phone.Run("back");
 
-            // The country's feed first, then the global one.
+            // The country's feed first, then the global one, each newest first.
+            TitoliWatchTests.Aggiungi(phone, "eni");
+            phone.Run("tap row 1");
+            var eni = FinanceData.Current.News.Where(n => n.Symbols.Contains("ENI.MI")).OrderByDescending(n => n.Date).ToList();
+            void Fonte(string lang) => Assert.Equal(eni.Where(n => n.Lang == lang).Select(n => (n.Title, n.Description, n.Link)),
+                App.DettaglioTitoloViewModel.NotizieList.Select(r => (r.Title, r.Description, r.Url.ToString())));
             Global.CurrentCulture = new CultureInfo("it-IT");
             try
             {
-                phone.Run("tap FTSE MIB");
-                Assert.Contains("Piazza Affari chiude in rialzo", phone.Run("tap btnNotizie"));
-                Assert.Contains("(web page https://it.finance.yahoo.com/notizie/piazza-affari-chiude-151000.html)", phone.Run("tap row 1"));
+                phone.Run("tap btnNotizie");
+                Fonte("it");
+                Assert.Contains("(web page " + eni[0].Link + ")", phone.Run("tap row 1"));
                 phone.Run("back");
                 phone.Run("tap ic_swap_horiz_white_24dp.png");
-                Assert.Empty(App.DettaglioTitoloViewModel.NotizieList);
+                Fonte("en");
+                Assert.NotEmpty(App.DettaglioTitoloViewModel.NotizieList);
             }
             finally { Global.CurrentCulture = CultureInfo.CurrentCulture; }
         }

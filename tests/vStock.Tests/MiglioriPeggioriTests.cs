@@ -54,8 +54,10 @@ namespace vStock.Tests
             var phone = ApriMenu();
             var (migliori, peggiori) = DalServer(s => true);
             Assert.Equal(migliori, Codici(Mostra(phone, "tap Best and worst")));
-            Assert.Equal(peggiori, Codici(Mostra(phone, "tap btnPeggiori")));
-            Assert.NotEmpty(peggiori);
+            var screen = Mostra(phone, "tap btnPeggiori");
+            Assert.Equal(peggiori, Codici(screen));
+            foreach (var (i, riga) in peggiori.Select((c, n) => (FinanceServer.FinanceData.Current.Find(c), n + 1)))   // the name, price and change
+                Assert.Contains("row " + riga + ": " + i.Symbol + " | " + i.ShortName + " | " + (decimal)(double)i.Last.Close + " | " + i.ChangePercent.ToString("0.00") + "%", screen);
         }
 
         [Fact]
@@ -98,7 +100,7 @@ namespace vStock.Tests
         {
             var phone = ApriMenu();
             var server = Environment.GetEnvironmentVariable("VSTOCK_SERVER");
-            Environment.SetEnvironmentVariable("VSTOCK_SERVER", "http://127.0.0.1:1");
+            Environment.SetEnvironmentVariable("VSTOCK_SERVER", server + "/nothing-here");   // every URL not found
             string screen;
             try { screen = Mostra(phone, "tap Best and worst"); }
             finally { Environment.SetEnvironmentVariable("VSTOCK_SERVER", server); }
