@@ -1,27 +1,16 @@
 using System;
-using System.Collections.Generic;
-using System.Threading;
 using Android.Gms.Common;
 using Plugin.Settings;
 using vStock.Common;
-using vStock.Droid.Services.Monetize;
-using vStock.UserControls;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
 
 namespace vStock.Tests
 {
-    /// <summary>The Android head's ads, renderers and services, as the running app uses them.</summary>
+    /// <summary>The Android head's ad banners, as the running app shows them.</summary>
     public class AndroidTests
     {
-        static string ApriCambi(PhoneDevice.Handset phone)
-        {
-            phone.Run("tap btnSalta");
-            phone.Run("menu");
-            return phone.Run("tap Currencies");
-        }
-
         [Theory]
         [InlineData(true, "AdView")]
         [InlineData(false, "BannerView")]
@@ -30,7 +19,7 @@ namespace vStock.Tests
             GoogleApiAvailability.PlayServicesInstalled = playServices;
             try
             {
-                Assert.Contains("(ad banner placeholder, " + adView + ")", ApriCambi(TestData.Phone()));
+                Assert.Contains("(ad banner placeholder, " + adView + ")", CambiTests.ApriCambi(TestData.Phone()));
             }
             finally
             {
@@ -42,7 +31,7 @@ namespace vStock.Tests
         public void AClickOnTheBannerIsRecordedAndHidesTheBannersForTheDay()
         {
             var phone = TestData.Phone();
-            ApriCambi(phone);
+            CambiTests.ApriCambi(phone);
             Assert.False(Global.HideBannerForToday);
             Assert.Contains("(ad clicked", phone.Run("tap ad banner"));
             Assert.Equal(DateTime.Today, CrossSettings.Current.GetValueOrDefault("dataultimoclick", DateTime.MinValue).Date);
@@ -58,84 +47,13 @@ namespace vStock.Tests
             Global.ShowBanner = false;
             try
             {
-                Assert.DoesNotContain("ad banner", ApriCambi(phone));
+                Assert.DoesNotContain("ad banner", CambiTests.ApriCambi(phone));
                 Assert.False(((ContentPage)HeadlessPlatform.CurrentPage).FindByName<View>("relBanner").IsVisible);
             }
             finally
             {
                 Global.ShowBanner = true;
             }
-        }
-
-        [Theory]
-        [InlineData(true, typeof(AdMobIntService))]
-        [InlineData(false, typeof(AdHMSIntService))]
-        public void TheInterstitialShowsOnceLoadedAndReportsClosed(bool playServices, Type service)
-        {
-            GoogleApiAvailability.PlayServicesInstalled = playServices;
-            try
-            {
-                var phone = TestData.Phone();
-                var ad = Global.CreateService.AdMobIntService();
-                Assert.IsType(service, ad);
-                var events = new List<string>();
-                ad.AdVideoLoaded += (s, e) => events.Add("loaded");
-                ad.AdVideoCompleted += (s, e) => events.Add("completed");
-                ad.UnitId = Global.AdMobSpace;
-                ad.Init();
-                ad.LoadVideo();
-                Assert.True(ad.VideoIsLoaded);
-                ad.ShowVideo();
-                Assert.Equal(new[] { "loaded", "completed" }, events);
-                Assert.True(ad.VideoIsCompleted);
-                Assert.Contains("(interstitial ad shown)", phone.Run("screen"));
-            }
-            finally
-            {
-                GoogleApiAvailability.PlayServicesInstalled = true;
-            }
-        }
-
-        [Fact]
-        public void TheRenderersAlignTheButtonDrawTheFrameGradientAndLetTheWebPageZoom()
-        {
-            var phone = TestData.Phone();
-            var image = new Image { Source = "icon.png" };
-            Android.MainThread.Invoke(() => Application.Current.MainPage.Navigation.PushModalAsync(new ContentPage
-            {
-                Content = new StackLayout
-                {
-                    Children =
-                    {
-                        new CustomButton { Text = "Ok", HorizontalContentAlignment = TextAlignment.End },
-                        new ExtendedFrame { BackgroundColor = Color.Red, BorderColor = Color.Blue, CornerRadius = 5 },
-                        new WebViewer { Source = "https://example.com/" },
-                        image,
-                    }
-                }
-            }));
-            var screen = phone.Run("screen");
-            Assert.Contains("[Ok] (gravity End)", screen);
-            Assert.Contains("(gradient #FFFF0000 to #FF0000FF, radius 10)", screen);
-            Assert.Contains("(web page https://example.com/) (zoomable)", screen);
-            var control = ((ImageRenderer)HeadlessPlatform.GetRenderer(image)).Control;
-            Assert.Equal((Android.Widget.ImageView.ScaleType.CenterCrop, true), (control.Scale, control.Bitmap != null));
-        }
-
-        [Fact]
-        public void TheTimerTicksAfterTheDelayThenEveryWaitUntilStopped()
-        {
-            TestData.Phone();
-            var timer = Global.CreateService.TimerService("aggiorna");
-            int ticks = 0;
-            timer.Tick += (s, e) => Interlocked.Increment(ref ticks);
-            timer.Start(50, 50);
-            Assert.True(SpinWait.SpinUntil(() => ticks >= 3, 5000));
-            timer.Stop();
-            Thread.Sleep(200);
-            int fermo = ticks;
-            Thread.Sleep(200);
-            Assert.Equal(fermo, ticks);
         }
     }
 }

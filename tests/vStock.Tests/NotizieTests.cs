@@ -9,7 +9,7 @@ using Xunit;
 
 namespace vStock.Tests
 {
-    /// <summary>The news page: the sources' feeds merged newest first, the items as shown, the article.</summary>
+    /// <summary>The news page: the sources' feeds merged newest first, the items as shown, the article, a feed that fails.</summary>
     [Collection("server")]
     public class NotizieTests
     {
@@ -44,51 +44,26 @@ namespace vStock.Tests
             Assert.NotEmpty(expected);
             Assert.Equal(expected.Select(e => e.Title), App.NotizieViewModel.NotizieList.Select(n => n.Title));
             Assert.Contains("row 1: " + expected[0].Title + " | " + expected[0].Item.Description + " | " + expected[0].Item.Date.ToString("r"), screen);
-            Assert.Contains("(web page " + expected[0].Item.Link + ")", phone.Run("tap row 1"));
+            Assert.Contains("(web page " + expected[0].Item.Link + ") (zoomable)", phone.Run("tap row 1"));
             phone.Run("back");
 
-            var nuova = new NewsItem { Lang = expected[0].Item.Lang, Date = DateTime.UtcNow, Title = "Ultima ora", Description = "-", Link = "https://finance.yahoo.com/news/ultima", Symbols = new string[0] };
-            FinanceData.Current.News.Add(nuova);
-            try
-            {
-                Assert.Contains("row 1: " + App.NotizieViewModel.FontiList.First().Descrizione + ": Ultima ora", phone.Run("tap Refresh"));
-            }
-            finally { FinanceData.Current.News.Remove(nuova); }
-        }
-
-        [Fact]
-        public async Task TheSourcesAreMergedNewestFirstUpTo100()
-        {
+            // The refresh reads the sources again, here an Italian user's two and Yahoo's: merged newest first up to
+            // 100, the titles HTML-encoded in the feed, the descriptions after the picture, the picture the enclosure.
             var fonti = new[] { Notizie, Banche, Yahoo };
-            Assert.Equal(Expected(fonti).Select(e => e.Title), (await Leggi(fonti)).Select(n => n.Title));
-
+            App.NotizieViewModel.FontiList = new FontiNewsList();
+            App.NotizieViewModel.FontiList.AddRange(fonti);
             var molte = Enumerable.Range(1, 120).Select(i => new NewsItem { Lang = "it", Date = new DateTime(2025, 1, 1).AddHours(i), Title = "Notizia " + i, Description = "-", Link = "https://www.teleborsa.it/n" + i, Symbols = new string[0] }).ToList();
             FinanceData.Current.News.AddRange(molte);
             try
             {
-                var lette = await Leggi(fonti);
-                Assert.Equal(100, lette.Count);
-                Assert.Equal(Expected(fonti).Take(100).Select(e => e.Title), lette.Select(n => n.Title));
+                screen = phone.Run("tap Refresh");
+                var attese = Expected(fonti).Take(100).ToList();
+                Assert.Contains(attese, e => e.Title.EndsWith("sull'utile"));
+                Assert.Equal(attese.Select(e => (e.Title, e.Item.Description, e.Item.Image, e.Item.Image != null)),
+                    App.NotizieViewModel.NotizieList.Select(n => (n.Title, n.Description, n.ImageLink, n.ImageLinkVisible)));
+                Assert.Contains("row 100: " + attese[99].Title + " | ", screen);
             }
             finally { FinanceData.Current.News.RemoveAll(molte.Contains); }
-        }
-
-        [Fact]
-        public async Task TitlesAndDescriptionsAreShownWithoutHtml()
-        {
-            // The feeds send HTML-encoded titles, and descriptions in paragraphs after the picture.
-            var lette = await Leggi(Notizie, Yahoo);
-            Assert.Equal(Expected(new[] { Notizie, Yahoo }).Select(e => (e.Title, e.Item.Description)), lette.Select(n => (n.Title, n.Description)));
-            Assert.Contains(lette, n => n.Title.EndsWith("sull'utile"));
-        }
-
-        [Fact]
-        public async Task AnItemsImageIsItsEnclosure()
-        {
-            var lette = await Leggi(Notizie, Yahoo);
-            var immagini = Expected(new[] { Notizie, Yahoo }).Select(e => e.Item.Image);
-            Assert.Contains(immagini, i => i == null);
-            Assert.Equal(immagini.Select(i => (i, i != null)), lette.Select(n => (n.ImageLink, n.ImageLinkVisible)));
         }
 
         [Fact]
