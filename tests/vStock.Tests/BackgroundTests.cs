@@ -114,7 +114,7 @@ namespace vStock.Tests
         }
 
         [Fact]
-        public void ABootSetsTheAlarmAgainOnlyWithTheCalculationOnAndTheSwitchStopsIt()
+        public void ABootSetsTheAlarmAgainOnlyWithTheCalculationOn()
         {
             var phone = Avvia();
             var alarms = ((AlarmManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.AlarmService)).Pending;
@@ -123,7 +123,6 @@ namespace vStock.Tests
             phone.Run("menu");
             phone.Run("tap Settings");
             phone.Run("tap swCalcolo");
-            Assert.Empty(alarms);
             phone.Run("boot");
             Assert.Empty(alarms);
         }

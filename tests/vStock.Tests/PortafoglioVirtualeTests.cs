@@ -30,16 +30,6 @@ namespace vStock.Tests
             return phone.Run("tap Confirm");
         }
 
-        static string Compra(PhoneDevice.Handset phone, string cerca, int quantita, int prezzo)
-        {
-            phone.Run("tap Add");
-            phone.Run("type txtDescrizioneParziale " + cerca);
-            phone.Run("tap row 1");
-            phone.Run("type txtQuantita " + quantita);
-            phone.Run("type txtPrezzo " + prezzo);
-            return phone.Run("tap Confirm");
-        }
-
         static PortafoglioVirtuale Portafoglio(string nome) => App.MainModel.PortafogliVirtualiList.Single(p => p.Codice == nome);
 
         [Fact]
@@ -47,7 +37,7 @@ namespace vStock.Tests
         {
             var phone = ApriPortafogli();
             Crea(phone, "Test", 10000);
-            Compra(phone, "eni", 100, 10);
+            PortafoglioTests.Compra(phone, "eni", 100, 10);
             var screen = phone.Run("tap Chart");
             Assert.Contains("chart: ", screen);
             var fetta = Assert.Single(App.GraficiPortafoglioViewModel.SezioniGraficoTitoli);
@@ -64,8 +54,8 @@ namespace vStock.Tests
         {
             var phone = ApriPortafogli();
             Crea(phone, "Test", 10000);
-            Compra(phone, "eni", 100, 10);
-            Compra(phone, "apple", 10, 180);
+            PortafoglioTests.Compra(phone, "eni", 100, 10);
+            PortafoglioTests.Compra(phone, "apple", 10, 180);
             phone.Run("tap AAPL");
             phone.Run("tap Delete stock");
             var screen = phone.Run("answer yes");
@@ -86,7 +76,7 @@ namespace vStock.Tests
         {
             var phone = ApriPortafogli();
             Crea(phone, "Test", 10000);
-            var screen = Compra(phone, "eni", 100, 10);
+            var screen = PortafoglioTests.Compra(phone, "eni", 100, 10);
             var pv = Portafoglio("Test");
             decimal valore = Math.Round(100 * FinanceData.Current.Find("ENI.MI").Last.Close, 2);
             Assert.Equal(9000, pv.Liquidita);
@@ -113,9 +103,9 @@ namespace vStock.Tests
         {
             var phone = ApriPortafogli();
             Crea(phone, "A", 1000);
-            Compra(phone, "eni", 10, 10);
+            PortafoglioTests.Compra(phone, "eni", 10, 10);
             Crea(phone, "B", 1000);
-            Compra(phone, "enel", 10, 8);
+            PortafoglioTests.Compra(phone, "enel", 10, 8);
             Assert.Equal(Global.NumeroMaxPortVirtualiTrial, App.MainModel.PortafogliVirtualiList.Count);
             Assert.Contains("dialog: vStock - This needs the full version of the app.", phone.Run("tap btnNuovo"));
             phone.Run("answer Ok");
