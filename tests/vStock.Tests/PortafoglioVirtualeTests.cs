@@ -64,11 +64,13 @@ namespace vStock.Tests
             Assert.Equal((eni.ControvaloreAttuale.Value, eni.Risultato), (pv.Controvalore.Value, pv.Performance.Value));
             Assert.Contains(eni.Risultato.ToString("N2"), screen);
 
+            var valore = pv.Controvalore.Value.ToString("N2");
             phone.Run("tap More");
             phone.Run("tap Delete all");
             screen = phone.Run("answer yes");
             Assert.Contains("No stock", screen);
-            Assert.DoesNotContain(pv.Controvalore.Value.ToString("N2"), screen);
+            Assert.DoesNotContain(valore, screen);
+            Assert.DoesNotContain(valore, phone.Run("tap Chart"));
         }
 
         [Fact]

@@ -355,7 +355,13 @@ namespace vStock.ViewModels
 
         public override async Task AggiornaDati_run()
         {
-            if (App.MainModel.TitoliPVList == null || App.MainModel.TitoliPVList.Count == 0) return;
+            if (App.MainModel.TitoliPVList == null || App.MainModel.TitoliPVList.Count == 0)
+            {
+                // With no stock left there is nothing to quote, but the totals are recomputed (to
+                // none), so the old ones are not kept.
+                CalcolaDatiTitoliPV();
+                return;
+            }
             IStockService stockService = new StockServices("virtual portfolio stock");
             stockService.StockProgressEvent += StockService_StockProgressEvent;
             PercentualeCaricamento = "";
