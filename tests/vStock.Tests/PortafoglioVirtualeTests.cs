@@ -36,7 +36,15 @@ namespace vStock.Tests
         public void TheChartsOfAVirtualPortfolioShowItsOwnStocks()
         {
             var phone = ApriPortafogli();
+            var nessuno = phone.Run("tap Chart");
+            phone.Run("back");
             Crea(phone, "Test", 10000);
+            foreach (var vuoto in new[] { nessuno, phone.Run("tap Chart") })
+            {
+                Assert.Contains($"Value\n{0m:N2}\nGain\n{0m:N2}", vuoto);
+                Assert.DoesNotContain("(busy)", vuoto);
+            }
+            phone.Run("back");
             PortafoglioTests.Compra(phone, "eni", 100, 10);
             var screen = phone.Run("tap Chart");
             Assert.Contains("chart: ", screen);
@@ -77,6 +85,10 @@ namespace vStock.Tests
         public void ABuyTakesItsAmountFromTheCashWithThePerformanceAndDeletingItGivesItBackAcrossRestarts()
         {
             var phone = ApriPortafogli();
+            Assert.Contains("dialog: vStock - Type a name and the cash amount.", Crea(phone, "Zero", 0));
+            phone.Run("answer Ok");
+            phone.Run("back");
+            Assert.DoesNotContain(App.MainModel.PortafogliVirtualiList, p => p.Codice == "Zero");
             Crea(phone, "Test", 10000);
             var screen = PortafoglioTests.Compra(phone, "eni", 100, 10);
             var pv = Portafoglio("Test");

@@ -44,7 +44,7 @@ namespace vStock.ViewModels
         public AsyncCommand ConfermaCommand { get; private set; }
         private async Task Conferma()
         {
-            decimal? liquidita = decimal.TryParse(Liquidita, NumberStyles.Number, CultureInfo.CurrentCulture, out decimal valore) && valore >= 0 ? valore : (decimal?)null;
+            decimal? liquidita = decimal.TryParse(Liquidita, NumberStyles.Number, CultureInfo.CurrentCulture, out decimal valore) && valore > 0 ? valore : (decimal?)null;
             if (string.IsNullOrWhiteSpace(Codice) || liquidita == null)
             {
                 await View.DisplayAlert(AppResources.appname, AppResources.datiportvirtuale, "Ok");

@@ -45,9 +45,9 @@ namespace vStock.ViewModels
                 // portfolio.
                 PortafoglioVirtuale pf = App.PortafoglioVirtualeViewModel.PortafogliVirtualiList[App.PortafoglioVirtualeViewModel.PortafogliVirtualiListIndex];
                 _titoliList = App.PortafoglioVirtualeViewModel.TitoliPVList;
-                ValorePortafoglio = pf.Controvalore.Value;
-                PlusMinusPerc = pf.PerformancePerc.Value;
-                PlusMinusAssoluto = pf.Performance.Value;
+                ValorePortafoglio = pf.Controvalore ?? 0;
+                PlusMinusPerc = pf.PerformancePerc ?? 0;
+                PlusMinusAssoluto = pf.Performance ?? 0;
                 Header = pf.Codice;
             }
             // Both charts rely on this descending order to keep the largest holdings as separate
