@@ -47,16 +47,17 @@ namespace vStock
         }
 
         /// <summary>
-        /// A null result is not written, so an existing file keeps its old contents.
+        /// A null result, or an empty list or dictionary, is not written, so an existing file keeps
+        /// its old contents.
         /// </summary>
         public async Task SalvaDatiInLocale<T>(String key, T result, Boolean isJson)
         {
             bool Controlla = true;
             if (result == null)
                 Controlla = false;
-            if (Controlla && (result.GetType() is List<T>) && ((List<T>)Convert.ChangeType(result, typeof(T))).Count == 0)
+            if (Controlla && (result is System.Collections.IList) && ((System.Collections.IList)result).Count == 0)
                 Controlla = false;
-            if (Controlla && (result.GetType() is Dictionary<T, T>) && ((Dictionary<T, T>)Convert.ChangeType(result, typeof(T))).Count == 0)
+            if (Controlla && (result is System.Collections.IDictionary) && ((System.Collections.IDictionary)result).Count == 0)
                 Controlla = false;
             if (Controlla == true)
             {
@@ -375,7 +376,8 @@ namespace vStock
             }
             catch
             {
-                //puo' essere rimosso il file prima, non nn succede niente perche' la riscriviamo
+                // The file is already emptied, so the caller must learn the write failed.
+                throw;
             }
         }
 

@@ -64,7 +64,13 @@ namespace vStock.Tests
             phone.Run("tap btnCercaTitolo");
             phone.Run("type txtDescrizioneParziale eni");
             phone.Run("tap row 1");
+            // The period's reload changes the chart's lists on the main thread, which reads them.
+            var fuoriDalMain = new List<string>();
+            System.ComponentModel.PropertyChangedEventHandler traccia = (s, e) => { if (!Android.MainThread.IsMainThread) fuoriDalMain.Add(e.PropertyName); };
+            App.GraficiPortafoglioViewModel.PropertyChanged += traccia;
             var screen = phone.Run("pick pckPeriodo 0");
+            App.GraficiPortafoglioViewModel.PropertyChanged -= traccia;
+            Assert.Empty(fuoriDalMain);
             Assert.Contains("Period: 5 days v", screen);
 
             var barre = FinanceData.Current.Find("ENI.MI").Bars.Where(b => b.Date >= DateTime.Today.AddDays(-5) && b.Date < DateTime.Today).ToList();

@@ -60,7 +60,7 @@ namespace vStock.UserControls
                         // Looks the property up on each item's runtime type, so items of different
                         // types can each supply a member with that name.
                         var prop = source.GetType().GetRuntimeProperty(picker.DisplayMember);
-                        picker.Items.Add(prop.GetValue(source).ToString());
+                        picker.Items.Add(prop?.GetValue(source)?.ToString() ?? "");
                     }
                 }
             }

@@ -15,7 +15,7 @@ namespace vStock.UserControls
         public static readonly BindableProperty TagProperty = BindableProperty.Create(
             propertyName: "Tag",
             returnType: typeof(object),
-            declaringType: typeof(CustomImage),
+            declaringType: typeof(CustomButton),
             defaultValue: null,
             defaultBindingMode: BindingMode.TwoWay);
 

@@ -23,13 +23,13 @@ namespace vStock.UserControls
             MaxLength = 255;
         }
 
-        public static readonly BindableProperty TagProperty =
-            BindableProperty.Create("Tag", typeof(object), typeof(CustomImage));
+        public static readonly BindableProperty CornerRadiusProperty =
+            BindableProperty.Create("CornerRadius", typeof(float), typeof(TextBoxControl), 0f);
 
         public float CornerRadius
         {
-            get => (float)GetValue(TagProperty);
-            set => SetValue(TagProperty, value);
+            get => (float)GetValue(CornerRadiusProperty);
+            set => SetValue(CornerRadiusProperty, value);
         }
 
     }

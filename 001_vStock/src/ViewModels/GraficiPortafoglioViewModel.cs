@@ -583,9 +583,9 @@ namespace vStock.ViewModels
                 {
                     _periodiConfrontoIndex = value;
                     NotifyPropertyChanged("PeriodiConfrontoIndex");
-                    // A property setter cannot await, so the reload runs as a started task.
-                    // Start's async lambda returns at its first await, and the busy flag is reset
-                    // inside the lambda instead.
+                    // A property setter cannot await, so the reload runs as a started task, on
+                    // the main thread that reads the chart's lists. Start's async lambda returns
+                    // at its first await, and the busy flag is reset inside the lambda instead.
                     Task task = new Task(async () =>
                     {
                         BusyRunning = true;
@@ -593,7 +593,7 @@ namespace vStock.ViewModels
                         BusyRunning = false;
                     }
                     );
-                    task.Start();
+                    task.Start(TaskScheduler.FromCurrentSynchronizationContext());
                 }
             }
         }

@@ -101,7 +101,8 @@ namespace vStock.ViewModels
                         sotto1 = await GetStringAsync(vStock.Common.Global.MapUrl(_url));
                         if (sotto1 != null)
                         {
-                            _notizieList = _notizieList.Concat(GetBlogList(sotto1, null, cd).ToList()).ToList();
+                            using (sotto1)
+                                _notizieList = _notizieList.Concat(GetBlogList(sotto1, null, cd).ToList()).ToList();
                         }
                     }
                     catch (Exception ex)
@@ -116,7 +117,7 @@ namespace vStock.ViewModels
             _notizieList = _notizieList.OrderByDescending(f => f.DateTimePubblicazione).Take(100).ToList();
             for (int j = 0; j < _notizieList.Count; j++)
             {
-                if (_notizieList.ElementAt(j).ImageLink != null)
+                if (!string.IsNullOrEmpty(_notizieList.ElementAt(j).ImageLink))
                 {
                     _notizieList.ElementAt(j).ImageLinkVisible = true;
                     _notizieList.ElementAt(j).ImageLink = ReplaceHttp(_notizieList.ElementAt(j).ImageLink);
@@ -195,7 +196,7 @@ namespace vStock.ViewModels
                                 Description = blog.Element("description") != null ? PulisciHtml(WebUtility.HtmlDecode(blog.Element("description").Value)) : "",
                                 Data = blog.Element("pubDate") != null ? blog.Element("pubDate").Value : "",
                                 DateTimePubblicazione = blog.Element("pubDate") != null ? (CheckDate(blog.Element("pubDate").Value)) : DateTime.MinValue,
-                                ImageLink = (blog.Element("enclosure") != null && blog.Element("enclosure").Attribute("url") != null) ? blog.Element("enclosure").Attribute("url").Value : ((blog.Element("image") != null) ? blog.Element("image").Attribute("url").Value : CercaImmagini(blog.ToString()))
+                                ImageLink = (blog.Element("enclosure") != null && blog.Element("enclosure").Attribute("url") != null) ? blog.Element("enclosure").Attribute("url").Value : ((blog.Element("image") != null) ? CercaImmagini(blog.Element("image"), blog.ToString()) : CercaImmagini(blog.ToString()))
                             }).ToList();
                 }
             }
@@ -220,7 +221,7 @@ namespace vStock.ViewModels
                                     Description = blog.Element("description") != null ? PulisciHtml(WebUtility.HtmlDecode(blog.Element("description").Value)) : "",
                                     Data = blog.Element("pubDate") != null ? blog.Element("pubDate").Value : "",
                                     DateTimePubblicazione = blog.Element("pubDate") != null ? (CheckDate(blog.Element("pubDate").Value)) : DateTime.MinValue,
-                                    ImageLink = blog.Element("enclosure") != null ? blog.Element("enclosure").Attribute("url").Value : ((blog.Element("image") != null) ? blog.Element("image").Attribute("url").Value : CercaImmagini(blog.ToString()))
+                                    ImageLink = blog.Element("enclosure") != null ? blog.Element("enclosure").Attribute("url").Value : ((blog.Element("image") != null) ? CercaImmagini(blog.Element("image"), blog.ToString()) : CercaImmagini(blog.ToString()))
                                 }).ToList();
                     }
                 }
@@ -244,7 +245,7 @@ namespace vStock.ViewModels
                                 Description = blog.Element("description") != null ? PulisciHtml(WebUtility.HtmlDecode(blog.Element("description").Value)) : "",
                                 Data = blog.Element("pubDate") != null ? blog.Element("pubDate").Value : "",
                                 DateTimePubblicazione = blog.Element("pubDate") != null ? (CheckDate(blog.Element("pubDate").Value)) : DateTime.MinValue,
-                                ImageLink = blog.Element("enclosure") != null ? blog.Element("enclosure").Attribute("url").Value : ((blog.Element("image") != null) ? blog.Element("image").Attribute("url").Value : CercaImmagini(blog.ToString())),
+                                ImageLink = blog.Element("enclosure") != null ? blog.Element("enclosure").Attribute("url").Value : ((blog.Element("image") != null) ? CercaImmagini(blog.Element("image"), blog.ToString()) : CercaImmagini(blog.ToString())),
                             }).ToList();
                     }
                 catch (Exception ex)
@@ -429,9 +430,10 @@ namespace vStock.ViewModels
                     do
                     {
                         int posStart = blog1.IndexOf("https:", pos);
-                        if (posStart == -1)
+                        int posStartHttp = blog1.IndexOf("http:", pos);
+                        if (posStart == -1 || (posStartHttp > -1 && posStartHttp < posStart))
                         {
-                            posStart = blog1.IndexOf("http:", pos);
+                            posStart = posStartHttp;
                         }
                         int posFin = blog1.IndexOf(">", pos);
                         if (posFin == -1)

@@ -76,9 +76,8 @@ namespace vStock.ViewModels
 
         private void AggiornaStatoAlertTitolo()
         {
-            // With no push entries or no stocks, the alert flags are left as they are rather than
-            // cleared.
-            if (App.MainModel.TitoliPush.Count == 0 || App.MainModel.TitoliPortafoglioList.Count() == 0) { return; }
+            // With no stocks there is nothing to flag; with no push entries every flag is cleared.
+            if (App.MainModel.TitoliPortafoglioList.Count() == 0) { return; }
             foreach (StockEnt t in App.MainModel.TitoliPortafoglioList)
             {
                 // A stock is marked with an alert when any enabled push entry has the same code.

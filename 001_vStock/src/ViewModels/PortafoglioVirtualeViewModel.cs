@@ -96,9 +96,8 @@ namespace vStock.ViewModels
         void AggiornaStatoAlertTitolo()
         {
 
-            // Skips when there are no push titles, so flags set earlier stay as they are instead
-            // of being cleared.
-            if (App.MainModel.TitoliPush.Count == 0 || App.MainModel.TitoliPVList.Count() == 0)
+            // Skips when there are no titles; with no push titles every flag is cleared.
+            if (App.MainModel.TitoliPVList.Count() == 0)
             {
                 return;
             }

@@ -373,6 +373,11 @@ namespace vStock.ViewModels
                 {
                     user = JsonConvert.DeserializeObject<User>(await response.GetResponseTextAsync());
                 }
+                // Without the profile there is no user id to keep, so the sign-in is left undone.
+                if (user == null)
+                {
+                    return;
+                }
                 if (account != null)
                 {
                     store.Delete(account, Global.AuthAppName);
@@ -430,6 +435,8 @@ namespace vStock.ViewModels
         {
             get
             {              
+                if (temiList == null)
+                    temiList = new TemiList();
                 return temiList;
             }
         }

@@ -42,7 +42,6 @@ namespace vStock.Views
 
             SlideMenu.BindingContext = _model;
             menuPopUpTitolo.BindingContext = _model;
-            Appearing += PortafoglioPage_Appearing;
 
             // The banner is built only when it is enabled and not hidden for today. The GMS ad
             // view is used when Play Services are available, and the HMS one otherwise. Either ad
