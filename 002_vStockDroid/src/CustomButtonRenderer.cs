@@ -23,8 +23,9 @@ namespace vStock.Droid
             base.OnElementChanged(e);
             
             Android.Widget.Button button = this.Control;
-            // With no native button yet, there is nothing to align.
-            if (button == null)
+            // With no native button yet, or no element (the renderer is let go of), there is
+            // nothing to align.
+            if (button == null || e.NewElement == null)
                 return;
 
             // NewElement is expected to be a CustomButton, as registered above.

@@ -1,13 +1,16 @@
 using System;
 using Plugin.Settings;
 using vStock.Common;
+using vStock.Droid;
+using vStock.UserControls;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
+using MainThread = Android.MainThread;
 
 namespace vStock.Tests
 {
-    /// <summary>The Android head's ad banners, as the running app shows them.</summary>
+    /// <summary>The Android head's ad banners, as the running app shows them, and its renderers.</summary>
     public class AndroidTests
     {
         [Theory]
@@ -55,6 +58,19 @@ namespace vStock.Tests
             {
                 Global.ShowBanner = true;
             }
+        }
+
+        [Fact]
+        public void AButtonsRendererAlignsItsButtonAndLetsGoOfItsElement()
+        {
+            TestData.Phone();
+            MainThread.Invoke(() =>
+            {
+                var renderer = new CustomButtonRenderer();
+                renderer.SetElement(new CustomButton { HorizontalContentAlignment = TextAlignment.End });
+                Assert.Equal(Android.Views.GravityFlags.End, renderer.Control.Gravity);
+                renderer.SetElement(null);      // the element detached: no element to align
+            });
         }
     }
 }
