@@ -165,18 +165,18 @@ namespace vStock.Droid.Services
 
             // Empty lists and dictionaries are meant to be skipped so that an empty cloud reply
             // does not overwrite a cache; anything not saved has its timestamp removed.
-            if (result != null && result.GetType() is List<T>)
+            if (result != null && result is System.Collections.IList)
             {
-                List<T> list = (List<T>)Convert.ChangeType(result, typeof(T));
+                System.Collections.IList list = (System.Collections.IList)result;
                 if (list.Count == 0)
                 {
                     salva = false;
                 }
             }
 
-            if (result != null && result.GetType() is System.Collections.Generic.Dictionary<T, T>)
+            if (result != null && result is System.Collections.IDictionary)
             {
-                System.Collections.Generic.Dictionary<T, T> list = (System.Collections.Generic.Dictionary<T, T>)Convert.ChangeType(result, typeof(T));
+                System.Collections.IDictionary list = (System.Collections.IDictionary)result;
                 if (list.Count == 0)
                 {
                     salva = false;
