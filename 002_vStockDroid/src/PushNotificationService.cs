@@ -81,10 +81,10 @@ namespace vStock.Droid
             var intent = new Intent(context, typeof(MainActivity));
             intent.AddFlags(ActivityFlags.ClearTop);
             intent.PutExtra("maininfo", eventType);
-            intent.PutExtra("secondinfo", parameterEventType);
-            // Request code 0 with OneShot: each new notification's intent replaces the previous
-            // one.
-            var pendingIntent = PendingIntent.GetActivity(context, 0, intent, PendingIntentFlags.OneShot);
+            intent.PutExtra("secondinfo", eventType == "openurl" ? url : parameterEventType);
+            // Request code 0 with OneShot and UpdateCurrent: each new notification's intent
+            // replaces the previous one's extras.
+            var pendingIntent = PendingIntent.GetActivity(context, 0, intent, PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent);
 
             var bigPictureStyle = new Notification.BigPictureStyle();
             // The bitmap is never assigned in this class, so it stays null.

@@ -31,7 +31,7 @@ namespace vStock.Tests
             phone.Run("push {\"alert\":\"Read this\",\"custom\":\"{\\\"u\\\":\\\"https://finance.yahoo.com/news/borse\\\"}\"}");
             var (id, notifica) = Assert.Single(NotificationManager.Posted);
             var intent = notifica.ContentIntent.Intent;
-            Assert.Equal((1100, "com.personalstock.channelbase", "Read this", typeof(MainActivity), "openurl", ""),
+            Assert.Equal((1100, "com.personalstock.channelbase", "Read this", typeof(MainActivity), "openurl", "https://finance.yahoo.com/news/borse"),
                 (id, notifica.ChannelId, notifica.ContentText, intent.ComponentType, intent.Extras.GetString("maininfo"), intent.Extras.GetString("secondinfo")));
             // The start has no case for "openurl": the app opens as on a plain start.
             phone.Run("open-notification 1");
