@@ -17,11 +17,13 @@ namespace vStock.Tests
     {
         public CloudTests() => TestData.Init();
 
-        // The news sources are read for the app's language, which must be in the settings.
-        static async Task<Settings> LetturaSettingsInItaliano()
+        // The news sources are read for the app's language.
+        static Task<Settings> LetturaSettingsInItaliano() => LetturaSettingsIn("it-IT");
+
+        static async Task<Settings> LetturaSettingsIn(string lingua)
         {
             var saved = Global.CurrentCulture;
-            Global.CurrentCulture = new CultureInfo("it-IT");
+            Global.CurrentCulture = new CultureInfo(lingua);
             try { return await new ParseService().LetturaSettings(); }
             finally { Global.CurrentCulture = saved; }
         }
@@ -40,6 +42,14 @@ namespace vStock.Tests
             Assert.Equal(2, s.AdvertisingList.Count);
             Assert.Equal("onesignal", s.PushNotificationSettingsList.Service);
             Assert.True(s.PortfolioList.Single().IsEnabled);
+        }
+
+        [Fact]
+        public async Task ALanguageWithNoNewsSourcesReadsTheOtherSections()
+        {
+            var s = await LetturaSettingsIn("de-DE");
+            Assert.Empty(s.FontiNewsList);
+            Assert.Equal("onesignal", s.PushNotificationSettingsList.Service);
         }
 
         [Fact]

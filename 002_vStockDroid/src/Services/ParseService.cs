@@ -461,7 +461,9 @@ namespace vStock.Droid.Services
             var itemsNews = jsonData["source"];
             String ci = vStock.Common.Global.TwoLetterLanguage;
             // Only the sources for the current two-letter language are read. If that language is
-            // absent, the loop throws and the whole settings read falls back.
+            // absent, there are no sources.
+            if (itemsNews[ci] == null)
+                return Ret;
             foreach (var item in itemsNews[ci])
             {
                 FonteNewsEnt add = new FonteNewsEnt()
