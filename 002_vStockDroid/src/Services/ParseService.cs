@@ -1714,6 +1714,7 @@ namespace vStock.Droid.Services
             {
                 webResponseAllString = "";
                 int numGiri = 0;
+                Decoder decoder = Encoding.UTF8.GetDecoder();
                 using (var stream = await webResponse.Content.ReadAsStreamAsync())
                 {
                     do
@@ -1721,13 +1722,15 @@ namespace vStock.Droid.Services
                         numGiri++;
                         byte[] responseRead = new byte[maxLenght];
                         // Reads happen 1000 bytes at a time, and a read of 0 bytes ends the loop.
-                        // Each chunk is decoded on its own, so a multi-byte UTF-8 character split
-                        // across two chunks is decoded wrongly.
+                        // One decoder reads every chunk, so a multi-byte UTF-8 character split
+                        // across two chunks is decoded whole.
                         int k = await stream.ReadAsync(responseRead, index, maxLenght);
                         len = k;
                         ProgressLength += len;
 
-                        bufferString = Encoding.UTF8.GetString(responseRead, 0, len);
+                        char[] chars = new char[decoder.GetCharCount(responseRead, 0, len)];
+                        decoder.GetChars(responseRead, 0, len, chars, 0);
+                        bufferString = new string(chars);
                         webResponseAllString += bufferString;
 
                         if (len < 1)
