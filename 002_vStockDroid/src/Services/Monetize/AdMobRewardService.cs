@@ -33,7 +33,7 @@ namespace vStock.Droid.Services.Monetize
         public Boolean IsTesting { get; set; }
 
         /// <summary>
-        /// Nothing in this class writes this property, so it keeps its default of false.
+        /// True once the video shown has earned its reward.
         /// </summary>
         public bool VideoIsCompleted { get; set; }
 
@@ -63,11 +63,11 @@ namespace vStock.Droid.Services.Monetize
         public void ShowVideo()
         {
 
-            // IsLoaded becomes true after the first successful load and nothing here sets it back
-            // to false, so after a show it still reads true.
+            // A show uses the loaded video up, so IsLoaded reads false until the next load.
             if (IsLoaded)
             {
-
+                videoIsLoaded = false;
+                VideoIsCompleted = false;
                 _ad.Show();
             }
         }
@@ -112,14 +112,15 @@ namespace vStock.Droid.Services.Monetize
         public void OnRewarded(IRewardItem reward)
         {
 
-            // A reward and a close both raise AdVideoCompleted, so if the user earns a reward and
-            // then closes the ad, subscribers hear it twice.
+            // A reward raises AdVideoCompleted; a close without one raises AdVideoNotCompleted.
+            VideoIsCompleted = true;
             AdVideoCompleted?.Invoke(this, null);
         }
 
         public void OnRewardedVideoAdClosed()
         {
-            AdVideoCompleted?.Invoke(this, null);
+            if (!VideoIsCompleted)
+                AdVideoNotCompleted?.Invoke(this, null);
 
         }
 
