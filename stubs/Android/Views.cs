@@ -270,6 +270,8 @@ namespace Android.Appwidget
         }
 
         public void UpdateAppWidget(int appWidgetId, RemoteViews views) => Placed.Find(p => p.Id == appWidgetId)?.Apply(views);
+
+        public void PartiallyUpdateAppWidget(int appWidgetId, RemoteViews views) => UpdateAppWidget(appWidgetId, views);
     }
 
     /// <summary>

@@ -200,19 +200,20 @@ namespace vStock.Droid.Widget
             }
             System.Console.WriteLine("PersonalStock - widget " + tipoWidget + " : CreateView");
 
-            // A fresh view carries only the click handlers, separate from stockListView.
-            RemoteViews updateViews = new RemoteViews(Application.Context.PackageName, Resource.Layout.appwidget);
+            // The click handlers join the header and timestamp in stockListView, so the full
+            // update below keeps them all.
+            RemoteViews updateViews = stockListView;
 
             RegisterClicks(tipoWidget, me, manager, Application.Context, appWidgetIds, updateViews);
 
             System.Console.WriteLine("PersonalStock - widget " + tipoWidget + " : call updateWidgetListView");
 
-            // Every instance gets its own RemoteViews and adapter intent. A null appWidgetIds
-            // throws here.
+            // Every instance gets its own RemoteViews and adapter intent, added to its views by a
+            // partial update. A null appWidgetIds throws here.
             for (int i = 0; i < appWidgetIds.Length; ++i)
             {
                 RemoteViews remoteViews = updateWidgetListView(Application.Context, appWidgetIds[i]);
-                manager.UpdateAppWidget(appWidgetIds[i], remoteViews);
+                manager.PartiallyUpdateAppWidget(appWidgetIds[i], remoteViews);
             }
 
             System.Console.WriteLine("PersonalStock - widget " + tipoWidget + " : end updateWidgetListView");
