@@ -244,15 +244,15 @@ namespace vStock.Droid
     public class BackgroundJob : JobService
     {
         /// <summary>
-        /// Returning true tells the scheduler the job is still running; nothing here calls
-        /// JobFinished.
+        /// The work is handed to BackgroundService, which runs in the foreground, so returning
+        /// false tells the scheduler the job is done.
         /// </summary>
         public override bool OnStartJob(JobParameters jobParams)
         {
             System.Console.WriteLine("PersonalStock - job schduler OnStartJob");
             var intent = new Intent(this, typeof(BackgroundService));
             StartForegroundService(intent);
-            return true;
+            return false;
         }
 
         public override bool OnStopJob(Android.App.Job.JobParameters jobParams)
