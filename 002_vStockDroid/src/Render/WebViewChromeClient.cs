@@ -44,11 +44,13 @@ namespace vStock.Droid.Render
         }
 
         /// <summary>
-        /// Keeps the base behaviour, which returns false and shows no chooser.
+        /// From Android 5.0 the WebView asks here: the chooser goes to the same callback, which
+        /// answers filePathCallback.
         /// </summary>
         public override bool OnShowFileChooser(Android.Webkit.WebView webView, IValueCallback filePathCallback, FileChooserParams fileChooserParams)
         {
-            return base.OnShowFileChooser(webView, filePathCallback, fileChooserParams);
+            callback(filePathCallback, null, null);
+            return true;
         }
     }
 }
