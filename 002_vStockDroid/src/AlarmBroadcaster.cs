@@ -27,6 +27,7 @@ namespace vStock.Droid
             }
             catch (System.Exception ex)
             {
+                System.Console.WriteLine("Personalstock job error: " + ex.ToString());
             }
         }
     }

@@ -97,7 +97,7 @@ namespace vStock.Droid
                 }
                 catch (Exception ex)
                 {
-
+                    System.Console.WriteLine("personalstock - job error: " + ex.ToString());
                 }
                 System.Console.WriteLine("Personastock - job StopForeground");
                 // Reached after success and after any swallowed exception, so the notification is

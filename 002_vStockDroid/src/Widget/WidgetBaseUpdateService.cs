@@ -163,8 +163,9 @@ namespace vStock.Droid.Widget
 
                     await Task.WhenAll(task);
                 }
-                catch
+                catch (System.Exception ex)
                 {
+                    System.Console.WriteLine("PersonalStock - widget " + tipoWidget + " : Errore prezzi titoli: " + ex.ToString());
                 }
             }
             storageService = new LocalStorageService();
