@@ -62,7 +62,7 @@ namespace vStock.Droid
                     adView.BannerAdSize = BannerAdSize.BannerSize360144;
                     break;
                 case "largebanner":
-                    adView.BannerAdSize = BannerAdSize.BannerSize360144;
+                    adView.BannerAdSize = BannerAdSize.BannerSize320100;
                     break;
                 default:
                     adView.BannerAdSize = BannerAdSize.BannerSize32050;

@@ -35,7 +35,7 @@ namespace vStock.Droid
 
         public override void OnAdClosed()
         {
-            base.OnAdOpened();
+            base.OnAdClosed();
         }
 
         public override void OnAdImpression()

@@ -238,6 +238,7 @@ namespace Com.Huawei.Hms.Ads
         BannerAdSize(string name) { Name = name; }
         public string Name { get; }
         public static BannerAdSize BannerSize32050 { get; } = new BannerAdSize("320x50");
+        public static BannerAdSize BannerSize320100 { get; } = new BannerAdSize("320x100");
         public static BannerAdSize BannerSize360144 { get; } = new BannerAdSize("360x144");
         public override string ToString() => Name;
     }
