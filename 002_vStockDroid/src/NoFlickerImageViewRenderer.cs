@@ -68,8 +68,11 @@ namespace vStock.Droid
             try
             {
                 ((IImageController)Element)?.SetIsLoading(true);
-				//Load the bitmap and set it after it is done loading
-				Bitmap bitmap = await AndroidImageHelper.GetBitmapFromImageSourceAsync(Element.Source, this.Context);
+				//Load the bitmap and set it after it is done loading, unless the source changed meanwhile
+				ImageSource source = Element.Source;
+				Bitmap bitmap = await AndroidImageHelper.GetBitmapFromImageSourceAsync(source, this.Context);
+				if (source != Element?.Source)
+					return;
 				// Images always fill the view with CenterCrop, whatever the element's Aspect is.
 				Control.SetScaleType(ImageView.ScaleType.CenterCrop);
 				Control.SetImageBitmap(bitmap);
