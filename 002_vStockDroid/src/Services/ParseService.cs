@@ -707,11 +707,9 @@ namespace vStock.Droid.Services
         {
             vStock.Common.Services.FunzioneApp funz = ((Dictionary<string, vStock.Common.Services.FunzioneApp>)CloudDb.FunzionalitaApp)["InfoDevice"];
 
-            // Here the synchronous branch runs the full device save while the Task.Run branch runs
-            // only the status save, so which fields get written depends on funz.IsAsync.
             if (!funz.IsAsync)
             {
-                await SalvaInfoDeviceTask(infoDevice, status, funz);
+                await SalvaInfoStatusTask(infoDevice, status, funz);
             }
             else
             {
