@@ -199,7 +199,7 @@ namespace vStock.Droid.Widget
                             titolo.Valore = stock.LastPrice;
 
                             /* Aggiorna il dato per l'alert */
-                            var alert = App.MainModel.TitoliPush.Where(t => t.Codice == stock.Symbol && t.AlertAbilitato).FirstOrDefault();
+                            var alert = App.MainModel.TitoliPush.Where(t => t.Codice.ToLower() == stock.Symbol.ToLower() && t.AlertAbilitato).FirstOrDefault();
                             if (alert != null)
                             {
                                 titolo.AlertAbilitato = true;
