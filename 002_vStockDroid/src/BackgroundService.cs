@@ -101,8 +101,9 @@ namespace vStock.Droid
                 }
                 System.Console.WriteLine("Personastock - job StopForeground");
                 // Reached after success and after any swallowed exception, so the notification is
-                // always removed once the task ends.
+                // always removed and the service stopped once the task ends.
                 StopForeground(true);
+                StopSelf(startId);
                 return;
             });
             t.Start();

@@ -105,6 +105,12 @@ namespace Android.App
             if (Foreground.TryRemove(this, out int id) && removeNotification)
                 NotificationManager.Instance.Cancel(id);
         }
+        /// <summary>Each start here makes its own service, so the start is always its last: it leaves the foreground and is destroyed.</summary>
+        public void StopSelf(int startId)
+        {
+            StopForeground(true);
+            OnDestroy();
+        }
     }
 
     public enum AlarmType { Rtc = 1, RtcWakeup = 0, ElapsedRealtime = 3, ElapsedRealtimeWakeup = 2 }

@@ -80,8 +80,9 @@ namespace vStock.Droid.Widget
                 // and click handlers.
                 CreateView();
 
-                // Passing true removes the foreground notification.
+                // Passing true removes the foreground notification; then the service stops.
                 StopForeground(true);
+                StopSelf(startId);
             }
         }
 
