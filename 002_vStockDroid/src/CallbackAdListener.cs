@@ -35,8 +35,7 @@ namespace vStock.Droid
 
 		public override void OnAdClosed()
 		{
-			// Calls the opened handler of the base class from the closed override.
-			base.OnAdOpened();
+			base.OnAdClosed();
 		}
 
 		public override void OnAdImpression()
