@@ -101,6 +101,7 @@ namespace vStock.Droid.Services
             }
             catch (Exception)
             {
+                parseObjectList = null;
             }
             items = null;
             yahooHtmlData = new YahooHtmlData();
@@ -1670,7 +1671,7 @@ namespace vStock.Droid.Services
             IDictionary<string, object> param = new Dictionary<string, object>();
 
             //Creo la chiamata httpWeb
-            System.Net.Http.HttpClient http = new System.Net.Http.HttpClient();
+            using System.Net.Http.HttpClient http = new System.Net.Http.HttpClient();
             AttivaCloud(http, funz);
             http.Timeout = TimeSpan.FromSeconds(15); //15 seconds
 
@@ -1713,6 +1714,7 @@ namespace vStock.Droid.Services
                 webResponseAllString = "";
                 int numGiri = 0;
                 Decoder decoder = Encoding.UTF8.GetDecoder();
+                using (webResponse)
                 using (var stream = await webResponse.Content.ReadAsStreamAsync())
                 {
                     do
