@@ -97,12 +97,13 @@ namespace vStock.Droid
                 }
                 catch (Exception ex)
                 {
-
+                    System.Console.WriteLine("personalstock - job error: " + ex.ToString());
                 }
                 System.Console.WriteLine("Personastock - job StopForeground");
                 // Reached after success and after any swallowed exception, so the notification is
-                // always removed once the task ends.
+                // always removed and the service stopped once the task ends.
                 StopForeground(true);
+                StopSelf(startId);
                 return;
             });
             t.Start();
@@ -244,15 +245,15 @@ namespace vStock.Droid
     public class BackgroundJob : JobService
     {
         /// <summary>
-        /// Returning true tells the scheduler the job is still running; nothing here calls
-        /// JobFinished.
+        /// The work is handed to BackgroundService, which runs in the foreground, so returning
+        /// false tells the scheduler the job is done.
         /// </summary>
         public override bool OnStartJob(JobParameters jobParams)
         {
             System.Console.WriteLine("PersonalStock - job schduler OnStartJob");
             var intent = new Intent(this, typeof(BackgroundService));
             StartForegroundService(intent);
-            return true;
+            return false;
         }
 
         public override bool OnStopJob(Android.App.Job.JobParameters jobParams)

@@ -101,6 +101,7 @@ namespace vStock.Droid.Services
             }
             catch (Exception)
             {
+                parseObjectList = null;
             }
             items = null;
             yahooHtmlData = new YahooHtmlData();
@@ -461,7 +462,9 @@ namespace vStock.Droid.Services
             var itemsNews = jsonData["source"];
             String ci = vStock.Common.Global.TwoLetterLanguage;
             // Only the sources for the current two-letter language are read. If that language is
-            // absent, the loop throws and the whole settings read falls back.
+            // absent, there are no sources.
+            if (itemsNews[ci] == null)
+                return Ret;
             foreach (var item in itemsNews[ci])
             {
                 FonteNewsEnt add = new FonteNewsEnt()
@@ -705,11 +708,9 @@ namespace vStock.Droid.Services
         {
             vStock.Common.Services.FunzioneApp funz = ((Dictionary<string, vStock.Common.Services.FunzioneApp>)CloudDb.FunzionalitaApp)["InfoDevice"];
 
-            // Here the synchronous branch runs the full device save while the Task.Run branch runs
-            // only the status save, so which fields get written depends on funz.IsAsync.
             if (!funz.IsAsync)
             {
-                await SalvaInfoDeviceTask(infoDevice, status, funz);
+                await SalvaInfoStatusTask(infoDevice, status, funz);
             }
             else
             {
@@ -1670,7 +1671,7 @@ namespace vStock.Droid.Services
             IDictionary<string, object> param = new Dictionary<string, object>();
 
             //Creo la chiamata httpWeb
-            System.Net.Http.HttpClient http = new System.Net.Http.HttpClient();
+            using System.Net.Http.HttpClient http = new System.Net.Http.HttpClient();
             AttivaCloud(http, funz);
             http.Timeout = TimeSpan.FromSeconds(15); //15 seconds
 
@@ -1712,6 +1713,8 @@ namespace vStock.Droid.Services
             {
                 webResponseAllString = "";
                 int numGiri = 0;
+                Decoder decoder = Encoding.UTF8.GetDecoder();
+                using (webResponse)
                 using (var stream = await webResponse.Content.ReadAsStreamAsync())
                 {
                     do
@@ -1719,13 +1722,15 @@ namespace vStock.Droid.Services
                         numGiri++;
                         byte[] responseRead = new byte[maxLenght];
                         // Reads happen 1000 bytes at a time, and a read of 0 bytes ends the loop.
-                        // Each chunk is decoded on its own, so a multi-byte UTF-8 character split
-                        // across two chunks is decoded wrongly.
+                        // One decoder reads every chunk, so a multi-byte UTF-8 character split
+                        // across two chunks is decoded whole.
                         int k = await stream.ReadAsync(responseRead, index, maxLenght);
                         len = k;
                         ProgressLength += len;
 
-                        bufferString = Encoding.UTF8.GetString(responseRead, 0, len);
+                        char[] chars = new char[decoder.GetCharCount(responseRead, 0, len)];
+                        decoder.GetChars(responseRead, 0, len, chars, 0);
+                        bufferString = new string(chars);
                         webResponseAllString += bufferString;
 
                         if (len < 1)
