@@ -47,6 +47,9 @@ namespace vStock.Tests
                 Assert.Equal("^DJI", en[0].Codice);
                 Assert.Equal(it.Count, en.Count);
                 Assert.Contains(en, m => m.IsEnabled && m.Codice == "^HSI");
+                // Japanese (as Chinese) puts Asia first.
+                CultureInfo.CurrentCulture = new CultureInfo("ja-JP");
+                Assert.Equal("^BSESN", new Mercati().MercatiAzionari()[0].Codice);
             }
             finally { CultureInfo.CurrentCulture = saved; }
         }

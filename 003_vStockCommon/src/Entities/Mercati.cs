@@ -125,8 +125,8 @@ namespace vStock.Common.Entities
                     break;
                 // These two labels are compared against the two-letter language code. Any code
                 // that matches neither label falls through to the default ordering.
-                case "ch":
-                case "jp":
+                case "zh":
+                case "ja":
                     this.CaricaMercatiAsia(1001);
                     this.CaricaMercatiAmerica(2001);
                     this.CaricaMercatiEuropa(1001);
