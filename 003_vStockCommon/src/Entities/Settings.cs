@@ -151,12 +151,12 @@ namespace vStock.Common.Entities
                 case "financial":
                     yahooHtmlData = new YahooHtmlData() { CaseSensitive = true, Pre = "", Start = "\"financialData\":", End = "}}", Check = "recommendationMean",
                         ReadStep = 50000, MultiHttpRequest = true };
-                    if (dataList != null) dataDetail = dataList["statistics"];
+                    if (dataList != null) dataDetail = dataList["financial"];
                     break;
                 case "calendar":
                     yahooHtmlData = new YahooHtmlData() { CaseSensitive = true, Pre = "", Start = "\"calendarEvents\":", End = "}},\"summaryDetail\"", Check = "dividendDate",
                         ReadStep = 50000, MultiHttpRequest = true };
-                    if (dataList != null) dataDetail = dataList["statistics"];
+                    if (dataList != null) dataDetail = dataList["calendar"];
                     break;
                 case "historicalprice":
                     yahooHtmlData = new YahooHtmlData() { CaseSensitive = true, Pre = "HistoricalPriceStore", Start = "\"prices\":", End = "}]", Check = "date",
