@@ -98,9 +98,9 @@ namespace vStock.Common.Entities
             exchangeCode = new StockExchangeItem();
             // Divisore is left at 1 here and for every other entry except ".L", so those prices
             // pass through unchanged.
-            exchangeCode.Codice = ".AX";				// OTC Bulletin Board Market
+            exchangeCode.Codice = ".AX";				// Australian Stock Exchange
             exchangeCode.Divisa = "AUD";
-            exchangeCode.Descrizione = "OTC Bulletin Board Market";
+            exchangeCode.Descrizione = "Australian Stock Exchange";
             exchangeCode.Paese = "Australia";
             Add(exchangeCode.Codice, exchangeCode);
 
@@ -152,7 +152,7 @@ namespace vStock.Common.Entities
             // Divisa on each entry is the currency reported for instruments on that exchange.
             // Changing it changes how their values are labelled and converted.
             exchangeCode.Codice = ".CO";				// Copenhagen Stock Exchange
-            exchangeCode.Divisa = "EUR";
+            exchangeCode.Divisa = "DKK";
             exchangeCode.Descrizione = "Copenhagen Stock Exchange";
             exchangeCode.Paese = "Denmark";
             Add(exchangeCode.Codice, exchangeCode);
