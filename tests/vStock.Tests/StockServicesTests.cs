@@ -40,6 +40,14 @@ namespace vStock.Tests
         }
 
         [Fact]
+        public async Task QuotesReadFromThePagesKeepTheFoundWhenOthersFailTwice()
+        {
+            // Each unknown symbol fails on the first round and again when it is read once more.
+            var l = await new BaseStockServices("", true).GetStockQuote(new List<string> { "ENI.MI", "XXX.MI", "YYY.MI", "ENEL.MI" });
+            Assert.Equal(new[] { "ENEL.MI", "ENI.MI" }, l.Select(v => v.Symbol).OrderBy(s => s));
+        }
+
+        [Fact]
         public async Task ErrorPathsGiveEmptyOrNull()
         {
             // An unknown symbol: the quote page has no block.

@@ -252,7 +252,11 @@ namespace vStock.Common.Services
                 // The flag is cleared before the second round. The rerun tasks set it again
                 // through the count check in GetStockQuoteMulti_run.
                 fineStockQuote = false;
-                foreach (string symbol in symbolListDaRileggere)
+                // The reruns count their failures on a new list, so the first round's list is
+                // walked unchanged. Failures on this round are not retried again.
+                IList<string> symbolListPrimoGiro = symbolListDaRileggere;
+                symbolListDaRileggere = new List<string>();
+                foreach (string symbol in symbolListPrimoGiro)
                 {
                     if (!isBackgroundJob && jobId != Global.RunningJobId)
                     {
@@ -265,10 +269,6 @@ namespace vStock.Common.Services
                     // background, and the wait below covers it.
                     GetStockQuoteMulti_run(symbol, false);
                 }
-
-                // A new list is assigned while reread tasks may still add to it. Failures on this
-                // round are not retried again.
-                symbolListDaRileggere = new List<string>();
 
                 await AttendiFineStockQuote();
 
@@ -425,13 +425,15 @@ namespace vStock.Common.Services
             {
                 // A failed request or unparsed page puts the symbol on the reread list, which
                 // GetStockQuoteMulti walks once more after the first round.
-                symbolListDaRileggere.Add(symbol);
+                lock (stockLock)
+                {
+                    symbolListDaRileggere.Add(symbol);
+                }
             }
             else
             {
-                // Quote tasks run concurrently, so adds to the shared result list are serialized
-                // on stockLock. The reread list and the completion check below are not inside the
-                // lock.
+                // Quote tasks run concurrently, so adds to the shared lists are serialized on
+                // stockLock. The completion check below is not inside the lock.
                 lock (stockLock)
                 {
                     resultStockQuote.Add(stock);
@@ -439,8 +441,8 @@ namespace vStock.Common.Services
             }
 
             // Completion is counted as successes plus failures reaching the number requested. On
-            // the reread round, resultStockQuote already holds the first-round successes, so this
-            // condition can be true as soon as one reread finishes.
+            // the reread round, resultStockQuote already holds the first-round successes and the
+            // reread list only this round's failures.
             if (resultStockQuote.Count() + symbolListDaRileggere.Count() >= numStockQuote)
                 fineStockQuote = true;
 
