@@ -66,8 +66,8 @@ namespace vStock.Common.Entities
             _mercatiAzionari.Add(new StockEnt { CodiceMkt = "Merval", Codice = "^MERV", Descrizione = CommonResource.AppResources.mkt_14, IsEnabled = false, Zona = ZonaEnum.America, Progressivo = progressivo + 5, Tipo = "I", Divisa = "ARS" , Immagine = @"\Images\Flags\Argentina_flag.png" });
             _mercatiAzionari.Add(new StockEnt { CodiceMkt = "Bovespa", Codice = "^BVSP", Descrizione = CommonResource.AppResources.mkt_28, IsEnabled = false, Zona = ZonaEnum.America, Progressivo = progressivo + 6, Tipo = "I", Divisa = "BRL", Immagine = @"\Images\Flags\Brazil_flag.png" });
             _mercatiAzionari.Add(new StockEnt { CodiceMkt = "IBRX 50", Codice = "^IBX50", Descrizione = CommonResource.AppResources.mkt_29, IsEnabled = false, Zona = ZonaEnum.America, Progressivo = progressivo + 7, Tipo = "I", Divisa = "BRL" , Immagine = @"\Images\Flags\Brazil_flag.png" });
-            _mercatiAzionari.Add(new StockEnt { Codice = "^MXX", CodiceMkt = "IPC", Descrizione = CommonResource.AppResources.mkt_37, IsEnabled = false, Zona = ZonaEnum.America, Progressivo = progressivo + 6, Tipo = "I", Divisa = "IDR" , Immagine = @"\Images\Flags\Mexico_flag.png" });
-            _mercatiAzionari.Add(new StockEnt { Codice = "^GSPTSE", CodiceMkt = "S&P TSX Composite", Descrizione = CommonResource.AppResources.mkt_38, IsEnabled = false, Zona = ZonaEnum.America, Progressivo = progressivo + 7, Tipo = "I", Divisa = "IDR" , Immagine = @"\Images\Flags\Canada_flag.png" });
+            _mercatiAzionari.Add(new StockEnt { Codice = "^MXX", CodiceMkt = "IPC", Descrizione = CommonResource.AppResources.mkt_37, IsEnabled = false, Zona = ZonaEnum.America, Progressivo = progressivo + 8, Tipo = "I", Divisa = "MXN" , Immagine = @"\Images\Flags\Mexico_flag.png" });
+            _mercatiAzionari.Add(new StockEnt { Codice = "^GSPTSE", CodiceMkt = "S&P TSX Composite", Descrizione = CommonResource.AppResources.mkt_38, IsEnabled = false, Zona = ZonaEnum.America, Progressivo = progressivo + 9, Tipo = "I", Divisa = "CAD" , Immagine = @"\Images\Flags\Canada_flag.png" });
         }
 
         /// <summary>
@@ -89,8 +89,8 @@ namespace vStock.Common.Entities
         /// </summary>
         void CaricaMercatiOceania(int progressivo)
         {
-            _mercatiAzionari.Add(new StockEnt { CodiceMkt = "S&P/ASX 100", Codice = "^ATOI", Descrizione = CommonResource.AppResources.mkt_35, IsEnabled = false, Zona = ZonaEnum.Oceania, Progressivo = progressivo, Tipo = "I", Divisa = "NZD" , Immagine = @"\Images\Flags\Australia_flag.png" });
-            _mercatiAzionari.Add(new StockEnt { CodiceMkt = "NZSE 50", Codice = "^NZ50", Descrizione = CommonResource.AppResources.mkt_25, IsEnabled = false, Zona = ZonaEnum.Oceania, Progressivo = progressivo, Tipo = "I", Divisa = "NZD" , Immagine = @"\Images\Flags\New_Zealand_flag.png" });
+            _mercatiAzionari.Add(new StockEnt { CodiceMkt = "S&P/ASX 100", Codice = "^ATOI", Descrizione = CommonResource.AppResources.mkt_35, IsEnabled = false, Zona = ZonaEnum.Oceania, Progressivo = progressivo, Tipo = "I", Divisa = "AUD" , Immagine = @"\Images\Flags\Australia_flag.png" });
+            _mercatiAzionari.Add(new StockEnt { CodiceMkt = "NZSE 50", Codice = "^NZ50", Descrizione = CommonResource.AppResources.mkt_25, IsEnabled = false, Zona = ZonaEnum.Oceania, Progressivo = progressivo + 1, Tipo = "I", Divisa = "NZD" , Immagine = @"\Images\Flags\New_Zealand_flag.png" });
         }
 
         /// <summary>
@@ -99,8 +99,8 @@ namespace vStock.Common.Entities
         /// </summary>
         void CaricaMercatiAltri(int progressivo)
         {
-            _mercatiAzionari.Add(new StockEnt { Codice = "^TA100", CodiceMkt = "TA100.TA", Descrizione = CommonResource.AppResources.mkt_36, IsEnabled = false, Zona = ZonaEnum.Altri, Progressivo = progressivo+5, Tipo = "I", Divisa = "IDR" , Immagine = @"\Images\Flags\Israel_flag.png" });
-            _mercatiAzionari.Add(new StockEnt { Codice = "XU100.IS", CodiceMkt="BIST 100", Descrizione = CommonResource.AppResources.mkt_39, IsEnabled = false, Zona = ZonaEnum.Altri, Progressivo = progressivo+6, Tipo = "I", Divisa = "IDR" , Immagine = @"\Images\Flags\Turchia_flag.png" });
+            _mercatiAzionari.Add(new StockEnt { Codice = "^TA100", CodiceMkt = "TA100.TA", Descrizione = CommonResource.AppResources.mkt_36, IsEnabled = false, Zona = ZonaEnum.Altri, Progressivo = progressivo+5, Tipo = "I", Divisa = "ILS" , Immagine = @"\Images\Flags\Israel_flag.png" });
+            _mercatiAzionari.Add(new StockEnt { Codice = "XU100.IS", CodiceMkt="BIST 100", Descrizione = CommonResource.AppResources.mkt_39, IsEnabled = false, Zona = ZonaEnum.Altri, Progressivo = progressivo+6, Tipo = "I", Divisa = "TRY" , Immagine = @"\Images\Flags\Turchia_flag.png" });
         }
 
         /// <summary>
@@ -117,11 +117,11 @@ namespace vStock.Common.Entities
             switch (System.Globalization.CultureInfo.CurrentCulture.TwoLetterISOLanguageName.ToLower())
             {
                 // For Italian, Europe is added first and numbered from 1001, then America from
-                // 2001 and Asia from 1001.
+                // 2001 and Asia from 3001.
                 case "it":
                     this.CaricaMercatiEuropa(1001);
                     this.CaricaMercatiAmerica(2001);
-                    this.CaricaMercatiAsia(1001);
+                    this.CaricaMercatiAsia(3001);
                     break;
                 // These two labels are compared against the two-letter language code. Any code
                 // that matches neither label falls through to the default ordering.
@@ -129,14 +129,14 @@ namespace vStock.Common.Entities
                 case "ja":
                     this.CaricaMercatiAsia(1001);
                     this.CaricaMercatiAmerica(2001);
-                    this.CaricaMercatiEuropa(1001);
+                    this.CaricaMercatiEuropa(3001);
                     break;
                 // For every other language, America comes first from 1001, followed by Europe from
-                // 2001 and Asia from 1001.
+                // 2001 and Asia from 3001.
                 default:
                     this.CaricaMercatiAmerica(1001);
                     this.CaricaMercatiEuropa(2001);
-                    this.CaricaMercatiAsia(1001);
+                    this.CaricaMercatiAsia(3001);
                     break;
             }
             // Oceania and the remaining markets always come last, at 4001 and 5001, whatever the
