@@ -1128,9 +1128,9 @@ namespace vStock.Common.Services
             // norlamlmente uso l'RSS Globale di yahoo, opzionalmente da impostazioni ne uso un altro filtrato per
             // specifico paese di riferimento (default è quello di Yahoo)
             string webRequestString = "";
-            // Culture names shorter than 3 characters have no region part, so they fall back to
+            // Culture names shorter than 5 characters have no region part, so they fall back to
             // the global feed before Substring(3, 2) could throw.
-            if (source == "2" || Global.CurrentCulture.Name.Length<3)
+            if (source == "2" || Global.CurrentCulture.Name.Length<5)
                 webRequestString = "http://finance.yahoo.com/rss/headline?s=" + symbol;
             else
             {
@@ -2207,6 +2207,7 @@ namespace vStock.Common.Services
             codeForSearch = "ora\">";
             codeForSearchLenght = codeForSearch.Length;
             codeForSearchLenght += 1;
+            endPosition = -1;
 
             // The time marker is searched from where the value search stopped; if that search
             // failed, the time is not read either.
