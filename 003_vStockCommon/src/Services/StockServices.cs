@@ -174,7 +174,7 @@ namespace vStock.Common.Services
 
                     result.Add(sv);
 
-                    EventoStockProgress(result.Count(), response.Values.Count(), "");
+                    EventoStockProgress(result.Count(), symbolList.Count(), "");
                 }
 
                 return result;
