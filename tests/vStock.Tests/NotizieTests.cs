@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using FinanceServer;
@@ -71,6 +72,21 @@ namespace vStock.Tests
         {
             var nessuna = new FonteNewsEnt { Key = "x", Descrizione = "Nessuna", Url = "https://www.teleborsa.it/feed/rss/nessuna" };
             Assert.Equal(Expected(new[] { Yahoo }).Select(e => e.Title), (await Leggi(nessuna, Yahoo, nessuna)).Select(n => n.Title));
+        }
+
+        [Fact]
+        public async Task TheFeedsEnglishDatesSortWhateverThePhonesLanguage()
+        {
+            // Spanish (Uruguay) reads "Mar" as no month: the newest item, of March, must still come first.
+            var marzo = new NewsItem { Lang = "en", Date = new DateTime(2026, 3, 10, 8, 0, 0, DateTimeKind.Utc), Title = "March", Description = "-", Link = "https://finance.yahoo.com/news/march", Symbols = new string[0] };
+            var saved = CultureInfo.CurrentCulture;
+            FinanceData.Current.News.Add(marzo);
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("es-UY");
+                Assert.Equal(Expected(new[] { Yahoo }).Select(e => e.Title), (await Leggi(Yahoo)).Select(n => n.Title));
+            }
+            finally { CultureInfo.CurrentCulture = saved; FinanceData.Current.News.Remove(marzo); }
         }
     }
 }

@@ -263,17 +263,18 @@ namespace vStock.ViewModels
             if (dateTime == null || dateTime == "")
                 return DateTime.MinValue;
 
-            // RSS dates carry a leading weekday, for example "Mon, 02 Jan ...". If the full string
+            // RSS dates carry a leading weekday, for example "Mon, 02 Jan ...", in English whatever
+            // the phone's language, so they are read in the invariant culture. If the full string
             // does not parse, everything up to and including the comma is cut and parsing is tried
             // again. If both attempts fail, the result is MinValue.
-            if (!DateTime.TryParse(dateTime, out ret))
+            if (!DateTime.TryParse(dateTime, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out ret))
             {
                 // Rimuovo il giorno della settimana
                 int ix = dateTime.IndexOf(",");
                 if (ix > -1)
                 {
                     dateTime = dateTime.Substring(ix + 1);
-                    DateTime.TryParse(dateTime, out ret);
+                    DateTime.TryParse(dateTime, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out ret);
                 }
             }
 
