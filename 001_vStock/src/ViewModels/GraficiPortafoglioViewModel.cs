@@ -84,9 +84,9 @@ namespace vStock.ViewModels
                 }
 
             }
-            catch
+            catch (Exception ex)
             {
-
+                Console.WriteLine("Personalstock - charts: " + ex.ToString());
             }
             if (_portafoglioReale)
             {
@@ -585,11 +585,19 @@ namespace vStock.ViewModels
                     NotifyPropertyChanged("PeriodiConfrontoIndex");
                     // A property setter cannot await, so the reload runs as a started task, on
                     // the main thread that reads the chart's lists. Start's async lambda returns
-                    // at its first await, and the busy flag is reset inside the lambda instead.
+                    // at its first await, and the busy flag is reset inside the lambda instead,
+                    // where an error is caught and logged, as nothing awaits the lambda.
                     Task task = new Task(async () =>
                     {
                         BusyRunning = true;
-                        await VisualizzaPatrimonio(true);
+                        try
+                        {
+                            await VisualizzaPatrimonio(true);
+                        }
+                        catch (Exception ex)
+                        {
+                            Console.WriteLine("Personalstock - net worth period: " + ex.ToString());
+                        }
                         BusyRunning = false;
                     }
                     );

@@ -144,11 +144,11 @@ namespace vStock.ViewModels
             //agiorna dati
             try
             {
-                // A failure while updating prices is ignored, so alert state, recomputation and
+                // A failure while updating prices is logged, and alert state, recomputation and
                 // saving still run.
                 await AggiornaPrezzi(_stockVs.ToList(), App.MainModel.TitoliPortafoglioList);
             }
-            catch (Exception) { }		
+            catch (Exception ex) { Console.WriteLine("Personalstock - portfolio prices: " + ex.ToString()); }		
             //recupera lo stato di alert del titolo
             AggiornaStatoAlertTitolo();
 
