@@ -116,6 +116,8 @@ namespace vStock.Droid
         {
             IImageSourceHandler handler = GetHandler(source);
             Bitmap returnValue = null;
+            if (handler == null)
+                return returnValue;
             returnValue = await handler.LoadImageAsync(source, context);
             return returnValue;
         }

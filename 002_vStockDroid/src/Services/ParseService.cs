@@ -1174,11 +1174,11 @@ namespace vStock.Droid.Services
             {
                 AttivaCloud(funz.AppDb);
 
-                query = ParseObject.GetQuery(funz.NomeTabella)
+                var query = ParseObject.GetQuery(funz.NomeTabella)
                 .Where(x => x.Get<string>("userid") == userId)
                 .OrderByDescending("data");
 
-                parseObjectList = await query.FindAsync();
+                var parseObjectList = await query.FindAsync();
                 if (parseObjectList != null && parseObjectList.Count() > 0)
                 {
                     foreach (var item in parseObjectList)
@@ -1452,11 +1452,11 @@ namespace vStock.Droid.Services
             {
                 AttivaCloud(funz.AppDb);
 
-                query = ParseObject.GetQuery(funz.NomeTabella)
+                var query = ParseObject.GetQuery(funz.NomeTabella)
                 .Where(x => x.Get<string>("userid") == userId)
                 .OrderByDescending("data");
 
-                parseObjectList = await query.FindAsync();
+                var parseObjectList = await query.FindAsync();
                 if (parseObjectList != null && parseObjectList.Count() > 0)
                 {
                     foreach (var item in parseObjectList)

@@ -61,6 +61,7 @@ namespace vStock.Droid.Services
             }
             catch (Exception ex)
             {
+                System.Console.WriteLine("Personalstock - resource " + resourceName + " error: " + ex.ToString());
             }
 
             return JsonData;
