@@ -34,6 +34,12 @@ namespace vStock.Tests
             var ricerca = phone.Run("type txtDescrizioneParziale apple");
             Assert.Contains("row 1: AAPL | Apple Inc. | NasdaqGS | USD", ricerca);
             Assert.Single(App.RicercaTitoloViewModel.TitoliList, t => t.Codice == "AAPL");   // listed once, though searched twice
+            // A Copenhagen stock is in Danish krone, as its exchange.
+            var novo = new FinanceServer.Instrument { Symbol = "NOVO-B.CO", Name = "Novo Nordisk A/S", Type = "EQUITY", Exchange = "CPH", Currency = "DKK" };
+            FinanceServer.FinanceData.Current.Instruments.Add(novo);
+            try { Assert.Contains("row 1: NOVO-B.CO | Novo Nordisk A/S | CPH | DKK", phone.Run("type txtDescrizioneParziale novo")); }
+            finally { FinanceServer.FinanceData.Current.Instruments.Remove(novo); }
+            phone.Run("type txtDescrizioneParziale apple");
             // The server's change, -0.93495%, at the app's two places.
             Assert.Contains("row 1: AAPL | Apple Inc. | 199.2 | -0.93%", phone.Run("tap row 1"));
 
