@@ -138,7 +138,9 @@ namespace Android.Content.PM
     public class PackageManager
     {
         internal static PackageManager Instance { get; } = new PackageManager();
-        internal static XElement Manifest => XDocument.Load(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml")).Root;
+        /// <summary>Read once: the manifest does not change while the app runs.</summary>
+        internal static XElement Manifest => manifest.Value;
+        static readonly Lazy<XElement> manifest = new Lazy<XElement>(() => XDocument.Load(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml")).Root);
 
         public PackageInfo GetPackageInfo(string packageName, int flags)
         {
