@@ -80,7 +80,7 @@ namespace vStock
                     await this.WriteTextFile(folderName, key, tosave);
                     // Reached only when nothing above threw; stores the local time of the save in
                     // settings under the same key as the file.
-                    CrossSettings.Current.AddOrUpdateValue(key, DateTime.Now.ToString(), (string)null);
+                    CrossSettings.Current.AddOrUpdateValue(key, DateTime.Now.ToString(), null);
 
                 }
                 catch

@@ -712,7 +712,7 @@ namespace vStock.ViewModels
                     {
                         cod = new CodiceDescr();
                         cod.Data = prz.Data;
-                        Valore = (decimal)prz.Prezzo;
+                        Valore = prz.Prezzo;
                         if (valoreBase == null && Valore != decimal.Zero)
                         {
                             valoreBase = Valore;
@@ -1105,7 +1105,7 @@ namespace vStock.ViewModels
             // user is offered the settings page to sign in.
             if (this.AccediAbilitato)
             {
-                if (await ((Page)View).DisplayAlert(Global.AppName, AppResources.effettuarelogin, "Ok", AppResources.annulla))
+                if (await View.DisplayAlert(Global.AppName, AppResources.effettuarelogin, "Ok", AppResources.annulla))
                 {
                     await App.MainModel.VisualizzaImpostazioni();
                     App.ImpostazioniViewModel.ImpostazioniUtenteCommand.TryExecute();

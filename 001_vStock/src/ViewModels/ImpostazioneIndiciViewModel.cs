@@ -24,7 +24,7 @@ namespace vStock.ViewModels
             // Snapshot is taken at construction and again by Inizializza when the page opens, and
             // later restored from; both Annulla and Reset assign a fresh copy, so the snapshot
             // itself is never handed to the shared model.
-            mercatiAllList = (List<StockEnt>)Global.CopyObject<List<StockEnt>>(App.MainModel.MercatiAllList.ToList());
+            mercatiAllList = Global.CopyObject<List<StockEnt>>(App.MainModel.MercatiAllList.ToList());
         }
 
         public override async Task Inizializza()

@@ -163,7 +163,7 @@ namespace vStock.ViewModels
             request.Method = "GET";
             return
 
-                Task.Factory.FromAsync<WebResponse>(request.BeginGetResponse, asyncResult => request.EndGetResponse(asyncResult), (object)null)
+                Task.Factory.FromAsync<WebResponse>(request.BeginGetResponse, asyncResult => request.EndGetResponse(asyncResult), null)
                 .ContinueWith(t => ReadStreamFromResponse(t.Result))
                 .WithTimeout(newsTimeout);
         }

@@ -37,7 +37,7 @@ namespace vStock.Views
                 else
                     ad1 = new UserControls.CustomAdHMSView();
                 relBanner.HeightRequest = Global.BannerSmallHeight;
-                relBanner.Children.Add((Xamarin.Forms.View)(object)ad1);
+                relBanner.Children.Add((Xamarin.Forms.View)ad1);
             }
         }
 
