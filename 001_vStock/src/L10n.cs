@@ -28,8 +28,7 @@ namespace vStock
         {
             string culture = Locale();
             var ResMgr = new ResourceManager("vStock.Resx.AppResources", typeof(L10n).GetTypeInfo().Assembly);
-            var translation = ResMgr.GetString(key, new CultureInfo(culture));
-            return translation;
+            return ResMgr.GetString(key, new CultureInfo(culture));
         }
     }
 }

@@ -20,8 +20,7 @@ namespace vStock
             if (Text == null)
                 return null;
 
-            var translatedString = L10n.Localize(Text, Text);
-            return translatedString;
+            return L10n.Localize(Text, Text);
         }
     }
 
