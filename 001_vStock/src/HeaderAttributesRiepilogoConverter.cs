@@ -11,18 +11,18 @@ namespace vStock
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            FontAttributes visible;
+            FontAttributes attributi;
             // The bound value must be a bool; null makes the cast throw.
             if ((bool)value == true)
             {
-                visible = FontAttributes.Bold | FontAttributes.Italic;
+                attributi = FontAttributes.Bold | FontAttributes.Italic;
             }
             else
             {
-                visible = FontAttributes.None;
+                attributi = FontAttributes.None;
             }
 
-            return visible;
+            return attributi;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
