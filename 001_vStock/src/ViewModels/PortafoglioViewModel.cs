@@ -206,9 +206,9 @@ namespace vStock.ViewModels
                         if (titolo.Operazioni.ElementAt(j).Guid == operazioneEnt.Guid)
                         {
                             // Operazioni is rebuilt as a new list rather than changed in place.
-                            List<OperazioneEnt> o1 = titolo.Operazioni.ToList();
-                            o1.RemoveAt(j);
-                            titolo.Operazioni = o1.ToList();
+                            List<OperazioneEnt> operazioni = titolo.Operazioni.ToList();
+                            operazioni.RemoveAt(j);
+                            titolo.Operazioni = operazioni.ToList();
                             // The flag tells other screens that the portfolio must be refreshed.
                             CrossSettings.Current.AddOrUpdateValue("forzarefreshportafoglio", true);
                             //se non ci sono più operazioni nel titolo, elimina anche il titolo dall'elenco
@@ -451,16 +451,16 @@ namespace vStock.ViewModels
             //calcolo il pl della porfolio come somma di tutti i titoli del portafolgio            
             plusminus = 0;
             plusminusperc = 0;
-            decimal chiucontrovaloreTotaleAttuale = 0;
-            decimal valoreTotaleStimato = 0;
+            decimal controvaloreTotaleAttuale = 0;
+            decimal controvaloreTotaleStorico = 0;
             decimal valoreTotale = 0;
             // The totals come back through the ref arguments, which all start at 0.
-            Global.CalcolPlusMinusPF(App.MainModel.TitoliPortafoglioList, ref plusminus, ref plusminusperc, ref valoreTotaleStimato, ref chiucontrovaloreTotaleAttuale, ref valoreTotale);
+            Global.CalcolPlusMinusPF(App.MainModel.TitoliPortafoglioList, ref plusminus, ref plusminusperc, ref controvaloreTotaleStorico, ref controvaloreTotaleAttuale, ref valoreTotale);
             
             PerformancePF= plusminusperc;
             PlusMinusPF = plusminus;
             // The current total is kept in settings so it can be read outside this view model.
-            CrossSettings.Current.AddOrUpdateValue("totalepf", chiucontrovaloreTotaleAttuale);
+            CrossSettings.Current.AddOrUpdateValue("totalepf", controvaloreTotaleAttuale);
             // ShowDati re-sorts the list and raises the change notifications for the recomputed
             // values.
             ShowDati();
