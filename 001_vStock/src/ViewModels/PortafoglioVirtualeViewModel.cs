@@ -473,7 +473,7 @@ namespace vStock.ViewModels
                     // list and reassigns it, so the collection being enumerated is not modified in
                     // place.
                     title.Operazioni = title.Operazioni.ToList();
-                    foreach (var application in title.Operazioni)
+                    foreach (var operazione in title.Operazioni)
                     {
                         // The inner loop does the matching by Guid; the outer foreach only wraps
                         // it, and the first match ends the method through return.
@@ -649,18 +649,18 @@ namespace vStock.ViewModels
             // still passed to the portfolio totals below.
             foreach (var componenteTitoloPVList in TitoliPVList.Where(t => t.IsEnabled))
             {
-                decimal cambioSothTitolo = decimal.One;
+                decimal cambioTitolo = decimal.One;
                 decimal valoreAttualeOrigin = 0;
-                decimal? cambioAltreDivise;
+                decimal? controvaloreVecchio;
                 if (componenteTitoloPVList.ControvaloreAttuale == null)
                 {
                     // The previous value is saved, with null as 0, so a change can be spotted
                     // after recomputing.
-                    cambioAltreDivise = 0;
+                    controvaloreVecchio = 0;
                 }
                 else
                 {
-                    cambioAltreDivise = componenteTitoloPVList.ControvaloreAttuale;
+                    controvaloreVecchio = componenteTitoloPVList.ControvaloreAttuale;
                 }
 
                 if (componenteTitoloPVList.Valore != null)
@@ -680,7 +680,7 @@ namespace vStock.ViewModels
                 {
                     componenteTitoloPVList.ControvaloreAttuale = Math.Round(
                         (decimal)(componenteTitoloPVList.QuantitaTot * valoreAttualeOrigin), 2);
-                    componenteTitoloPVList.ValoreCambio = cambioSothTitolo;
+                    componenteTitoloPVList.ValoreCambio = cambioTitolo;
                 }
                 else
                 {
@@ -688,15 +688,15 @@ namespace vStock.ViewModels
                         .Where(c => c.DivisaA.ToLower() == componenteTitoloPVList.Divisa.ToLower()).FirstOrDefault();
                     if (tempcambioTitolo != null)
                     {
-                        cambioSothTitolo = tempcambioTitolo.Valore;
+                        cambioTitolo = tempcambioTitolo.Valore;
                     }
-                    componenteTitoloPVList.ValoreCambio = cambioSothTitolo;
+                    componenteTitoloPVList.ValoreCambio = cambioTitolo;
                     // The value is divided by the rate, for example 100 / 1.25 = 80.00. A zero
                     // rate gives a null value instead of dividing by zero.
-                    if (cambioSothTitolo != 0)
+                    if (cambioTitolo != 0)
                     {
                         componenteTitoloPVList.ControvaloreAttuale = Math.Round(
-                            (decimal)((componenteTitoloPVList.QuantitaTot * valoreAttualeOrigin) / cambioSothTitolo),
+                            (decimal)((componenteTitoloPVList.QuantitaTot * valoreAttualeOrigin) / cambioTitolo),
                             2);
                     }
                     else
@@ -713,7 +713,7 @@ namespace vStock.ViewModels
                 componenteTitoloPVList.RisultatoPerc = performancePerc;
                 // Any change from the previous value marks the title "S"; this method never resets
                 // the flag.
-                if (cambioAltreDivise != componenteTitoloPVList.ControvaloreAttuale)
+                if (controvaloreVecchio != componenteTitoloPVList.ControvaloreAttuale)
                 {
                     componenteTitoloPVList.ValoreCambiato = "S";
                 }
@@ -723,9 +723,9 @@ namespace vStock.ViewModels
             decimal performatotpfPerc = 0;
             decimal controvaloreOrigintotptf = 0;
             decimal controvaloreTotPF = 0;
-            decimal liquidita = 0;
+            decimal valoreTotale = 0;
             Global.CalcolPlusMinusPF(TitoliPVList, ref performatotpf, ref performatotpfPerc, ref controvaloreOrigintotptf,
-                ref controvaloreTotPF, ref liquidita);
+                ref controvaloreTotPF, ref valoreTotale);
             _currentPortafoglioVirtuale.Controvalore = controvaloreTotPF;
             _currentPortafoglioVirtuale.Performance = performatotpf;
             _currentPortafoglioVirtuale.PerformancePerc = performatotpfPerc;
