@@ -162,7 +162,7 @@ namespace vStock.ViewModels
 
         private void VisualizzaPerTitolo()
         {
-            int visibilita = 100;
+            int percentualeTot = 100;
             decimal totaleAltri;
 
             totaleAltri = 0;
@@ -176,7 +176,7 @@ namespace vStock.ViewModels
                     codice = new CodiceDescr() { Codice = titolo.Codice, Descrizione = titolo.Descrizione, Valore = titolo.ControvaloreAttuale };
                     // A slice's percentage is its value times 100 over the total portfolio value.
                     // For example, 250 out of 1000 gives 25.
-                    codice.Percentuale = (titolo.ControvaloreAttuale * visibilita) / ValorePortafoglio;
+                    codice.Percentuale = (titolo.ControvaloreAttuale * percentualeTot) / ValorePortafoglio;
                     // The holdings are sorted by descending value, so the first ten become their
                     // own slices and every later holding is summed into the single "others" slice.
                     if (_sezioniGraficoTitoli.Count > 9)
@@ -196,7 +196,7 @@ namespace vStock.ViewModels
                     Codice = AppResources.altri,
                     Descrizione = AppResources.altri,
                     Valore = totaleAltri,
-                    Percentuale = (totaleAltri * 100) / ValorePortafoglio
+                    Percentuale = (totaleAltri * percentualeTot) / ValorePortafoglio
                 };
                 _sezioniGraficoTitoli.Add(cod);
             }
@@ -205,7 +205,7 @@ namespace vStock.ViewModels
 
         private void VisualizzaPerDivisa()
         {
-            int visibilita = 100;
+            int percentualeTot = 100;
             decimal totaleAltri;
 
             totaleAltri = 0;
@@ -240,7 +240,7 @@ namespace vStock.ViewModels
                                     Codice = titolo.Divisa,
                                     Descrizione = titolo.Divisa,
                                     Valore = titolo.ControvaloreAttuale,
-                                    Percentuale = (titolo.ControvaloreAttuale * visibilita) / ValorePortafoglio,
+                                    Percentuale = (titolo.ControvaloreAttuale * percentualeTot) / ValorePortafoglio,
                                 };
                                 _sezioniGraficoPerDivisa.Add(c);
                         }
@@ -249,7 +249,7 @@ namespace vStock.ViewModels
                             // A currency already present accumulates value, and its percentage is
                             // recomputed from the new sum.
                             c.Valore += titolo.ControvaloreAttuale;
-                            c.Percentuale = (c.Valore * visibilita) / ValorePortafoglio;
+                            c.Percentuale = (c.Valore * percentualeTot) / ValorePortafoglio;
                         }
                     }
                 }
@@ -261,7 +261,7 @@ namespace vStock.ViewModels
                     Codice = AppResources.altri,
                     Descrizione = AppResources.altri,
                     Valore = totaleAltri,
-                    Percentuale = (totaleAltri * 100) / ValorePortafoglio
+                    Percentuale = (totaleAltri * percentualeTot) / ValorePortafoglio
                 };
                 _sezioniGraficoPerDivisa.Add(c);
             }
@@ -343,7 +343,7 @@ namespace vStock.ViewModels
 
         private void CreaGraficoPatrimonio()
         {
-            int visibilita = 100;
+            int percentualeTot = 100;
             decimal valoreMinimo = 100;
             decimal valoreMassimo = 100;
             decimal valoreAttuale = 100;
@@ -410,9 +410,9 @@ namespace vStock.ViewModels
                         Data = dataFrom,
                         Codice = dataFrom.ToString("dd/MM"),
                         Descrizione = "",
-                        Valore = visibilita,
-                        Percentuale = visibilita,
-                        PercentualeConfronto = visibilita
+                        Valore = percentualeTot,
+                        Percentuale = percentualeTot,
+                        PercentualeConfronto = percentualeTot
                     };
                     // A snapshot matches on the calendar date only, so its time of day is ignored.
                     patrimonio = patrimonioList.Where(pt => pt.Data.Date.CompareTo(dataFrom.Date) == 0).FirstOrDefault();
@@ -834,7 +834,7 @@ namespace vStock.ViewModels
 
         private void CreaDayStock()
         {
-            int visibilita = 100;
+            int percentualeTot = 100;
 
             _dayStockList = new List<TrendStockEnt>();
             TrendStockEnt trend;
@@ -885,7 +885,7 @@ namespace vStock.ViewModels
                     // change over the previous value times 100. For example, going from 200 to 210
                     // gives 10 and 5.
                     trend.PlusMinus = trend.ControvaloreAttuale - trend.ControvalorePrecedente;
-                    trend.PercPlusMinus = (double?)(((trend.ControvaloreAttuale - trend.ControvalorePrecedente) / trend.ControvalorePrecedente) * visibilita);
+                    trend.PercPlusMinus = (double?)(((trend.ControvaloreAttuale - trend.ControvalorePrecedente) / trend.ControvalorePrecedente) * percentualeTot);
                 }
                 else
                 {
@@ -925,7 +925,7 @@ namespace vStock.ViewModels
                 PrezzoAttuale = null,
                 QuantitaAttuale = null,
                 PlusMinus = totaleValoreAttuale - totaleValorePrecedente,
-                PercPlusMinus = (double)((((totaleValoreAttuale - totaleValorePrecedente) / totaleValorePrecedente)) * visibilita),
+                PercPlusMinus = (double)((((totaleValoreAttuale - totaleValorePrecedente) / totaleValorePrecedente)) * percentualeTot),
                 DivisaRiferimento = Global.ImpostazioniApp.DivisaDiRiferimento,
             };
             // The whole-portfolio row is inserted at index 0. CreaGraficoDayStock relies on index
