@@ -77,7 +77,7 @@ namespace vStock.ViewModels
             this.BusyRunning = true;
             StatusBarText = "";
 
-            Stream sotto1 = null;
+            Stream rssStream = null;
 
             // At most the first five sources are read, in configured order.
             listaFonti = FontiList.Take(5).Select(f => new CodiceDescr() { Codice = f.Key, Descrizione = f.Descrizione, Url = f.Url.ToString() }).ToList();
@@ -98,11 +98,11 @@ namespace vStock.ViewModels
                         // A null stream means the timeout won, and the source is skipped. Any
                         // exception also skips only this source, so one failing feed does not
                         // empty the list.
-                        sotto1 = await GetStringAsync(vStock.Common.Global.MapUrl(_url));
-                        if (sotto1 != null)
+                        rssStream = await GetStringAsync(vStock.Common.Global.MapUrl(_url));
+                        if (rssStream != null)
                         {
-                            using (sotto1)
-                                _notizieList = _notizieList.Concat(GetBlogList(sotto1, null, cd).ToList()).ToList();
+                            using (rssStream)
+                                _notizieList = _notizieList.Concat(GetBlogList(rssStream, null, cd).ToList()).ToList();
                         }
                     }
                     catch (Exception ex)
