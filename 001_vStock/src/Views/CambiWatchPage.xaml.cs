@@ -63,11 +63,11 @@ namespace vStock.Views
             var item = (CambioItem)listView.SelectedItem;
             if (item == null)
                 return;
-            string Ticket1 = item.DivisaDa;
-            string Ticket2 = item.DivisaA;
+            string divisaDa = item.DivisaDa;
+            string divisaA = item.DivisaA;
 
             // Pairs missing either currency code are ignored.
-            if (Ticket1 == "" || Ticket2 == "")
+            if (divisaDa == "" || divisaA == "")
                 return;
 
             // Push first, then initialise, so the detail page is already on the stack while its
