@@ -28,7 +28,7 @@ namespace vStock.Views
             // Each text change starts a new search.
             txtDescrizioneParziale.TextChanged += TxtDescrizioneParziale_TextChanged;
 
-            this.Appearing += AggiungiTitoloWatchPage_Appearing;
+            this.Appearing += RicercaTitoloPage_Appearing;
 
             listView.ItemTapped += ListView_ItemTapped1;
 
@@ -43,7 +43,7 @@ namespace vStock.Views
             model.AggiungiTitoloCommand.TryExecute();
         }
 
-        private void AggiungiTitoloWatchPage_Appearing(object sender, EventArgs e)
+        private void RicercaTitoloPage_Appearing(object sender, EventArgs e)
         {
             // Focus is set on every appearance so the user can type right away.
             txtDescrizioneParziale.Focus();
