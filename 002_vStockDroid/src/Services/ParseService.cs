@@ -71,7 +71,7 @@ namespace vStock.Droid.Services
 
         public async Task<Settings> LetturaSettings()
         {
-            vStock.Common.Services.FunzioneApp funz = ((Dictionary<string, vStock.Common.Services.FunzioneApp>)CloudDb.FunzionalitaApp)["Settings"];
+            vStock.Common.Services.FunzioneApp funz = CloudDb.FunzionalitaApp["Settings"];
 
             Settings reti = null;
             if (!funz.IsAsync)
@@ -518,7 +518,7 @@ namespace vStock.Droid.Services
 
         public async Task<InfoDevice> LetturaInfoDevice(string deviceId)
         {
-            vStock.Common.Services.FunzioneApp funz = ((Dictionary<string, vStock.Common.Services.FunzioneApp>)CloudDb.FunzionalitaApp)["InfoDevice"];
+            vStock.Common.Services.FunzioneApp funz = CloudDb.FunzionalitaApp["InfoDevice"];
 
             InfoDevice reti = null;
             if (!funz.IsAsync)
@@ -605,7 +605,7 @@ namespace vStock.Droid.Services
 
         public async Task SalvaInfoDevice(InfoDevice infoDevice, string status)
         {
-            vStock.Common.Services.FunzioneApp funz = ((Dictionary<string, vStock.Common.Services.FunzioneApp>)CloudDb.FunzionalitaApp)["InfoDevice"];
+            vStock.Common.Services.FunzioneApp funz = CloudDb.FunzionalitaApp["InfoDevice"];
 
             if (!funz.IsAsync)
             {
@@ -706,7 +706,7 @@ namespace vStock.Droid.Services
 
         public async Task SalvaInfoStatus(InfoDevice infoDevice, string status)
         {
-            vStock.Common.Services.FunzioneApp funz = ((Dictionary<string, vStock.Common.Services.FunzioneApp>)CloudDb.FunzionalitaApp)["InfoDevice"];
+            vStock.Common.Services.FunzioneApp funz = CloudDb.FunzionalitaApp["InfoDevice"];
 
             if (!funz.IsAsync)
             {
@@ -745,7 +745,7 @@ namespace vStock.Droid.Services
 
         public async Task<InfoDevice> LetturaUserName(string userName)
         {
-            vStock.Common.Services.FunzioneApp funz = ((Dictionary<string, vStock.Common.Services.FunzioneApp>)CloudDb.FunzionalitaApp)["InfoDevice"];
+            vStock.Common.Services.FunzioneApp funz = CloudDb.FunzionalitaApp["InfoDevice"];
 
             InfoDevice reti = null;
             if (!funz.IsAsync)
@@ -831,7 +831,7 @@ namespace vStock.Droid.Services
 
         public async Task InserisciLog(Log log)
         {
-            vStock.Common.Services.FunzioneApp funz = ((Dictionary<string, vStock.Common.Services.FunzioneApp>)CloudDb.FunzionalitaApp)["Log"];
+            vStock.Common.Services.FunzioneApp funz = CloudDb.FunzionalitaApp["Log"];
 
             bool result = false;
             await Task.Run(async () =>
@@ -842,7 +842,7 @@ namespace vStock.Droid.Services
 
         public async Task InserisciStoreLog(Log log)
         {
-            vStock.Common.Services.FunzioneApp funz = ((Dictionary<string, vStock.Common.Services.FunzioneApp>)CloudDb.FunzionalitaApp)["StoreLog"];
+            vStock.Common.Services.FunzioneApp funz = CloudDb.FunzionalitaApp["StoreLog"];
 
             if (!funz.IsAsync)
             {
@@ -859,7 +859,7 @@ namespace vStock.Droid.Services
 
         public async Task InserisciUpdateLog(Log log)
         {
-            vStock.Common.Services.FunzioneApp funz = ((Dictionary<string, vStock.Common.Services.FunzioneApp>)CloudDb.FunzionalitaApp)["UpdateLog"];
+            vStock.Common.Services.FunzioneApp funz = CloudDb.FunzionalitaApp["UpdateLog"];
 
             if (!funz.IsAsync)
             {
@@ -899,7 +899,7 @@ namespace vStock.Droid.Services
 
         public async Task<Dictionary<string, SpreadEnt>> LetturaSpreadBtpBund()
         {
-            vStock.Common.Services.FunzioneApp funz = ((Dictionary<string, vStock.Common.Services.FunzioneApp>)CloudDb.FunzionalitaApp)["Spread"];
+            vStock.Common.Services.FunzioneApp funz = CloudDb.FunzionalitaApp["Spread"];
             var result = new Dictionary<string, SpreadEnt>();
 
             if (!funz.IsAsync)
@@ -977,7 +977,7 @@ namespace vStock.Droid.Services
 
         public async Task<List<PrezzoTitolo>> ElencoPrezzi(string codice, DateTime dtStorico, int periodoStorico)
         {
-            vStock.Common.Services.FunzioneApp funz = ((Dictionary<string, vStock.Common.Services.FunzioneApp>)CloudDb.FunzionalitaApp)["Prezzi"];
+            vStock.Common.Services.FunzioneApp funz = CloudDb.FunzionalitaApp["Prezzi"];
             var result = new List<PrezzoTitolo>();
 
             if (!funz.IsAsync)
@@ -1106,7 +1106,7 @@ namespace vStock.Droid.Services
 
         public async Task<AdHomeAdvertisingEnt> LetturaHomeAdvertising(string key)
         {
-            vStock.Common.Services.FunzioneApp funz = ((Dictionary<string, vStock.Common.Services.FunzioneApp>)CloudDb.FunzionalitaApp)["Advertising"];
+            vStock.Common.Services.FunzioneApp funz = CloudDb.FunzionalitaApp["Advertising"];
 
             AdHomeAdvertisingEnt result = new AdHomeAdvertisingEnt();
 
@@ -1156,7 +1156,7 @@ namespace vStock.Droid.Services
         public async Task<IList<PatrimonioEnt>> ElencoPatrimoni(string userId)
         {
             IList<PatrimonioEnt> result = null;
-            vStock.Common.Services.FunzioneApp funz = ((Dictionary<string, vStock.Common.Services.FunzioneApp>)CloudDb.FunzionalitaApp)["Patrimonio"];
+            vStock.Common.Services.FunzioneApp funz = CloudDb.FunzionalitaApp["Patrimonio"];
 
             await Task.Run(async () =>
             {
@@ -1196,7 +1196,7 @@ namespace vStock.Droid.Services
         public async Task<PatrimonioEnt> LeggiPatrimonio(string userId, DateTime data)
         {
             PatrimonioEnt result = null;
-            vStock.Common.Services.FunzioneApp funz = ((Dictionary<string, vStock.Common.Services.FunzioneApp>)CloudDb.FunzionalitaApp)["Patrimonio"];
+            vStock.Common.Services.FunzioneApp funz = CloudDb.FunzionalitaApp["Patrimonio"];
 
             await Task.Run(async () =>
             {
@@ -1236,7 +1236,7 @@ namespace vStock.Droid.Services
 
         public async Task<bool> InserisciPatrimonio(PatrimonioEnt patrimonioEnt)
         {
-            vStock.Common.Services.FunzioneApp funz = ((Dictionary<string, vStock.Common.Services.FunzioneApp>)CloudDb.FunzionalitaApp)["Patrimonio"];
+            vStock.Common.Services.FunzioneApp funz = CloudDb.FunzionalitaApp["Patrimonio"];
             var result = false;
 
             if (!funz.IsAsync)
@@ -1282,7 +1282,7 @@ namespace vStock.Droid.Services
 
         public async Task<bool> AggiornaPatrimonio(PatrimonioEnt patrimonioEnt)
         {
-            vStock.Common.Services.FunzioneApp funz = ((Dictionary<string, vStock.Common.Services.FunzioneApp>)CloudDb.FunzionalitaApp)["Patrimonio"];
+            vStock.Common.Services.FunzioneApp funz = CloudDb.FunzionalitaApp["Patrimonio"];
             var result = false;
 
             // An update needs the row found by LeggiPatrimonio, because parseObjectPatr is only
@@ -1342,7 +1342,7 @@ namespace vStock.Droid.Services
         public async Task<BackupEnt> LeggiBackup(string userId, string guid, bool ultimoBackup)
         {
             BackupEnt result = null;
-            vStock.Common.Services.FunzioneApp funz = ((Dictionary<string, vStock.Common.Services.FunzioneApp>)CloudDb.FunzionalitaApp)["Backup"];
+            vStock.Common.Services.FunzioneApp funz = CloudDb.FunzionalitaApp["Backup"];
 
             await Task.Run(async () =>
             {
@@ -1388,7 +1388,7 @@ namespace vStock.Droid.Services
             await Task.Run(async () =>
             {
                 // 1
-                vStock.Common.Services.FunzioneApp funz = ((Dictionary<string, vStock.Common.Services.FunzioneApp>)CloudDb.FunzionalitaApp)["BackupList"];
+                vStock.Common.Services.FunzioneApp funz = CloudDb.FunzionalitaApp["BackupList"];
                 // The list entry is deleted first. The full backup is deleted only when that step
                 // succeeds, and the result of the second delete is ignored, so true means only
                 // that the list entry went.
@@ -1397,7 +1397,7 @@ namespace vStock.Droid.Services
                 // 2
                 if (result)
                 {
-                    funz = ((Dictionary<string, vStock.Common.Services.FunzioneApp>)CloudDb.FunzionalitaApp)["Backup"];
+                    funz = CloudDb.FunzionalitaApp["Backup"];
                     var tt = await EliminaBackupTask(userId, guid, funz);
                 }
             });
@@ -1434,7 +1434,7 @@ namespace vStock.Droid.Services
         public async Task<IList<Common.Entities.BackupListEnt>> ElencoBackup(string userId)
         {
             IList<Common.Entities.BackupListEnt> result = null;
-            vStock.Common.Services.FunzioneApp funz = ((Dictionary<string, vStock.Common.Services.FunzioneApp>)CloudDb.FunzionalitaApp)["BackupList"];
+            vStock.Common.Services.FunzioneApp funz = CloudDb.FunzionalitaApp["BackupList"];
 
             await Task.Run(async () =>
             {
@@ -1547,7 +1547,7 @@ namespace vStock.Droid.Services
             backupEnt.Guid = Guid.NewGuid().ToString();
 
             // 1
-            vStock.Common.Services.FunzioneApp funz = ((Dictionary<string, vStock.Common.Services.FunzioneApp>)CloudDb.FunzionalitaApp)["Backup"];
+            vStock.Common.Services.FunzioneApp funz = CloudDb.FunzionalitaApp["Backup"];
             if (!funz.IsAsync)
             {
                 var tt = await SalvaBackupTask(backupEnt, funz);
@@ -1568,7 +1568,7 @@ namespace vStock.Droid.Services
 
             // 2
             result = false;
-            funz = ((Dictionary<string, vStock.Common.Services.FunzioneApp>)CloudDb.FunzionalitaApp)["BackupList"];
+            funz = CloudDb.FunzionalitaApp["BackupList"];
             if (!funz.IsAsync)
             {
                 var tt = await SalvaBackupListTask(backupEnt, funz);
@@ -1761,8 +1761,8 @@ namespace vStock.Droid.Services
             http.Timeout = TimeSpan.FromMilliseconds(15000);
             // The headers are added to the new HttpClient using the credentials of the DbApp that
             // matches funz.AppDb.
-            http.DefaultRequestHeaders.Add("X-Parse-Application-Id", ((Dictionary<string, vStock.Common.Services.DbApp>)CloudDb.DbApps)[funz.AppDb].ApiKey);
-            http.DefaultRequestHeaders.Add("X-Parse-Windows-Key", ((Dictionary<string, vStock.Common.Services.DbApp>)CloudDb.DbApps)[funz.AppDb].ApiSecret);
+            http.DefaultRequestHeaders.Add("X-Parse-Application-Id", CloudDb.DbApps[funz.AppDb].ApiKey);
+            http.DefaultRequestHeaders.Add("X-Parse-Windows-Key", CloudDb.DbApps[funz.AppDb].ApiSecret);
         }
     }
 }
