@@ -76,13 +76,11 @@ namespace vStock.Droid.Services
             Settings reti = null;
             if (!funz.IsAsync)
             {
-                var tt = await LetturaSettingsTask(funz) as Settings;
-                reti = tt;
+                reti = await LetturaSettingsTask(funz);
             }
             else
             {
-                var tt = await LetturaSettingsTask(funz) as Settings;
-                reti = tt;
+                reti = await LetturaSettingsTask(funz);
             }
             return reti;
         }
@@ -523,13 +521,11 @@ namespace vStock.Droid.Services
             InfoDevice reti = null;
             if (!funz.IsAsync)
             {
-                var tt = await LetturaInfoDeviceTask(deviceId, funz) as InfoDevice;
-                reti = tt;
+                reti = await LetturaInfoDeviceTask(deviceId, funz);
             }
             else
             {
-                var tt = await LetturaInfoDeviceTask(deviceId, funz) as InfoDevice;
-                reti = tt;
+                reti = await LetturaInfoDeviceTask(deviceId, funz);
             }
             return reti;
         }
@@ -750,13 +746,11 @@ namespace vStock.Droid.Services
             InfoDevice reti = null;
             if (!funz.IsAsync)
             {
-                var tt = await LetturaUserNameTask(userName, funz) as InfoDevice;
-                reti = tt;
+                reti = await LetturaUserNameTask(userName, funz);
             }
             else
             {
-                var tt = await LetturaUserNameTask(userName, funz) as InfoDevice;
-                reti = tt;
+                reti = await LetturaUserNameTask(userName, funz);
             }
             return reti;
         }
@@ -904,8 +898,7 @@ namespace vStock.Droid.Services
 
             if (!funz.IsAsync)
             {
-                var tt = await LetturaSpreadBtpBundTask(funz);
-                result = tt;
+                result = await LetturaSpreadBtpBundTask(funz);
             }
             else
             {
@@ -982,8 +975,7 @@ namespace vStock.Droid.Services
 
             if (!funz.IsAsync)
             {
-                var tt = await ElencoPrezziTask(codice, dtStorico, periodoStorico, funz);
-                result = tt;
+                result = await ElencoPrezziTask(codice, dtStorico, periodoStorico, funz);
             }
             else
             {
@@ -1112,8 +1104,7 @@ namespace vStock.Droid.Services
 
             if (!funz.IsAsync)
             {
-                var tt = await LetturaHomeAdvertisingTask(key, funz);
-                result = tt;
+                result = await LetturaHomeAdvertisingTask(key, funz);
             }
             else
             {
@@ -1241,8 +1232,7 @@ namespace vStock.Droid.Services
 
             if (!funz.IsAsync)
             {
-                var tt = await InserisciPatrimonioTask(patrimonioEnt, funz);
-                result = tt;
+                result = await InserisciPatrimonioTask(patrimonioEnt, funz);
             }
             else
             {
@@ -1291,8 +1281,7 @@ namespace vStock.Droid.Services
                 return result;
             if (!funz.IsAsync)
             {
-                var tt = await AggiornaPatrimonioTask(patrimonioEnt, funz);
-                result = tt;
+                result = await AggiornaPatrimonioTask(patrimonioEnt, funz);
             }
             else
             {
@@ -1398,7 +1387,7 @@ namespace vStock.Droid.Services
                 if (result)
                 {
                     funz = CloudDb.FunzionalitaApp["Backup"];
-                    var tt = await EliminaBackupTask(userId, guid, funz);
+                    await EliminaBackupTask(userId, guid, funz);
                 }
             });
             return result;
@@ -1550,8 +1539,7 @@ namespace vStock.Droid.Services
             vStock.Common.Services.FunzioneApp funz = CloudDb.FunzionalitaApp["Backup"];
             if (!funz.IsAsync)
             {
-                var tt = await SalvaBackupTask(backupEnt, funz);
-                result = tt;
+                result = await SalvaBackupTask(backupEnt, funz);
             }
             else
             {
@@ -1571,8 +1559,7 @@ namespace vStock.Droid.Services
             funz = CloudDb.FunzionalitaApp["BackupList"];
             if (!funz.IsAsync)
             {
-                var tt = await SalvaBackupListTask(backupEnt, funz);
-                result = tt;
+                result = await SalvaBackupListTask(backupEnt, funz);
             }
             else
             {
@@ -1724,8 +1711,7 @@ namespace vStock.Droid.Services
                         // Reads happen 1000 bytes at a time, and a read of 0 bytes ends the loop.
                         // One decoder reads every chunk, so a multi-byte UTF-8 character split
                         // across two chunks is decoded whole.
-                        int k = await stream.ReadAsync(responseRead, index, maxLenght);
-                        len = k;
+                        len = await stream.ReadAsync(responseRead, index, maxLenght);
                         ProgressLength += len;
 
                         char[] chars = new char[decoder.GetCharCount(responseRead, 0, len)];
