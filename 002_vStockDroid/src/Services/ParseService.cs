@@ -210,11 +210,11 @@ namespace vStock.Droid.Services
             {
                 foreach (var itemIntraday in itemsIntraday)
                 {
-                    JObject jsonData2 = JObject.Parse(itemIntraday.ToString());
-                    if (jsonData2.ContainsKey(source_intraday))
+                    JObject jsonIntraday = JObject.Parse(itemIntraday.ToString());
+                    if (jsonIntraday.ContainsKey(source_intraday))
                     {
                         List<CodiceDescr> list = new List<CodiceDescr>();
-                        foreach (var item in jsonData2[source_intraday])
+                        foreach (var item in jsonIntraday[source_intraday])
                         {
                             if (item["base_url"] != null)
                             {
@@ -223,11 +223,11 @@ namespace vStock.Droid.Services
                                 continue;
                             }
                             CodiceDescr codDesc = new CodiceDescr();
-                            JObject jsonData3 = JObject.Parse(item.ToString());
-                            foreach (JProperty jp in jsonData3.Properties())
+                            JObject jsonItem = JObject.Parse(item.ToString());
+                            foreach (JProperty jp in jsonItem.Properties())
                             {
                                 codDesc.Codice = jp.Name;
-                                codDesc.Descrizione = jsonData3[jp.Name].ToString();
+                                codDesc.Descrizione = jsonItem[jp.Name].ToString();
                             }
                             if (codDesc.Codice != "" & codDesc.Descrizione != "")
                                 Ret.IntradayList.Add(codDesc);
@@ -266,8 +266,8 @@ namespace vStock.Droid.Services
             AdvertisingList Ret = new AdvertisingList();
             if (value == null || value == "")
             {
-                AdvertisingEnt soo = new AdvertisingEnt() { Key = "", Priorita = 1, IsEnabled = true, AppId = "YOUR_ADMOB_APP_ID", UnitId = "YOUR_ADMOB_UNIT_ID", AppHMSId = "YOUR_HMS_APP_ID", UnitHMSId = "YOUR_HMS_UNIT_ID", IsTesting = false, NumGiorniValidita = 2, NumMinEsecuzioni = 2, OraMinima = 0, OraMassima = 24, RichiediOgniNumOre = 4, AdSource = "admob", AdType = "interstitial", PercConRichiesta = 0, NumeroMaxDiRichieste = 8, PercUtilizzoAd = 80 };
-                Ret.Add(soo);
+                AdvertisingEnt defaultEnt = new AdvertisingEnt() { Key = "", Priorita = 1, IsEnabled = true, AppId = "YOUR_ADMOB_APP_ID", UnitId = "YOUR_ADMOB_UNIT_ID", AppHMSId = "YOUR_HMS_APP_ID", UnitHMSId = "YOUR_HMS_UNIT_ID", IsTesting = false, NumGiorniValidita = 2, NumMinEsecuzioni = 2, OraMinima = 0, OraMassima = 24, RichiediOgniNumOre = 4, AdSource = "admob", AdType = "interstitial", PercConRichiesta = 0, NumeroMaxDiRichieste = 8, PercUtilizzoAd = 80 };
+                Ret.Add(defaultEnt);
                 return Ret;
             }
 
@@ -313,8 +313,8 @@ namespace vStock.Droid.Services
             {
                 // With no configuration, a single disabled entry is returned, so the list is never
                 // empty.
-                MiglioriPeggioriEnt soo = new MiglioriPeggioriEnt() { Type = "", IsEnabled = false };
-                Ret.Add(soo);
+                MiglioriPeggioriEnt defaultEnt = new MiglioriPeggioriEnt() { Type = "", IsEnabled = false };
+                Ret.Add(defaultEnt);
                 return Ret;
             }
 
@@ -376,8 +376,8 @@ namespace vStock.Droid.Services
             AppVersionList Ret = new AppVersionList();
             if (value == null || value == "")
             {
-                AppVersionEnt soo = new AppVersionEnt() { Key = "", Descrizione = "", IsEnabled = false, Type = "", Value = "0" };
-                Ret.Add(soo);
+                AppVersionEnt defaultEnt = new AppVersionEnt() { Key = "", Descrizione = "", IsEnabled = false, Type = "", Value = "0" };
+                Ret.Add(defaultEnt);
                 return Ret;
             }
 
@@ -403,8 +403,8 @@ namespace vStock.Droid.Services
             SpecialUserList Ret = new SpecialUserList();
             if (value == null || value == "")
             {
-                SpecialUserEnt soo = new SpecialUserEnt() { Key = "userfortest", IsEnabled = true, Type = "test", Value = "livetestingok" };
-                Ret.Add(soo);
+                SpecialUserEnt defaultEnt = new SpecialUserEnt() { Key = "userfortest", IsEnabled = true, Type = "test", Value = "livetestingok" };
+                Ret.Add(defaultEnt);
                 return Ret;
             }
 
@@ -429,8 +429,8 @@ namespace vStock.Droid.Services
             PortfolioList Ret = new PortfolioList();
             if (value == null || value == "")
             {
-                PortfolioEnt soo = new PortfolioEnt() { Key = "history", IsEnabled = false };
-                Ret.Add(soo);
+                PortfolioEnt defaultEnt = new PortfolioEnt() { Key = "history", IsEnabled = false };
+                Ret.Add(defaultEnt);
                 return Ret;
             }
 
@@ -1129,11 +1129,11 @@ namespace vStock.Droid.Services
                 parseObjectList = await query.FindAsync();
                 if (parseObjectList != null && parseObjectList.Count() > 0)
                 {
-                    foreach (var oo in parseObjectList)
+                    foreach (var item in parseObjectList)
                     {
                         // Every row with the matching key is passed in turn into the same result
                         // object.
-                        processJson(ref retValue, oo);
+                        processJson(ref retValue, item);
                     }
                 }
                 return retValue;
