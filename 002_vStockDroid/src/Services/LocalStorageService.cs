@@ -103,8 +103,7 @@ namespace vStock.Droid.Services
         // Legge dati da locale
         public async Task<T> LeggiDatiDaLocale<T>(string key, T result, FunzioneApp funz)
         {
-            T output = await LeggiDatiDaLocale<T>(key, result, funz, false);
-            return output;
+            return await LeggiDatiDaLocale<T>(key, result, funz, false);
         }
 
         // Legge dati da locale
@@ -176,8 +175,8 @@ namespace vStock.Droid.Services
 
             if (result != null && result is System.Collections.IDictionary)
             {
-                System.Collections.IDictionary list = (System.Collections.IDictionary)result;
-                if (list.Count == 0)
+                System.Collections.IDictionary dictionary = (System.Collections.IDictionary)result;
+                if (dictionary.Count == 0)
                 {
                     salva = false;
                 }
@@ -359,11 +358,11 @@ namespace vStock.Droid.Services
         }
 
         // Deserialize Json
-        public object DeserializeJson(string xml, Type toType)
+        public object DeserializeJson(string json, Type toType)
         {
             using (Stream stream = new MemoryStream())
             {
-                byte[] data = System.Text.Encoding.UTF8.GetBytes(xml);
+                byte[] data = System.Text.Encoding.UTF8.GetBytes(json);
                 stream.Write(data, 0, data.Length);
                 stream.Position = 0;
                 var deserializer = new DataContractJsonSerializer(toType);
@@ -401,8 +400,7 @@ namespace vStock.Droid.Services
             // the folder or file is missing.
             IFolder rootFolder = await documentsPath.GetFolderAsync(folderName);
             IFile file = await rootFolder.GetFileAsync(fileName);
-            var txt = await file.ReadAllTextAsync();
-            return txt;
+            return await file.ReadAllTextAsync();
         }
 
         // Verifica se un file esiste
