@@ -153,7 +153,7 @@ namespace vStock.Droid
             NotificationCompat.Builder mBuilder;
             NotificationManager mNotificationManager;
             // The channel is created only on the first message; later calls reuse it by id.
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 26 && primoMessaggio)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.O && primoMessaggio)
             {
                 string name = "PersonalStock background job";
                 NotificationImportance importance = Android.App.NotificationImportance.Default;
@@ -185,7 +185,7 @@ namespace vStock.Droid
             mBuilder.SetPriority((int)NotificationPriority.Min);
 
 
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 26)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 mBuilder.SetChannelId(backgroundChannel);
             }

@@ -95,7 +95,7 @@ namespace vStock.Droid
             string channelId = "com.personalstock.channelbase";
             Notification.Builder notificationBuilder;
 
-            if ((int)Build.VERSION.SdkInt >= 26)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 string channelName = "Personal stock passion notification";
                 NotificationImportance importance = NotificationImportance.Default;
@@ -129,7 +129,7 @@ namespace vStock.Droid
                     .SetStyle(bigPictureStyle);
             }
 
-            if ((int)Build.VERSION.SdkInt < 21)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.Lollipop)
             {
                 notificationBuilder.SetSmallIcon(Resource.Drawable.NotificationIcon);
             }

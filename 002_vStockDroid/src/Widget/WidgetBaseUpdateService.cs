@@ -328,7 +328,7 @@ namespace vStock.Droid.Widget
 
 
             // Notification channels exist only from API 26.
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 26)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 if (primoMessaggio)
                 {
@@ -372,7 +372,7 @@ namespace vStock.Droid.Widget
             builder.SetPriority(NotificationCompat.PriorityMin);
             // On API 26 and later the notification is dismissed after 1000 ms.
             builder.SetTimeoutAfter(1000);
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 26)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 builder.SetChannelId(backgroundChannel);
             }
