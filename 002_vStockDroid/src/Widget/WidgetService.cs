@@ -26,10 +26,9 @@ namespace vStock.Droid.Widget
         {
             // The watch list arrives as a serialized string under "titoliwatch"; a missing extra
             // yields null.
-            var extras = intent.Extras?.GetString("titoliwatch");
-            var widgetStockListAdapter = new WidgetStockListAdapter(ApplicationContext,extras);
+            var titoliWatchSer = intent.Extras?.GetString("titoliwatch");
 
-            return widgetStockListAdapter;
+            return new WidgetStockListAdapter(ApplicationContext,titoliWatchSer);
         }
     }
 
@@ -159,7 +158,7 @@ namespace vStock.Droid.Widget
             IStockService StockService = new StockServices("widget_titoliwatch", true);
             // All codes go out in a single quote request.
             var symbolsPF = titoliWatchList.Select(m => m.Codice).ToList();
-            stockValues = (IList<StockValues>)await StockService.GetStockQuote(symbolsPF);
+            stockValues = await StockService.GetStockQuote(symbolsPF);
             await AggiornaPrezzi(stockValues, titoliWatchList);
            
             StockService = null;
