@@ -84,19 +84,19 @@ namespace vStock.Droid.Widget
         public override void OnUpdate(Context context, AppWidgetManager appWidgetManager, int[] appWidgetIds)
         {
             System.Console.WriteLine("PersonalStock - widget: OnUpdate1");
-            Intent intentWatchList = new Intent(context, typeof(WidgetIndexesUpdateService));
+            Intent intentIndexes = new Intent(context, typeof(WidgetIndexesUpdateService));
 
             System.Console.WriteLine("PersonalStock - widget: OnUpdate2");
             // start the service to update the widget
             
-            intentWatchList.PutExtra("appname", "PersonalStock");
-            intentWatchList.PutExtra("widgetType", "indexes");
+            intentIndexes.PutExtra("appname", "PersonalStock");
+            intentIndexes.PutExtra("widgetType", "indexes");
             // Without these ids the service has no instances to update.
-            intentWatchList.PutExtra("appWidgetIds", appWidgetIds);
+            intentIndexes.PutExtra("appWidgetIds", appWidgetIds);
 
             System.Console.WriteLine("PersonalStock - widget: OnUpdate3");
             // The started service must go foreground promptly, as PrepareForeground does.
-            ContextCompat.StartForegroundService(context, intentWatchList);
+            ContextCompat.StartForegroundService(context, intentIndexes);
             System.Console.WriteLine("PersonalStock - widget: OnUpdate4");
         }
 
