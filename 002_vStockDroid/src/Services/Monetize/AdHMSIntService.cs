@@ -57,9 +57,9 @@ namespace vStock.Droid.Services.Monetize
             _ad.AdListener = intlistener;
 
 
-            var adapter = new AdParam.Builder();
+            var builder = new AdParam.Builder();
             // The request carries no extra settings: it is built from an empty builder.
-            var builder = adapter.Build();
+            var adParam = builder.Build();
 
 
             if (Global.IsTestUser())
@@ -69,7 +69,7 @@ namespace vStock.Droid.Services.Monetize
 
             }
 
-            _ad.LoadAd(builder);
+            _ad.LoadAd(adParam);
         }
 
         public void ShowVideo()
