@@ -204,9 +204,7 @@ namespace vStock.Droid.Widget
 
             // The click handlers join the header and timestamp in stockListView, so the full
             // update below keeps them all.
-            RemoteViews updateViews = stockListView;
-
-            RegisterClicks(tipoWidget, me, manager, Application.Context, appWidgetIds, updateViews);
+            RegisterClicks(tipoWidget, me, manager, Application.Context, appWidgetIds, stockListView);
 
             System.Console.WriteLine("PersonalStock - widget " + tipoWidget + " : call updateWidgetListView");
 
