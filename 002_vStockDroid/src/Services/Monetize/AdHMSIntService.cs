@@ -47,13 +47,11 @@ namespace vStock.Droid.Services.Monetize
             _ad.AdId = UnitId;
 
             intlistener = new InterstitialAdListener(_ad);
-            // The handler names come from the Google service, but here they relay events from the
-            // Huawei ads listener.
-            intlistener.AdVideoLoaded += AdMobListener_AdVideoLoaded;
-            intlistener.OnAdFailedToReceive += AdMobListener_AdVideoFailedReceived;
+            intlistener.AdVideoLoaded += AdHMSListener_AdVideoLoaded;
+            intlistener.OnAdFailedToReceive += AdHMSListener_AdVideoFailedReceived;
             // As with the Google service, "opened" is reported to the app as AdVideoCompleted.
-            intlistener.AdVideoOpened += AdMobListener_AdVideoCompleted;
-            intlistener.AdVideoClicked += AdMobListener_AdVideoClicked;
+            intlistener.AdVideoOpened += AdHMSListener_AdVideoCompleted;
+            intlistener.AdVideoClicked += AdHMSListener_AdVideoClicked;
             _ad.AdListener = intlistener;
 
 
@@ -80,26 +78,26 @@ namespace vStock.Droid.Services.Monetize
         }
 
         public event EventHandler<EventArgs> AdVideoLoaded;
-        private void AdMobListener_AdVideoLoaded(object sender, EventArgs e)
+        private void AdHMSListener_AdVideoLoaded(object sender, EventArgs e)
         {
             videoIsLoaded = true;
             this.AdVideoLoaded?.Invoke(this, null);
         }
         public event EventHandler<EventArgs> AdVideoFailedReceived;
-        private void AdMobListener_AdVideoFailedReceived(object sender, EventArgs e)
+        private void AdHMSListener_AdVideoFailedReceived(object sender, EventArgs e)
         {
             this.AdVideoFailedReceived?.Invoke(this, null);
         }
 
         public event EventHandler<EventArgs> AdVideoCompleted;
-        private void AdMobListener_AdVideoCompleted(object sender, EventArgs e)
+        private void AdHMSListener_AdVideoCompleted(object sender, EventArgs e)
         {
             videoIsCompleted = true;
             this.AdVideoCompleted?.Invoke(this, null);
         }
 
         public event EventHandler<EventArgs> AdVideoNotCompleted;
-        private void AdMobListener_AdVideoNotCompleted(object sender, EventArgs e)
+        private void AdHMSListener_AdVideoNotCompleted(object sender, EventArgs e)
         {
 
             this.AdVideoNotCompleted?.Invoke(this, null);
@@ -109,7 +107,7 @@ namespace vStock.Droid.Services.Monetize
         /// <summary>
         /// Unlike the Google service, a click here does not set the flag for resuming from an ad.
         /// </summary>
-        private void AdMobListener_AdVideoClicked(object sender, EventArgs e)
+        private void AdHMSListener_AdVideoClicked(object sender, EventArgs e)
         {
             var act = androidContext;
 
