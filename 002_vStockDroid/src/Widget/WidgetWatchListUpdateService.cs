@@ -35,9 +35,6 @@ namespace vStock.Droid.Widget
                 tipoWidget = intent.Extras?.GetString("widgetType");
                 appWidgetIds = intent.Extras?.GetIntArray("appWidgetIds");
 
-                this.tipoWidget = tipoWidget;
-                this.appWidgetIds = appWidgetIds;
-
                 base.OnStart(intent, startId);
             }
             catch (System.Exception ex)
