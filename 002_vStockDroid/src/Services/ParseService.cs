@@ -240,9 +240,8 @@ namespace vStock.Droid.Services
 
         public Settings SettaDefaultSettings()
         {
-            Settings Ret;
             YahooHtmlData yahooHtmlData = new YahooHtmlData();
-            Ret = new Settings
+            return new Settings
             {
                 Key = "infoapp",
                 AdvertisingList = CaricaDatiAdMob(null),
@@ -258,7 +257,6 @@ namespace vStock.Droid.Services
                 YahooHtmlCalendarData = yahooHtmlData.LoadYahooHtmlData(null, "calendar", false),
                 YahooHtmlHistoricalPriceData = yahooHtmlData.LoadYahooHtmlData(null, "historicalprice", false)
             };
-            return Ret;
         }
 
         private AdvertisingList CaricaDatiAdMob(string value)
