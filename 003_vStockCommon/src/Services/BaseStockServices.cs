@@ -220,7 +220,7 @@ namespace vStock.Common.Services
                     // The lambda is async, so the Task only covers the part before the first await
                     // and cannot be awaited for completion. Completion is tracked instead through
                     // fineStockQuote, set by the run method.
-                    Task saxo = new Task(async () =>
+                    Task quoteTask = new Task(async () =>
                         {
                             // symbolIndex is incremented inside each task, so the one that runs
                             // first, not necessarily the first symbol, is flagged as firstSymbol
@@ -229,7 +229,7 @@ namespace vStock.Common.Services
                         });
                     // Starts are staggered by 50 ms so the requests do not all go out at once.
                     await Task.Delay(50);
-                    saxo.Start();
+                    quoteTask.Start();
                 }
             }
             else
@@ -1713,21 +1713,21 @@ namespace vStock.Common.Services
             DivisaEnt divisaEnt = null;
             foreach (string symbol in symbols)
             {
-                string ci = "";
+                string instrument = "";
                 divisaEnt = divise.GetDivise.Where(d => d.DivisaA == symbol).FirstOrDefault();
                 // The reference currency and currencies unknown to DiviseEnt are left out of the
                 // request. Each pair is written in the direction the provider lists it.
                 if (divisaEnt != null && cambioDiRifrerimento != symbol)
                 {
                     if (divisaEnt.IsInverted == false)
-                        ci = cambioDiRifrerimento + "_" + symbol;
+                        instrument = cambioDiRifrerimento + "_" + symbol;
                         else
-                            ci = symbol + "_" + cambioDiRifrerimento;
+                            instrument = symbol + "_" + cambioDiRifrerimento;
 
                     // Instruments are joined with an encoded comma.
                     if (stringaSymbols != "")
                         stringaSymbols = stringaSymbols + "%2C";
-                    stringaSymbols = stringaSymbols + ci;
+                    stringaSymbols = stringaSymbols + instrument;
                 }
             }
 
@@ -2052,7 +2052,7 @@ namespace vStock.Common.Services
             keys.Add(yahooApiKey2);
             keys.Add(yahooApiKey3);
             // One of the three keys is picked at random per request. Next(0, 3) gives 0, 1 or 2.
-            int rndTate = new Random().Next(0, 3);
+            int keyIndex = new Random().Next(0, 3);
 
             HttpClient http = new HttpClient();
             http.Timeout = new TimeSpan(0, 0, 15);
@@ -2060,7 +2060,7 @@ namespace vStock.Common.Services
 
 
             http.DefaultRequestHeaders.Add("accept" , "application/json");
-            http.DefaultRequestHeaders.Add("X-API-KEY", keys[rndTate]);
+            http.DefaultRequestHeaders.Add("X-API-KEY", keys[keyIndex]);
 
 
             string webResponseAllString = "";
@@ -2090,10 +2090,10 @@ namespace vStock.Common.Services
             JObject j1 = JObject.Parse(arg);
             // Expects a ResultSet object and walks the children of each of its values as result
             // entries. Any other shape throws.
-            JToken jEstimates = j1["ResultSet"];
+            JToken jResultSet = j1["ResultSet"];
             DetailsCurrencyList detailsCurrencyList = new DetailsCurrencyList();
 
-            foreach (JToken token in jEstimates.Values())
+            foreach (JToken token in jResultSet.Values())
             {
                 foreach (JToken results in token)
                 {
@@ -2107,14 +2107,14 @@ namespace vStock.Common.Services
                         IsEnabled = true
                     };
 
-                    int P = stockEnt.Codice.IndexOf(".");
+                    int suffixStart = stockEnt.Codice.IndexOf(".");
 
                     // A dot after the first character marks an exchange suffix. For example,
                     // "ENI.MI" gives ".MI", which is looked up in StockExchangeList. Symbols
                     // without a suffix are treated as USD.
-                    if (P > 0)
+                    if (suffixStart > 0)
                     {
-                        string yahooExchangeCode = stockEnt.Codice.Substring(P);
+                        string yahooExchangeCode = stockEnt.Codice.Substring(suffixStart);
 
                         StockExchangeItem exchangeItem = null;
                         if (exchangeList.ContainsKey(yahooExchangeCode))
