@@ -304,7 +304,6 @@ namespace vStock.Common.Services
             string readType = "content";
 
             int index = 0;
-            int On = 0;
 
             DateTime startTime = DateTime.Now;
             StockValues stock = null;
@@ -969,14 +968,14 @@ namespace vStock.Common.Services
             DateTime dataFrom = datastorico.AddDays(-numeroGiorni);
 
 
-            string g = "&b=" + dataFrom.Day.ToString();
+            string giornoDa = "&b=" + dataFrom.Day.ToString();
             // These parameters use zero-based months, January = 0, which is why 1 is subtracted.
             // They are built here but not included in the returned URL.
-            string h = "&a=" + (dataFrom.Date.Month - 1).ToString();
-            string i = "&c=" + dataFrom.Date.Year.ToString();
-            string l = "&e=" + (datastorico.Date.Day).ToString();
-            string n = "&d=" + (datastorico.Date.Month - 1).ToString();
-            string o = "&f=" + (datastorico.Date.Year).ToString();
+            string meseDa = "&a=" + (dataFrom.Date.Month - 1).ToString();
+            string annoDa = "&c=" + dataFrom.Date.Year.ToString();
+            string giornoA = "&e=" + (datastorico.Date.Day).ToString();
+            string meseA = "&d=" + (datastorico.Date.Month - 1).ToString();
+            string annoA = "&f=" + (datastorico.Date.Year).ToString();
 
 
 
@@ -1834,12 +1833,12 @@ namespace vStock.Common.Services
             IList<CambioEnt> result = new List<CambioEnt>();
 
 
-            string g = dataDa.Day.ToString();
-            string h = dataDa.Date.Month.ToString();
-            string i = dataDa.Date.Year.ToString();
-            string l = dataA.Day.ToString();
-            string n = dataA.Date.Month.ToString();
-            string o = dataA.Date.Year.ToString();
+            string giornoDa = dataDa.Day.ToString();
+            string meseDa = dataDa.Date.Month.ToString();
+            string annoDa = dataDa.Date.Year.ToString();
+            string giornoA = dataA.Day.ToString();
+            string meseA = dataA.Date.Month.ToString();
+            string annoA = dataA.Date.Year.ToString();
 
             string da = dataDa.ToString("yyyy-MM-dd") + "T15%3A47%3A40Z";
             string a = dataA.ToString("yyyy-MM-dd") + "T15%3A47%3A40Z";
