@@ -736,7 +736,7 @@ namespace vStock.Common.Services
             // The Unix timestamp is built from a known pair: Global.YahooDataStart and its Unix
             // value, plus whole days times 86400 seconds. Only whole days are counted, so the time
             // of day of dataA is dropped.
-            dtNowInt = this.dtNowInt = dataA.Subtract(Global.YahooDataStart).Days * 86400 + Global.YahooDataStartInt;
+            dtNowInt = dataA.Subtract(Global.YahooDataStart).Days * 86400 + Global.YahooDataStartInt;
             this.symbol = symbol;
 
             // period1 goes back numeroGiorni days from period2. For example, 30 days gives
@@ -983,7 +983,7 @@ namespace vStock.Common.Services
 
             // The same scheme uses the local anchors: dtStart maps to 1337637600. For example, a
             // datastorico 10 days after dtStart gives 1337637600 + 864000.
-            dtNowInt = this.dtNowInt = datastorico.Subtract(dtStart).Days * 86400 + 1337637600;
+            dtNowInt = datastorico.Subtract(dtStart).Days * 86400 + Global.YahooDataStartInt;
 
             dataFromInt = dtNowInt - datastorico.Subtract(dataFrom).Days * 86400;
             string webRequestString = Global.MapUrl("https://finance.yahoo.com/quote/" + symbol.ToString() + "/history?period1=" + dataFromInt.ToString() + "&period2=" + dtNowInt.ToString() + "&interval=1d&filter=history&frequency=1d");
@@ -1057,7 +1057,7 @@ namespace vStock.Common.Services
                     // This maps the Unix seconds back to a date using the same anchor as
                     // GetUrlForHistorialQuote. For example, 1337637600 + 2 × 86400 gives dtStart +
                     // 2 days, and integer division drops part days.
-                    int ss = jtoken.Value<int>("date") - 1337637600;
+                    int ss = jtoken.Value<int>("date") - Global.YahooDataStartInt;
                     ss = ss / 86400;
                     DateTime nuovadata = dtStart.AddDays(ss);
 
