@@ -89,7 +89,7 @@ namespace vStock.Common.Services
 
                 // The loop runs once per returned security, not per requested symbol, so the
                 // result can hold fewer entries than symbolList.
-                foreach (Security obj in response.Values)
+                foreach (Security security in response.Values)
                 {
                     // This fires before the new quote is added, so it reports how many quotes are
                     // finished so far.
@@ -99,24 +99,24 @@ namespace vStock.Common.Services
 
                     // A field is copied only when the service supplied it. Otherwise the
                     // StockValues field keeps its default.
-                    if (obj.Symbol != null)
+                    if (security.Symbol != null)
                     {
-                        sv.Symbol = obj.Symbol;
+                        sv.Symbol = security.Symbol;
                     }
-                    if (obj.RegularMarketPrice != null)
+                    if (security.RegularMarketPrice != null)
                     {
-                        sv.LastPrice = (decimal)obj.RegularMarketPrice;
+                        sv.LastPrice = (decimal)security.RegularMarketPrice;
                     }
-                    if (obj.RegularMarketChangePercent != null)
+                    if (security.RegularMarketChangePercent != null)
                     {
-                        sv.GainLossPerc = (decimal)obj.RegularMarketChangePercent;
+                        sv.GainLossPerc = (decimal)security.RegularMarketChangePercent;
                         // Math.Round uses banker's rounding, so 1.225 becomes 1.22 and 1.235
                         // becomes 1.24.
                         sv.GainLossPerc = Math.Round(sv.GainLossPerc.Value, numDecimaliTitolo);
                     }
-                    if (obj.RegularMarketChange != null)
+                    if (security.RegularMarketChange != null)
                     {
-                        sv.GainLoss = (decimal)obj.RegularMarketChange;
+                        sv.GainLoss = (decimal)security.RegularMarketChange;
                     }
                     // GainLoss is tested for zero first, so only a nonzero change is marked "up"
                     // or "down".
@@ -132,41 +132,41 @@ namespace vStock.Common.Services
                     {
                         sv.TipoGainLoss = "down";
                     }
-                    if (obj.RegularMarketPreviousClose != null)
+                    if (security.RegularMarketPreviousClose != null)
                     {
-                        sv.Chiusura = (decimal)obj.RegularMarketPreviousClose;
+                        sv.Chiusura = (decimal)security.RegularMarketPreviousClose;
                     }
-                    if (obj.RegularMarketOpen != null)
+                    if (security.RegularMarketOpen != null)
                     {
-                        sv.Apertura = (decimal)obj.RegularMarketOpen;
+                        sv.Apertura = (decimal)security.RegularMarketOpen;
                     }
-                    if (obj.RegularMarketDayLow != null)
+                    if (security.RegularMarketDayLow != null)
                     {
-                        sv.MinGiorno = (decimal)obj.RegularMarketDayLow;
+                        sv.MinGiorno = (decimal)security.RegularMarketDayLow;
                     }
-                    if (obj.RegularMarketDayHigh != null)
+                    if (security.RegularMarketDayHigh != null)
                     {
-                        sv.MaxGiorno = (decimal)obj.RegularMarketDayHigh;
+                        sv.MaxGiorno = (decimal)security.RegularMarketDayHigh;
                     }
-                    if (obj.RegularMarketVolume != null)
+                    if (security.RegularMarketVolume != null)
                     {
-                        sv.Volume = (decimal)obj.RegularMarketVolume.Value;
+                        sv.Volume = (decimal)security.RegularMarketVolume.Value;
                     }
-                    if (obj.MarketCap != null)
+                    if (security.MarketCap != null)
                     {
-                        sv.Capitalizzazione = (decimal)obj.MarketCap.Value;
+                        sv.Capitalizzazione = (decimal)security.MarketCap.Value;
                     }
-                    if (obj.TrailingPE != null)
+                    if (security.TrailingPE != null)
                     {
-                        sv.RapportoPE = (decimal)obj.TrailingPE;
+                        sv.RapportoPE = (decimal)security.TrailingPE;
                     }
-                    if (obj.SharesOutstanding != null)
+                    if (security.SharesOutstanding != null)
                     {
-                        sv.Flottante = (decimal)obj.SharesOutstanding.Value;
+                        sv.Flottante = (decimal)security.SharesOutstanding.Value;
                     }
-                    if (obj.FiftyTwoWeekHighChangePercent != null)
+                    if (security.FiftyTwoWeekHighChangePercent != null)
                     {
-                        sv.Week52ChangePerc = (decimal)obj.FiftyTwoWeekHighChangePercent;
+                        sv.Week52ChangePerc = (decimal)security.FiftyTwoWeekHighChangePercent;
                         // This is kept to three decimals, so -12.34567 becomes -12.346.
                         sv.Week52ChangePerc = Math.Round(sv.Week52ChangePerc.Value, 3);
                     }
