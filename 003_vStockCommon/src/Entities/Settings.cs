@@ -178,7 +178,7 @@ namespace vStock.Common.Entities
                 yahooHtmlData.End = dataDetail["end"] != null ? dataDetail.Value<string>("end") : "";
                 yahooHtmlData.Check = dataDetail["check"] != null ? dataDetail.Value<string>("check") : "";
                 yahooHtmlData.ReadStep = dataDetail["readlengthstep"] != null ?
-                                Convert.ToInt32(dataDetail.Value<int>("readlengthstep")) : 100000;
+                                dataDetail.Value<int>("readlengthstep") : 100000;
                 yahooHtmlData.MultiHttpRequest = dataDetail["multihttprequest"] != null ?
                                 dataDetail.Value<string>("multihttprequest") == "S" ? true : false : true;
             }
