@@ -103,7 +103,7 @@ namespace vStock.Common
         public static string UserInfoUrl => MapUrl("https://www.googleapis.com/oauth2/v2/userinfo");
 
         // The device record, the app's services and the DataContract XML the cloud and the local
-        // storage keep (the same format as 001 Storage).
+        // storage keep (the same format as the app's Storage).
         public static InfoDevice InfoDevice { get; set; }
         public static int AppVersion { get; set; }
         public static ICloudService CloudService { get; set; }
