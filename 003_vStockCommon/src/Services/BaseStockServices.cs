@@ -714,9 +714,9 @@ namespace vStock.Common.Services
 
                     // Unlike the other readers there is no try here, so an exception from a
                     // malformed field ends the whole batch.
-                    StockValues stock1 = jTokenToStockValues(symbol, jPrice, jSummary, jStatistics, jFinancial, jCalendar);
+                    StockValues stock = jTokenToStockValues(symbol, jPrice, jSummary, jStatistics, jFinancial, jCalendar);
 
-                    result.Add(stock1);
+                    result.Add(stock);
                 }
                 #endregion 
             }
