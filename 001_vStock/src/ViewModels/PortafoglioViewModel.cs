@@ -35,8 +35,8 @@ namespace vStock.ViewModels
         public override async Task Inizializza()
         {   
             await AttendiInfoIniziali(View);
-            sortModalita = SortModalitaEnum.Codice;
-            sortTipo = SortTipoEnum.Ascendente;
+            sortModalita = SortModalitaEnum.Ascending;
+            sortTipo = SortTipoEnum.Codice;
             // Guarantees a non-null list for the commands and properties that read it.
             if (App.MainModel.TitoliPortafoglioList == null) 
             { 
@@ -58,8 +58,8 @@ namespace vStock.ViewModels
 
         public override void ShowDati()
         {
-            // Codice sorts by code ascending; any other mode sorts by code descending.
-            if (sortModalita== SortModalitaEnum.Codice){
+            // Ascending sorts by code ascending; any other mode sorts by code descending.
+            if (sortModalita== SortModalitaEnum.Ascending){
                 App.MainModel.TitoliPortafoglioList = App.MainModel.TitoliPortafoglioList.OrderBy(k=>k.Codice).ToList();
             }
             else {
@@ -180,7 +180,7 @@ namespace vStock.ViewModels
         private bool CanSortDatiCommand() { return TitoliPortafoglioList.Count() > 0; }
         private async Task SortDati() 
         {
-            sortModalita = sortModalita == SortModalitaEnum.Codice ? SortModalitaEnum.Nome : SortModalitaEnum.Codice;
+            sortModalita = sortModalita == SortModalitaEnum.Ascending ? SortModalitaEnum.Descending : SortModalitaEnum.Ascending;
             ShowDati();
         }
         

@@ -17,8 +17,8 @@ namespace vStock.ViewModels
     {
         static int _portafogliVirtualiListIndex = -1;
 
-        SortModalitaEnum sortModalita = SortModalitaEnum.asc;
-        SortTipoEnum sortTipo = SortTipoEnum.codice;
+        SortModalitaEnum sortModalita = SortModalitaEnum.Ascending;
+        SortTipoEnum sortTipo = SortTipoEnum.Codice;
 
         ContentPage _view;
         PortafoglioVirtuale _currentPortafoglioVirtuale;
@@ -53,8 +53,8 @@ namespace vStock.ViewModels
             {
                 _currentPortafoglioVirtuale = PortafogliVirtualiList[0];
             }
-            sortModalita = SortModalitaEnum.asc;
-            sortTipo = SortTipoEnum.codice;
+            sortModalita = SortModalitaEnum.Ascending;
+            sortTipo = SortTipoEnum.Codice;
         }
 
         public override ContentPage View
@@ -79,7 +79,7 @@ namespace vStock.ViewModels
                 // every read, so each get returns a new list. It throws if
                 // _currentPortafoglioVirtuale is null while MainModel.TitoliPVList is set.
                 titoliPVList = App.MainModel.TitoliPVList.Where(s => s.PortafoglioVirtuale == _currentPortafoglioVirtuale.Id).ToList();
-                if (sortModalita == SortModalitaEnum.asc)
+                if (sortModalita == SortModalitaEnum.Ascending)
                 {
                     titoliPVList = titoliPVList.OrderBy(k => k.Codice).ToList();
                 }
@@ -430,13 +430,13 @@ namespace vStock.ViewModels
 
         async Task SortDati()
         {
-            if (sortModalita == SortModalitaEnum.asc)
+            if (sortModalita == SortModalitaEnum.Ascending)
             {
-                sortModalita = SortModalitaEnum.desc;
+                sortModalita = SortModalitaEnum.Descending;
             }
             else
             {
-                sortModalita = SortModalitaEnum.asc;
+                sortModalita = SortModalitaEnum.Ascending;
             }
             AggiornaCampiPagina();
         }

@@ -43,11 +43,7 @@ namespace vStock.Common.Entities
         /// Ascending is 0 and is therefore the default value.
         /// </summary>
         Ascending,
-        Descending,
-        Codice = Ascending,
-        Nome = Descending,
-        asc = Ascending,
-        desc = Descending,
+        Descending
 
     }
 
@@ -64,9 +60,7 @@ namespace vStock.Common.Entities
         Codice,
         Descrizione,
         Controvalore,
-        PlusMinus,
-        Ascendente = Codice,
-        codice = Codice,
+        PlusMinus
     }
 
     /// <summary>
