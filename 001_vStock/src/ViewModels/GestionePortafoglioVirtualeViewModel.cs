@@ -19,7 +19,7 @@ namespace vStock.ViewModels
 
         public GestionePortafoglioVirtualeViewModel()
         {
-            ConfermaCommand = new AsyncCommand(Conferma, () => tipoAzione != TipoAzioneEnum.elimina);
+            ConfermaCommand = new AsyncCommand(Conferma, () => tipoAzione != TipoAzioneEnum.Elimina);
         }
 
         public override ContentPage View { get; set; }
@@ -50,7 +50,7 @@ namespace vStock.ViewModels
                 await View.DisplayAlert(AppResources.appname, AppResources.datiportvirtuale, "Ok");
                 return;
             }
-            if (tipoAzione == TipoAzioneEnum.nuovo)
+            if (tipoAzione == TipoAzioneEnum.Nuovo)
             {
                 portafoglio = new PortafoglioVirtuale { Id = App.MainModel.PortafogliVirtualiList.Select(p => p.Id).DefaultIfEmpty().Max() + 1 };
                 App.MainModel.PortafogliVirtualiList.Add(portafoglio);

@@ -190,7 +190,7 @@ namespace vStock.ViewModels
             {
                 await View.Navigation.PushAsync(App.GestionePortafoglioVirtualePage);
                 // Inizializza runs after the page is pushed; its result is not awaited.
-                App.GestionePortafoglioVirtualeViewModel.Inizializza(null, TipoAzioneEnum.nuovo);
+                App.GestionePortafoglioVirtualeViewModel.Inizializza(null, TipoAzioneEnum.Nuovo);
             }
         }
 
@@ -209,7 +209,7 @@ namespace vStock.ViewModels
             {
                 await View.Navigation.PushAsync(App.GestionePortafoglioVirtualePage);
                 App.GestionePortafoglioVirtualeViewModel.Inizializza(_currentPortafoglioVirtuale,
-                    TipoAzioneEnum.modifica);
+                    TipoAzioneEnum.Modifica);
             }
         }
 
@@ -230,7 +230,7 @@ namespace vStock.ViewModels
                 await View.Navigation.PushAsync(App.GestionePortafoglioVirtualePage);
 
                 App.GestionePortafoglioVirtualeViewModel.Inizializza(_currentPortafoglioVirtuale,
-                    TipoAzioneEnum.elimina);
+                    TipoAzioneEnum.Elimina);
                 App.GestionePortafoglioVirtualeViewModel.EliminaPortVirtuale();
             }
         }

@@ -13,9 +13,6 @@ namespace vStock.Common.Entities
         Nuovo,
         Modifica,
         Elimina,
-        nuovo = Nuovo,
-        modifica = Modifica,
-        elimina = Elimina,
     }
 
     /// <summary>
