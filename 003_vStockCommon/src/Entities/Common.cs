@@ -25,9 +25,7 @@ namespace vStock.Common.Entities
         /// </summary>
         All,
         Acquisto,
-        Vendita,
-        Compra = Acquisto,
-        nuovo = Acquisto,
+        Vendita
     }
 
     /// <summary>
