@@ -130,8 +130,8 @@ namespace vStock.Droid
                 bool raggiunto = alert.AlertOperatoreIndex == 0 ? prezzo >= alert.AlertValore : prezzo <= alert.AlertValore;
                 if (!raggiunto)
                     continue;
-                var funzione = watch.Any(t => t.Codice == alert.Codice) ? FunzioneAttualeEnum.WATCHLIST
-                    : portafoglio.Any(t => t.Codice == alert.Codice) ? FunzioneAttualeEnum.PORTAFOGLIO : FunzioneAttualeEnum.Indici;
+                var funzione = watch.Any(t => t.Codice == alert.Codice) ? FunzioneAttualeEnum.TitoliWatch
+                    : portafoglio.Any(t => t.Codice == alert.Codice) ? FunzioneAttualeEnum.Portafoglio : FunzioneAttualeEnum.Indici;
                 Notifica(context, idNotificaAlert + i++, alert.Codice,
                     alert.Codice + " " + prezzo + (alert.AlertOperatoreIndex == 0 ? " >= " : " <= ") + alert.AlertValore,
                     "alert", alert.Codice, ((int)funzione).ToString());

@@ -27,7 +27,7 @@ namespace vStock.Views
             this.BindingContext = model;
 
             Global.ConsentiNavigationBack = true;
-            Global.FunzioneAttuale = FunzioneAttualeEnum.Allegato;
+            Global.FunzioneAttuale = FunzioneAttualeEnum.AggiungiAPortafoglio;
             NavigationPage.SetHasBackButton(this, true);
 
             Appearing += AggiungiPortafoglioPage_Appearing;

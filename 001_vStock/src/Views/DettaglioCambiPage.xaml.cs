@@ -21,7 +21,7 @@ namespace vStock.Views
             // appearance.
             Global.ConsentiNavigationBack = true;
             Xamarin.Forms.NavigationPage.SetHasBackButton(this, true);
-            Global.FunzioneAttuale = FunzioneAttualeEnum.DettaglioCambio;
+            Global.FunzioneAttuale = FunzioneAttualeEnum.DettaglioCambi;
             Appearing += DettaglioCambiPage_Appearing;
         }
 

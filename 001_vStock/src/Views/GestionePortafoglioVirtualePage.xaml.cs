@@ -31,7 +31,7 @@ namespace vStock.Views
 
             Global.ConsentiNavigationBack = true;
             NavigationPage.SetHasBackButton(this, true);
-            Global.FunzioneAttuale = FunzioneAttualeEnum.GestioneVirtuale;
+            Global.FunzioneAttuale = FunzioneAttualeEnum.GestionePortafoglioVirtuale;
         }
 	}
 }

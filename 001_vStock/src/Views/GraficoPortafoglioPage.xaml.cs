@@ -31,7 +31,7 @@ namespace vStock.Views
 
             Global.ConsentiNavigationBack = true;
             NavigationPage.SetHasBackButton(this, true);
-            Global.FunzioneAttuale = FunzioneAttualeEnum.Chart;
+            Global.FunzioneAttuale = FunzioneAttualeEnum.GraficoTitolo;
         }
 
         /// <summary>

@@ -23,7 +23,7 @@ namespace vStock.Views
             // flag is false.
             Global.ConsentiNavigationBack = true;
             NavigationPage.SetHasBackButton(this, true);
-            Global.FunzioneAttuale = FunzioneAttualeEnum.IMPOSTAZIONEINDICI;
+            Global.FunzioneAttuale = FunzioneAttualeEnum.ImpostazioniIndici;
         }
     }
 }

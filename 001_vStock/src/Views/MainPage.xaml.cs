@@ -78,13 +78,13 @@ namespace vStock.Views
 
                     switch (itemType)
                     {
-                        case FunzioneAttualeEnum.WATCHLIST:
+                        case FunzioneAttualeEnum.TitoliWatch:
                             App.MainModel.VisualizzaTitoliWatchCommand.TryExecute();
                             break;
-                        case FunzioneAttualeEnum.PORTAFOGLIO:
+                        case FunzioneAttualeEnum.Portafoglio:
                             App.MainModel.VisualizzaPortafoglioCommand.TryExecute();
                             break;
-                        case FunzioneAttualeEnum.ANAGRAFICATITOLO:
+                        case FunzioneAttualeEnum.DettaglioTitolo:
                             App.MainModel.VisualizzaPortafoglioCommand.TryExecute();
                             break;
                         default:

@@ -84,7 +84,7 @@ namespace vStock.Views
 
         private void PortafoglioPage_Appearing(object sender, EventArgs e)
         {
-            Global.FunzioneAttuale = FunzioneAttualeEnum.PortafoglioPage;
+            Global.FunzioneAttuale = FunzioneAttualeEnum.Portafoglio;
 
             Global.ControllaNavigationBack(this);
 

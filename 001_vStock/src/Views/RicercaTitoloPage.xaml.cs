@@ -23,7 +23,7 @@ namespace vStock.Views
 
             NavigationPage.SetHasBackButton(this, true);
 
-            Global.FunzioneAttuale = FunzioneAttualeEnum.RicercaTitoloPage;
+            Global.FunzioneAttuale = FunzioneAttualeEnum.RicercaTitolo;
 
             // Each text change starts a new search.
             txtDescrizioneParziale.TextChanged += TxtDescrizioneParziale_TextChanged;

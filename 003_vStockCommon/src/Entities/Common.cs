@@ -93,17 +93,6 @@ namespace vStock.Common.Entities
         /// above it still number from 0 in written order.
         /// </summary>
         None = 9999,
-        // Names the pages and notifications use for the members above.
-        WATCHLIST = TitoliWatch,
-        PORTAFOGLIO = Portafoglio,
-        ANAGRAFICATITOLO = DettaglioTitolo,
-        PortafoglioPage = Portafoglio,
-        Allegato = AggiungiAPortafoglio,
-        Chart = GraficoTitolo,
-        DettaglioCambio = DettaglioCambi,
-        GestioneVirtuale = GestionePortafoglioVirtuale,
-        IMPOSTAZIONEINDICI = ImpostazioniIndici,
-        RicercaTitoloPage = RicercaTitolo,
 
     }
 
