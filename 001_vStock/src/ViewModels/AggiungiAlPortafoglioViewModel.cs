@@ -173,7 +173,7 @@ namespace vStock.ViewModels
                 Controvalore = Math.Round(PortafoglioViewModel.Controvalore(titolo, quantita.Value, prezzo.Value, await Cambio(titolo.Divisa)).Value + commissioni.Value, 2),
             };
 
-            IList<StockEnt> titoli = richiesta == tipoRichiesta.Portafoglio ? App.MainModel.TitoliPortafoglioList : App.MainModel.TitoliPVList;
+            IList<StockEnt> titoli = richiesta == tipoRichiesta.titoloPortafoglio ? App.MainModel.TitoliPortafoglioList : App.MainModel.TitoliPVList;
             StockEnt posseduto = titoli.FirstOrDefault(t => t.Codice == titolo.Codice && t.PortafoglioVirtuale == idPortafoglioVirtuale);
             if (posseduto == null)
             {
@@ -185,7 +185,7 @@ namespace vStock.ViewModels
             posseduto.QuantitaTot = (posseduto.QuantitaTot ?? 0) + operazione.Quantita;
             posseduto.ControvaloreStorico += operazione.Controvalore;
 
-            if (richiesta == tipoRichiesta.Portafoglio)
+            if (richiesta == tipoRichiesta.titoloPortafoglio)
             {
                 App.MainModel.TitoliPortafoglioList = titoli;
                 App.Storage.PersistTitoliPF(titoli);

@@ -51,15 +51,15 @@ namespace vStock.ViewModels
 
         #region Tab
         public tipoRichiesta RichiestaAttuale { get; private set; }
-        public bool TabGiornalieroVisible { get { return RichiestaAttuale == tipoRichiesta.Giornaliero; } }
-        public bool TabStoricoVisible { get { return RichiestaAttuale == tipoRichiesta.Storico; } }
-        public bool TabNotizieVisible { get { return RichiestaAttuale == tipoRichiesta.Notizie; } }
+        public bool TabGiornalieroVisible { get { return RichiestaAttuale == tipoRichiesta.dettTitoli_ValGiornalieri; } }
+        public bool TabStoricoVisible { get { return RichiestaAttuale == tipoRichiesta.dettTitoli_Storico; } }
+        public bool TabNotizieVisible { get { return RichiestaAttuale == tipoRichiesta.dettTitoli_Notizie; } }
         public bool TabAlertVisible { get { return RichiestaAttuale == tipoRichiesta.dettTitoli_Alert; } }
         public bool TabRiepilogoVisible { get { return RichiestaAttuale == tipoRichiesta.dettTitoli_Riepilogo; } }
 
-        public void AbilitaTabGiornaliero() { AbilitaTab(tipoRichiesta.Giornaliero, ValoriGiornalieri == null); }
-        public void AbilitaTabStorico() { AbilitaTab(tipoRichiesta.Storico, StoricoList == null); }
-        public void AbilitaTabNotizie() { AbilitaTab(tipoRichiesta.Notizie, NotizieList == null); }
+        public void AbilitaTabGiornaliero() { AbilitaTab(tipoRichiesta.dettTitoli_ValGiornalieri, ValoriGiornalieri == null); }
+        public void AbilitaTabStorico() { AbilitaTab(tipoRichiesta.dettTitoli_Storico, StoricoList == null); }
+        public void AbilitaTabNotizie() { AbilitaTab(tipoRichiesta.dettTitoli_Notizie, NotizieList == null); }
         public void AbilitaTabAlert() { AbilitaTab(tipoRichiesta.dettTitoli_Alert, false); }
         public void AbilitaTabRiepilogo() { AbilitaTab(tipoRichiesta.dettTitoli_Riepilogo, Riepilogo == null); }
 
@@ -84,8 +84,8 @@ namespace vStock.ViewModels
             {
                 switch (RichiestaAttuale)
                 {
-                    case tipoRichiesta.Giornaliero when GraficoVisible:
-                    case tipoRichiesta.Storico:
+                    case tipoRichiesta.dettTitoli_ValGiornalieri when GraficoVisible:
+                    case tipoRichiesta.dettTitoli_Storico:
                         StoricoList = (await stockService.GetStorico(Titolo.Codice, DateTime.Today, giorniPeriodo[PeriodoStoricoIndex]))
                             .Where(s => s.Type == StockHistoricalEnum.Prezzo).OrderByDescending(s => s.Data).Select(s => new StoricoItem
                             {
@@ -93,11 +93,11 @@ namespace vStock.ViewModels
                                 Apertura = s.Open, Massimo = s.High, Minimo = s.Low, Chiusura = s.Close
                             }).ToList();
                         break;
-                    case tipoRichiesta.Giornaliero:
+                    case tipoRichiesta.dettTitoli_ValGiornalieri:
                     case tipoRichiesta.dettTitoli_Riepilogo:
                         CaricaQuotazione((await stockService.GetStockQuoteComplete(Titolo.Codice, Titolo.Tipo == "I")).FirstOrDefault() ?? new StockValues());
                         break;
-                    case tipoRichiesta.Notizie:
+                    case tipoRichiesta.dettTitoli_Notizie:
                         NotizieList = await stockService.GetNotizieTitolo(Titolo, FonteNotizie);
                         break;
                 }

@@ -169,7 +169,7 @@ namespace vStock.ViewModels
         private async Task AggiungiTitolo() 
         {
             // Opens the add page set up for a buy into the portfolio.
-            App.AggiungiAlPortafoglioViewModel.Inizializza(tipoRichiesta.Portafoglio, TipoOperazioneEnum.Acquisto, true, 0, 0);
+            App.AggiungiAlPortafoglioViewModel.Inizializza(tipoRichiesta.titoloPortafoglio, TipoOperazioneEnum.Acquisto, true, 0, 0);
             await View.Navigation.PushAsync(App.AggiungiPortafoglioPage);
         }
 

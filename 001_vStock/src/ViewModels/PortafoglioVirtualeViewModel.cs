@@ -413,7 +413,7 @@ namespace vStock.ViewModels
             }
             else
             {
-                App.AggiungiAlPortafoglioViewModel.Inizializza(tipoRichiesta.aggiungiTitolo, TipoOperazioneEnum.Acquisto, true,
+                App.AggiungiAlPortafoglioViewModel.Inizializza(tipoRichiesta.titoloVirtuale, TipoOperazioneEnum.Acquisto, true,
                     _currentPortafoglioVirtuale.Id, _portafogliVirtualiListIndex);
                 await View.Navigation.PushAsync(App.AggiungiPortafoglioPage);
             }

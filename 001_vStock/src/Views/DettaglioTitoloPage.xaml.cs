@@ -73,7 +73,7 @@ namespace vStock.Views
 
             switch (model.RichiestaAttuale)
             {
-                case tipoRichiesta.Notizie:
+                case tipoRichiesta.dettTitoli_Notizie:
                     // The news case replaces the item created above, while the other cases reuse
                     // it.
                     item = new ToolbarItem();
@@ -87,7 +87,7 @@ namespace vStock.Views
                     item.SetBinding(ToolbarItem.CommandProperty, new Binding("CambioFonteNotizieCommand"));
                     ToolbarItems.Add(item);
                     break;
-                case tipoRichiesta.Giornaliero:
+                case tipoRichiesta.dettTitoli_ValGiornalieri:
                     item.Icon = "ic_insert_chart_white_48dp.png";
                     item.SetBinding(ToolbarItem.CommandProperty, new Binding("VisualizzaGraficoCambiCommand"));
                     ToolbarItems.Add(item);
@@ -96,7 +96,7 @@ namespace vStock.Views
                     item.SetBinding(ToolbarItem.CommandProperty, new Binding("VisualizzaListaCambiCommand"));
                     ToolbarItems.Add(item);
                     break;
-                case tipoRichiesta.Storico:
+                case tipoRichiesta.dettTitoli_Storico:
                     item.Icon = "ic_refresh_white_48dp.png";
                     item.SetBinding(ToolbarItem.CommandProperty, new Binding("AggiornaDatiCommand"));
                     ToolbarItems.Add(item);

@@ -68,12 +68,6 @@ namespace vStock.Common.Entities
         /// <summary>
         /// Elenco dei titoli e descrizione per attività di ricerca
         /// </summary>
-        elencoTitoli,
-        // Names the pages and view models use for the members above.
-        Portafoglio = titoloPortafoglio,
-        aggiungiTitolo = titoloVirtuale,
-        Giornaliero = dettTitoli_ValGiornalieri,
-        Storico = dettTitoli_Storico,
-        Notizie = dettTitoli_Notizie,
+        elencoTitoli
     }
 }
