@@ -47,7 +47,7 @@ namespace vStock.Droid.Services
         public IMonetizeService AdMobIntService()
         {
             // Google banners use the AdMob service; any other banner type uses the HMS service.
-            if (Global.TipoBanner == Global.TipoBannerEnum.Google)
+            if (Global.TipoBanner == Global.TipoBannerEnum.GMS)
             {
                 return new AdMobIntService();
             }

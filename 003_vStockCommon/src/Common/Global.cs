@@ -59,7 +59,7 @@ namespace vStock.Common
         }
 
         // Ads: which network serves the banners and whether they show.
-        public enum TipoBannerEnum { GMS, HMS, Google = GMS, Huawei = HMS }
+        public enum TipoBannerEnum { GMS, HMS }
         public static TipoBannerEnum TipoBanner { get; set; }
         public static bool IsPlayServiceAvailable { get; set; }
         public static bool ShowBanner { get; set; } = true;
